@@ -1,0 +1,16 @@
+namespace Mirelor.Mobile.Android2 {
+    
+    
+    public partial class Resource {
+        
+        public partial class Style {
+            
+            static Style() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private Style() {
+            }
+        }
+    }
+}
