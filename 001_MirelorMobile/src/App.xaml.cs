@@ -1,4 +1,3 @@
-using Mirelor.Mobile.Controls;
 using Mirelor.Mobile.DependencyServices;
 using Mirelor.Mobile.Helpers;
 using Mirelor.Mobile.Models;

@@ -29,7 +29,7 @@ namespace Mirelor.Mobile.Android2.CustomControls
 
         }
 
-        protected override void OnElementChanged(ElementChangedEventArgs<Switch> e)
+        protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.Switch> e)
         {
             base.OnElementChanged(e);
 

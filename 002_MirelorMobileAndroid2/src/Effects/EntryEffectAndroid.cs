@@ -5,7 +5,7 @@ using Mirelor.Mobile.Effects;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
-[assembly: ResolutionGroupName("Mirelor")]
+[assembly: ResolutionGroupName("Mirelor.Mobile.Effects")]
 [assembly: ExportEffect(typeof(EntryEffectAndroid), nameof(EntryEffect))]
 
 namespace Mirelor.Mobile.Android2.Effects

@@ -1,12 +1,13 @@
 using System;
 using Android.Views;
+using View = Android.Views.View;
 using Android.Widget;
 using Mirelor.Mobile.Android2.Effects;
 using Mirelor.Mobile.Effects;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
-[assembly: ExportEffect(typeof(ShowHideEffectAndroid), nameof(ShowHideEffect))]
+[assembly: ExportEffect(typeof(ShowHideEffectAndroid), nameof(ShowHidePassEffect))]
 
 namespace Mirelor.Mobile.Android2.Effects
 {

@@ -1,4 +1,3 @@
-using Mirelor.Mobile.Controls;
 using Mirelor.Mobile.Helpers;
 using SQLite;
 using System;

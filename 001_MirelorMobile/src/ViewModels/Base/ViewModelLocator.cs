@@ -7,7 +7,6 @@ using Xamarin.Forms;
 using System.Reflection;
 using Mirelor.Mobile.ViewModels.Screens;
 using Mirelor.Mobile.Services.Database;
-using Mirelor.Mobile.ViewModels.Admin;
 using Mirelor.Mobile.Helpers;
 
 namespace Mirelor.Mobile.ViewModels.Base

@@ -4,7 +4,6 @@ namespace Mirelor.Mobile.ViewModels.Screens
     using Mirelor.Mobile.Models;
     using Mirelor.Mobile.Services;
     using Mirelor.Mobile.Services.Database;
-    using Mirelor.Mobile.Translations;
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;

@@ -3,7 +3,6 @@ namespace Mirelor.Mobile.ViewModels.Screens
     using Mirelor.Mobile.Models;
     using Mirelor.Mobile.Services;
     using Mirelor.Mobile.Services.Database;
-    using Mirelor.Mobile.Translations;
     using Mirelor.Mobile.Views.Screens;
     using Helpers;
     using SkiaSharp;

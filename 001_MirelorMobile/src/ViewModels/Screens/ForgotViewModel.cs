@@ -3,7 +3,6 @@ namespace Mirelor.Mobile.ViewModels.Screens
     using Mirelor.Mobile.Helpers;
     using Mirelor.Mobile.Models;
     using Mirelor.Mobile.Services;
-    using Mirelor.Mobile.Translations;
     using System;
     using System.Text.RegularExpressions;
     using System.Threading.Tasks;

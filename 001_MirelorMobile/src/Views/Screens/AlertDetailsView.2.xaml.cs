@@ -10,9 +10,17 @@ using Xamarin.Forms.Xaml;
 
 namespace Mirelor.Mobile.Views.Screens
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AlertDetailsView : BaseView
     {
+        private ImageButton CrossImageOrange;
+        private ActivityIndicator AlertBGloader;
+        private Image TickImg, GroupRedImg, DropDownIconImg;
+        private Label IssueNumber, OccuredDate, NotAssignedLbl;
+        private CachedImage userIconImg;
+        private Frame AssignFrame;
+        private ListView AlertDetailsList;
+        private ExpandableEditor CommentText;
+
         /// <summary>
         /// The whole layout is built in code by the private InitializeComponent below, so this must
         /// run before the view is shown.
@@ -155,7 +163,7 @@ namespace Mirelor.Mobile.Views.Screens
 
             IssueNumber = new Label
             {
-                FontFamily = AppResource<string>("ArialFont"),
+                FontFamily = AppResource<OnPlatform<string>>("ArialFont"),
                 FontSize = 12,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 TextColor = AppResource<Color>("GreyTextColor"),
@@ -169,7 +177,7 @@ namespace Mirelor.Mobile.Views.Screens
             {
                 Margin = new Thickness(7),
                 FontAttributes = FontAttributes.Bold,
-                FontFamily = AppResource<string>("ArialFont"),
+                FontFamily = AppResource<OnPlatform<string>>("ArialFont"),
                 FontSize = 16,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 TextColor = Color.FromHex("#777777")
@@ -226,7 +234,7 @@ namespace Mirelor.Mobile.Views.Screens
 
             NotAssignedLbl = new Label
             {
-                FontFamily = AppResource<string>("ArialFont"),
+                FontFamily = AppResource<OnPlatform<string>>("ArialFont"),
                 FontSize = 12,
                 HorizontalOptions = LayoutOptions.Fill,
                 TextColor = Color.Black,

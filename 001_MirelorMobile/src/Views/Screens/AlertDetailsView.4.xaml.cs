@@ -9,8 +9,13 @@ namespace Mirelor.Mobile.Views.Screens
 {
     public partial class AlertDetailsView : BaseView
     {
-        private sealed partial class CommentItemTemplate
+        private sealed partial class AlertItemTemplateLoader
         {
+            internal AlertDetailsView root;
+
+            /// <summary>The elements whose Resources a StaticResource lookup in a row goes through.</summary>
+            private IEnumerable<object> parentValues => new object[] { root };
+
             /// <summary>
             /// Builds one comment row in code rather than XAML; every call returns a fresh cell, so
             /// rows never share controls.
@@ -125,7 +130,7 @@ namespace Mirelor.Mobile.Views.Screens
                 userNameLabel.VerticalTextAlignment = TextAlignment.Center;
                 userLayout.Children.Add(userNameLabel);
 
-                dateTimeLabel.FontFamily = (string)FindResource("ArialFont");
+                dateTimeLabel.FontFamily = (OnPlatform<string>)FindResource("ArialFont");
                 dateTimeLabel.FontSize = 12;
                 dateTimeLabel.HorizontalOptions = LayoutOptions.Fill;
                 dateTimeLabel.LineBreakMode = LineBreakMode.NoWrap;
@@ -139,7 +144,7 @@ namespace Mirelor.Mobile.Views.Screens
                 // The margin is bound, so the offset of the comment text can differ from one row
                 // to another.
                 descriptionLabel.SetBinding(View.MarginProperty, "DesignMargin");
-                descriptionLabel.FontFamily = (string)FindResource("ArialFont");
+                descriptionLabel.FontFamily = (OnPlatform<string>)FindResource("ArialFont");
                 descriptionLabel.HorizontalOptions = LayoutOptions.FillAndExpand;
                 descriptionLabel.HorizontalTextAlignment = TextAlignment.Start;
                 descriptionLabel.LineBreakMode = LineBreakMode.WordWrap;

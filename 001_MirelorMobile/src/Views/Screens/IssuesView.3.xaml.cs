@@ -6,12 +6,14 @@ using Xamarin.Forms.Xaml;
 
 namespace Mirelor.Mobile.Views.Screens
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class IssuesView : ContentPage
 	{
-		public IssuesView ()
+		/// <summary>
+		/// The issue row, kept in the page's XAML resources as the "Loaded" template.
+		/// </summary>
+		private object LoadIssueItemTemplate ()
 		{
-			InitializeComponent ();
+			return ((DataTemplate)Resources["Loaded"]).CreateContent ();
 		}
 
 		private object LoadIssuesPageTemplate ()

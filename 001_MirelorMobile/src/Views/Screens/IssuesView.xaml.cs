@@ -4,8 +4,6 @@ using Xamarin.Forms.Xaml;
 using Mirelor.Mobile.ViewModels;
 using Mirelor.Mobile.Translations;
 using Mirelor.Mobile.ViewModels.Screens;
-using Mirelor.Mobile.Data;
-using Mirelor.Mobile.ViewModels.SubViewModels;
 using System.Threading.Tasks;
 using Mirelor.Mobile;
 using Mirelor.Mobile.Helpers;
@@ -29,6 +27,8 @@ namespace Mirelor.Mobile.Views.Screens
             try
             {
                 InitializeComponent();
+                // Each carousel page is the issue list built in code (IssuesView.3).
+                carousel.ItemTemplate = new DataTemplate(LoadIssuesPageTemplate);
                 // The view model comes from the BindingContext set in the XAML, so
                 // InitializeComponent must run before any vm member is touched.
                 vm = BindingContext as IssuesViewModel;
@@ -50,6 +50,7 @@ namespace Mirelor.Mobile.Views.Screens
         public IssuesView(string id, LoadIssueDataType loadIssueDataType)
         {
             InitializeComponent();
+            carousel.ItemTemplate = new DataTemplate(LoadIssuesPageTemplate);
             TaskLbl.Text = Translations.Translations.NotAssignedLbl;
             vm = BindingContext as IssuesViewModel;
             vm.LoadIssueTypeId = id;

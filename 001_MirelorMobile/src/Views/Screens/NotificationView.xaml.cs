@@ -1,6 +1,5 @@
 using System;
 using Mirelor.Mobile.CustomControls;
-using Mirelor.Mobile.Extensions;
 using Mirelor.Mobile.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Mirelor.Mobile.ViewModels.Base;
-using Mirelor.Mobile.Views.Popups;
 using Mirelor.Mobile.Services;
 using Acr.UserDialogs;
 using Mirelor.Mobile.Helpers;

@@ -1,0 +1,113 @@
+// Stand-in for Mono.Android's Java.Lang, Android.Runtime, Android.OS and Android.Util members
+// the app uses, and for Xamarin.Essentials' Connectivity (the served package throws off a device).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Java.Lang
+{
+    public class Object : IDisposable
+    {
+        public void Dispose() => Dispose(true);
+        protected virtual void Dispose(bool disposing) { }
+    }
+}
+
+namespace Android.Runtime
+{
+    public static class ResourceIdManager
+    {
+        public static void UpdateIdValues() { }
+    }
+}
+
+namespace Android.OS
+{
+    public enum BuildVersionCodes { Lollipop = 21, M = 23, O = 26, P = 28, Q = 29, R = 30, S = 31, Tiramisu = 33 }
+
+    public static class Build
+    {
+        public static class VERSION
+        {
+            /// <summary>The stand-in device's Android version.</summary>
+            public static BuildVersionCodes SdkInt { get; set; } = BuildVersionCodes.Tiramisu;
+        }
+    }
+
+    public static class Process
+    {
+        public static int MyPid() => System.Diagnostics.Process.GetCurrentProcess().Id;
+
+        /// <summary>Ends the app on the stand-in device (the launcher is told; the host process stays).</summary>
+        public static void KillProcess(int pid) => Android.App.Launcher.EndApp();
+    }
+
+    public class Bundle
+    {
+        readonly Dictionary<string, object> values = new Dictionary<string, object>();
+        public void Put(string key, object value) => values[key] = value;
+        public ICollection<string> KeySet() => values.Keys.ToList();
+        public object Get(string key) => values.TryGetValue(key, out var v) ? v : null;
+        public bool GetBoolean(string key) => Get(key) is bool b && b;
+        public string GetString(string key) => Get(key) as string;
+    }
+}
+
+namespace Android.Util
+{
+    public class LogEntry
+    {
+        public char Level { get; set; }
+        public string Tag { get; set; }
+        public string Message { get; set; }
+        public override string ToString() => $"{Level}/{Tag}: {Message}";
+    }
+
+    /// <summary>The stand-in device's log: kept in order, and told to whoever listens.</summary>
+    public static class Log
+    {
+        static readonly List<LogEntry> entries = new List<LogEntry>();
+        public static event Action<LogEntry> Logged;
+
+        public static IList<LogEntry> Entries { get { lock (entries) return entries.ToList(); } }
+
+        public static void Clear() { lock (entries) entries.Clear(); }
+
+        static int Write(char level, string tag, string message)
+        {
+            var entry = new LogEntry { Level = level, Tag = tag, Message = message };
+            lock (entries) entries.Add(entry);
+            Logged?.Invoke(entry);
+            return 0;
+        }
+
+        public static int Debug(string tag, string msg) => Write('D', tag, msg);
+        public static int Info(string tag, string msg) => Write('I', tag, msg);
+        public static int Warn(string tag, string msg) => Write('W', tag, msg);
+        public static int Error(string tag, string msg) => Write('E', tag, msg);
+    }
+
+    public class DisplayMetrics
+    {
+        public float Density { get; set; } = 2.625f;
+    }
+
+    public enum ComplexUnitType { Px = 0, Dip = 1, Sp = 2 }
+
+    public static class TypedValue
+    {
+        public static float ApplyDimension(ComplexUnitType unit, float value, DisplayMetrics metrics) =>
+            unit == ComplexUnitType.Px ? value : value * metrics.Density;
+    }
+}
+
+namespace Xamarin.Essentials
+{
+    public enum NetworkAccess { Unknown, None, Local, ConstrainedInternet, Internet }
+
+    public static class Connectivity
+    {
+        /// <summary>The stand-in device's network; Internet until a test switches it off.</summary>
+        public static NetworkAccess NetworkAccess { get; set; } = NetworkAccess.Internet;
+    }
+}
