@@ -151,6 +151,8 @@ namespace Android.App
 
         public static Activity Launch(Type activityType, Intent intent = null)
         {
+            // The app's own folder on the device's storage (HOME), where its files go.
+            Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create);
             var activity = (Activity)System.Activator.CreateInstance(activityType);
             activity.Intent = intent ?? new Intent(null, activityType).SetAction("android.intent.action.MAIN").AddCategory("android.intent.category.LAUNCHER");
             Ended = false;

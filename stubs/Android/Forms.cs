@@ -310,10 +310,15 @@ namespace Xamarin.Forms.Platform.Android
             };
         }
 
+        Page shown;
+
         void ShowPage()
         {
-            var page = application.MainPage is NavigationPage nav ? nav.CurrentPage : application.MainPage;
+            shown?.SendDisappearing();
+            shown = application.MainPage;
+            var page = shown is NavigationPage nav ? nav.CurrentPage : shown;
             global::Android.Util.Log.Info("Page", page?.GetType().Name ?? "none");
+            shown?.SendAppearing();
         }
 
         protected override void OnStart()

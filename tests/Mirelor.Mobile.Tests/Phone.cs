@@ -38,19 +38,22 @@ namespace Mirelor.Mobile.Tests
         /// <summary>Starts the app as the launcher does and returns the first page it shows.</summary>
         public string Launch(Android.Content.Intent intent = null)
         {
-            OnMain(() => { });
             // A new process of the app: its static state starts over.
             typeof(Mirelor.Mobile.ViewModels.Base.ViewModelLocator).TypeInitializer.Invoke(null, null);
             typeof(Mirelor.Mobile.Helpers.GlobalConstants).TypeInitializer.Invoke(null, null);
-            Log.Clear();
+            OnMain(Log.Clear);
             Launcher.Launch(typeof(MainActivity), intent);
             return WaitFor(() => Log.Entries.FirstOrDefault(e => e.Tag == "Page")?.Message);
         }
+
+        public string DatabasePath => Path.Combine(Storage, "Documents", "Mirelor.db3");
 
         public Page CurrentPage => OnMain(() => Xamarin.Forms.Application.Current.MainPage is NavigationPage nav ? nav.CurrentPage : Xamarin.Forms.Application.Current.MainPage);
 
         public T OnMain<T>(Func<T> work)
         {
+            if (Looper.MainLooper.IsCurrentThread)
+                return work();
             var done = new TaskCompletionSource<T>();
             Looper.MainLooper.Post(() =>
             {
