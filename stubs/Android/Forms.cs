@@ -302,6 +302,10 @@ namespace Xamarin.Forms.Platform.Android
         protected void LoadApplication(Application application)
         {
             this.application = application;
+            // What the platform does for each element it renders: alerts and action sheets of a
+            // page go out only once its platform is enabled.
+            application.DescendantAdded += (s, e) => EnablePlatform(e.Element);
+            EnablePlatform(application.MainPage);
             ShowPage();
             application.PropertyChanged += (s, e) =>
             {
@@ -312,8 +316,23 @@ namespace Xamarin.Forms.Platform.Android
 
         Page shown;
 
+        static readonly System.Reflection.PropertyInfo isPlatformEnabled =
+            typeof(VisualElement).GetProperty("IsPlatformEnabled", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+
+        static void EnablePlatform(Element element)
+        {
+            if (element is VisualElement visual)
+                isPlatformEnabled.SetValue(visual, true);
+            if (element != null)
+                foreach (var child in ((IElementController)element).LogicalChildren)
+                    EnablePlatform(child);
+        }
+
         void ShowPage()
         {
+            // An activity the launcher has replaced shows nothing any more.
+            if (global::Android.App.Launcher.Current != this)
+                return;
             shown?.SendDisappearing();
             shown = application.MainPage;
             var page = shown is NavigationPage nav ? nav.CurrentPage : shown;

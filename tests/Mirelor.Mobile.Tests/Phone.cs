@@ -39,11 +39,32 @@ namespace Mirelor.Mobile.Tests
         public string Launch(Android.Content.Intent intent = null)
         {
             // A new process of the app: its static state starts over.
-            typeof(Mirelor.Mobile.ViewModels.Base.ViewModelLocator).TypeInitializer.Invoke(null, null);
-            typeof(Mirelor.Mobile.Helpers.GlobalConstants).TypeInitializer.Invoke(null, null);
+            Restart(typeof(Mirelor.Mobile.ViewModels.Base.ViewModelLocator));
+            Restart(typeof(Mirelor.Mobile.Helpers.GlobalConstants));
             OnMain(Log.Clear);
             Launcher.Launch(typeof(MainActivity), intent);
-            return WaitFor(() => Log.Entries.FirstOrDefault(e => e.Tag == "Page")?.Message);
+            var first = WaitFor(() => Log.Entries.FirstOrDefault(e => e.Tag == "Page")?.Message);
+            // The app creates its tables in the background as it starts; a user is not that quick.
+            WaitFor(() => TableExists("User"), "the app's tables");
+            return first;
+        }
+
+        /// <summary>Runs the type's static constructor again, as a new process would.</summary>
+        static void Restart(Type type)
+        {
+            var rerun = new System.Reflection.Emit.DynamicMethod("Restart" + type.Name, null, Type.EmptyTypes, type.Module, true);
+            var il = rerun.GetILGenerator();
+            il.Emit(System.Reflection.Emit.OpCodes.Call, type.TypeInitializer);
+            il.Emit(System.Reflection.Emit.OpCodes.Ret);
+            rerun.Invoke(null, null);
+        }
+
+        bool TableExists(string table)
+        {
+            if (!File.Exists(DatabasePath))
+                return false;
+            using (var db = new SQLite.SQLiteConnection(DatabasePath))
+                return db.ExecuteScalar<int>("select count(*) from sqlite_master where type = 'table' and name = ?", table) == 1;
         }
 
         public string DatabasePath => Path.Combine(Storage, "Documents", "Mirelor.db3");
@@ -85,6 +106,35 @@ namespace Mirelor.Mobile.Tests
         public string WaitForToast(string text) => WaitFor(() => Log.Entries.FirstOrDefault(e => e.Tag == "Toast" && e.Message == text)?.Message, "toast " + text);
 
         public TPage WaitForPage<TPage>() where TPage : Page => WaitFor(() => CurrentPage as TPage, typeof(TPage).Name);
+
+        /// <summary>The first element of this type under root (by its logical children) that fits.</summary>
+        public static T Find<T>(Element root, Func<T, bool> fits = null) where T : Element
+        {
+            if (root is T match && (fits == null || fits(match)))
+                return match;
+            foreach (var child in ((IElementController)root).LogicalChildren)
+            {
+                var found = Find(child, fits);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
+        /// <summary>A user's tap on a view: its tap gesture recognizers fire.</summary>
+        public void Tap(View view) => OnMain(() =>
+        {
+            foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>())
+                typeof(TapGestureRecognizer).GetMethod("SendTapped", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)
+                    .Invoke(tap, new object[] { view });
+        });
+
+        /// <summary>Waits for a dialog with this message and taps one of its buttons.</summary>
+        public void Answer(string message, string button)
+        {
+            var dialog = WaitFor(() => Dialogs.Shown.FirstOrDefault(d => d.Message == message), "the dialog " + message);
+            OnMain(() => dialog.Tap(button));
+        }
 
         /// <summary>Fatal errors in the device log: none may happen.</summary>
         public void AssertNoCrash() =>

@@ -1,16 +1,17 @@
-using System.IO;
 using System.Linq;
+using IO.Swagger;
 using Mirelor.Mobile.Views;
 using Mirelor.Mobile.Views.Screens;
 using SQLite;
 using Xamarin.Forms;
 using Xunit;
+using T = Mirelor.Mobile.Translations.Translations;
 
 namespace Mirelor.Mobile.Tests
 {
     public class SignInTests
     {
-        static void SignIn(Phone phone, string email, string password)
+        internal static void SignIn(Phone phone, string email, string password)
         {
             var login = phone.WaitForPage<LoginMailView>();
             phone.OnMain(() =>
@@ -19,6 +20,15 @@ namespace Mirelor.Mobile.Tests
                 login.FindByName<Entry>("Password").Text = password;
                 login.FindByName<Button>("Loginbtn").SendClicked();
             });
+        }
+
+        internal static Phone SignedIn(string email = "anna@mirelor.test", string password = "Anna#2024")
+        {
+            var phone = new Phone();
+            phone.Launch();
+            SignIn(phone, email, password);
+            phone.WaitForPage<TabsView>();
+            return phone;
         }
 
         [Fact]
@@ -34,7 +44,103 @@ namespace Mirelor.Mobile.Tests
                 Assert.NotNull(phone.OnMain(() => Application.Current.Properties["accessToken"]));
                 using (var db = new SQLiteConnection(phone.DatabasePath))
                     Assert.Equal("anna@mirelor.test", db.Table<Models.User>().Single().Email_User);
+
                 phone.AssertNoCrash();
+            }
+        }
+
+        [Fact]
+        public void SignInRejectsMissingOrWrongInputAndNoNetwork()
+        {
+            using (var phone = new Phone())
+            {
+                phone.Launch();
+                SignIn(phone, "", "");
+                phone.Answer(T.AlertMessage_IDandPassword, T.Label_OK);
+                SignIn(phone, "anna", "Anna#2024");
+                phone.Answer(T.EmailVal, T.Label_OK);
+                SignIn(phone, "anna@mirelor.test", "");
+                phone.Answer(T.AlertMessage_Password, T.Label_OK);
+                SignIn(phone, "anna@mirelor.test", "wrong");
+                phone.Answer("The email or password is incorrect.", T.OKLbl);
+                Xamarin.Essentials.Connectivity.NetworkAccess = Xamarin.Essentials.NetworkAccess.None;
+                SignIn(phone, "anna@mirelor.test", "Anna#2024");
+                phone.Answer(T.NoConnectionTxt, T.OKLbl);
+
+                Assert.IsType<LoginMailView>(phone.CurrentPage);
+                Assert.False(phone.OnMain(() => Application.Current.Properties.ContainsKey("accessToken")));
+            }
+        }
+
+        [Fact]
+        public void TemporaryPasswordIsChangedBeforeTheTabs()
+        {
+            using (var phone = new Phone())
+            {
+                phone.Launch();
+                SignIn(phone, "carla@mirelor.test", "Temp1234");
+                var update = phone.WaitForPage<UpdatePasswordView>();
+                phone.OnMain(() =>
+                {
+                    update.FindByName<Entry>("OldPassword").Text = "Temp1234";
+                    update.FindByName<Entry>("NewPassword").Text = "Carla#2025";
+                    update.FindByName<Entry>("ConfPassword").Text = "Carla#2024";
+                    update.FindByName<Button>("UpdatePasswordbtn").SendClicked();
+                });
+                phone.WaitForToast(T.confPwdAlert);
+                phone.OnMain(() =>
+                {
+                    update.FindByName<Entry>("ConfPassword").Text = "Carla#2025";
+                    update.FindByName<Button>("UpdatePasswordbtn").SendClicked();
+                });
+
+                phone.WaitForPage<TabsView>();
+                var carla = Backend.Current.Data["users"].Single(u => (string)u["UID_User"] == "u-carla");
+                Assert.Equal("Carla#2025", (string)carla["password"]);
+                Assert.False((bool)carla["isTempPassword"]);
+            }
+        }
+
+        [Fact]
+        public void ForgotPasswordSendsATemporaryOne()
+        {
+            using (var phone = new Phone())
+            {
+                phone.Launch();
+                var login = phone.WaitForPage<LoginMailView>();
+                phone.OnMain(() => Phone.Find<Button>(login, b => b.Text == T.Label_ForgotPassword).SendClicked());
+                var forgot = phone.WaitForPage<ForgotView>();
+                phone.OnMain(() =>
+                {
+                    forgot.FindByName<Entry>("Email").Text = "bram@";
+                    forgot.FindByName<Button>("ForgotPasswordbtn").SendClicked();
+                });
+                phone.Answer(T.EmailVal, T.OKLbl);
+                phone.OnMain(() =>
+                {
+                    forgot.FindByName<Entry>("Email").Text = "bram@mirelor.test";
+                    forgot.FindByName<Button>("ForgotPasswordbtn").SendClicked();
+                });
+
+                phone.WaitForToast(T.PassChangedMsg);
+                phone.WaitForPage<LoginMailView>();
+                Assert.Contains(Backend.Current.Mails, m => m.StartsWith("bram@mirelor.test"));
+                Assert.True((bool)Backend.Current.Data["users"].Single(u => (string)u["UID_User"] == "u-bram")["isTempPassword"]);
+            }
+        }
+
+        [Fact]
+        public void ExpiredSessionReturnsToLogin()
+        {
+            using (var phone = SignedIn())
+            {
+                Backend.Current.ForgetTokens();
+                var tabs = phone.WaitForPage<TabsView>();
+                phone.Tap(tabs.FindByName<Image>("Issues_Image").Parent as View);
+
+                phone.WaitForPage<LoginMailView>();
+                Assert.False(phone.OnMain(() => Application.Current.Properties.ContainsKey("accessToken")));
+                Assert.Equal("LoginMailView", phone.Launch());
             }
         }
     }
