@@ -135,6 +135,7 @@ namespace Android.App
         public Intent Intent { get; set; }
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnStart() { }
+        public virtual void OnBackPressed() => Launcher.EndApp();
         internal void Create(Bundle state) => OnCreate(state);
         internal void Start() => OnStart();
     }
@@ -164,6 +165,9 @@ namespace Android.App
             });
             return activity;
         }
+
+        /// <summary>The device's back button, on the activity in front.</summary>
+        public static void PressBack() => Looper.MainLooper.Post(() => Current?.OnBackPressed());
 
         public static void EndApp()
         {

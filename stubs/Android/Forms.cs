@@ -305,7 +305,6 @@ namespace Xamarin.Forms.Platform.Android
             // What the platform does for each element it renders: alerts and action sheets of a
             // page go out only once its platform is enabled.
             application.DescendantAdded += (s, e) => EnablePlatform(e.Element);
-            EnablePlatform(application.MainPage);
             ShowPage();
             application.PropertyChanged += (s, e) =>
             {
@@ -335,9 +334,17 @@ namespace Xamarin.Forms.Platform.Android
                 return;
             shown?.SendDisappearing();
             shown = application.MainPage;
+            EnablePlatform(shown);
             var page = shown is NavigationPage nav ? nav.CurrentPage : shown;
             global::Android.Util.Log.Info("Page", page?.GetType().Name ?? "none");
             shown?.SendAppearing();
+        }
+
+        /// <summary>The page in front handles back first; when it does not, the app closes.</summary>
+        public override void OnBackPressed()
+        {
+            if (application?.MainPage?.SendBackButtonPressed() != true)
+                base.OnBackPressed();
         }
 
         protected override void OnStart()

@@ -129,6 +129,90 @@ namespace Mirelor.Mobile.Tests
             }
         }
 
+        internal static ListView UserOptions(Phone phone, TabsView tabs)
+        {
+            phone.Tap(tabs.FindByName<Image>("User_Image").Parent as View);
+            return phone.WaitFor(() => Phone.Find<ListView>(tabs, l => l.ItemsSource is System.Collections.ObjectModel.ObservableCollection<Models.UserOptions>), "the user options");
+        }
+
+        [Fact]
+        public void ChangesPasswordFromTheUserTab()
+        {
+            using (var phone = SignedIn())
+            {
+                var tabs = phone.WaitForPage<TabsView>();
+                var options = UserOptions(phone, tabs);
+                phone.OnMain(() => options.SelectedItem = ((System.Collections.Generic.IEnumerable<Models.UserOptions>)options.ItemsSource).Single(o => o.OptionName == T.changePasswordTxt));
+                var update = phone.WaitForPage<UpdatePasswordView>();
+                phone.OnMain(() =>
+                {
+                    update.FindByName<Entry>("OldPassword").Text = "Anna#2024";
+                    update.FindByName<Entry>("NewPassword").Text = "Anna#2025";
+                    update.FindByName<Entry>("ConfPassword").Text = "Anna#2025";
+                    update.FindByName<Button>("UpdatePasswordbtn").SendClicked();
+                });
+
+                phone.WaitForToast(T.PassUpdatedMsg);
+                Assert.Same(tabs, phone.WaitForPage<TabsView>());
+                Assert.Equal("Anna#2025", (string)Backend.Current.Data["users"].Single(u => (string)u["UID_User"] == "u-anna")["password"]);
+            }
+        }
+
+        [Fact]
+        public void LogsOutRemovingThePushTokenAndLocalData()
+        {
+            using (var phone = new Phone())
+            {
+                phone.Launch();
+                phone.OnMain(() => Firebase.Iid.FirebaseInstanceId.Instance.RefreshToken());
+                var token = Firebase.Iid.FirebaseInstanceId.Instance.Token;
+                SignIn(phone, "anna@mirelor.test", "Anna#2024");
+                var tabs = phone.WaitForPage<TabsView>();
+                var anna = Backend.Current.Data["users"].Single(u => (string)u["UID_User"] == "u-anna");
+                phone.WaitFor(() => anna["pushTokens"]?.Any(t => (string)t == token), "the push token on the backend");
+
+                UserOptions(phone, tabs);
+                phone.OnMain(() => Phone.Find<Button>(tabs, b => b.Text == T.LogoutTxt).SendClicked());
+                phone.Answer(T.LogoutConfirmMsg, T.OKLbl);
+
+                phone.WaitForPage<LoginMailView>();
+                Assert.Empty(anna["pushTokens"]);
+                Assert.False(phone.OnMain(() => Application.Current.Properties.ContainsKey("accessToken")));
+                Assert.Equal("LoginMailView", phone.Launch());
+            }
+        }
+
+        [Fact]
+        public void MicrosoftSignInEndsInItsOwnErrorHandlingHere()
+        {
+            using (var phone = new Phone())
+            {
+                phone.Launch();
+                var login = phone.WaitForPage<LoginMailView>();
+                phone.OnMain(() => login.FindByName<Button>("MSLoginbtn").SendClicked());
+
+                var dialog = phone.WaitForDialog();
+                Assert.Equal(new[] { "Dismiss" }, dialog.Buttons);
+                phone.OnMain(() => dialog.Tap("Dismiss"));
+                Assert.IsType<LoginMailView>(phone.CurrentPage);
+                phone.AssertNoCrash();
+            }
+        }
+
+        [Fact]
+        public void BackOnLoginAsksThenClosesTheApp()
+        {
+            using (var phone = new Phone())
+            {
+                phone.Launch();
+                phone.WaitForPage<LoginMailView>();
+                Android.App.Launcher.PressBack();
+                phone.Answer(T.exitLbl, T.YesLbl);
+
+                phone.WaitFor(() => Android.App.Launcher.Ended, "the app to end");
+            }
+        }
+
         [Fact]
         public void ExpiredSessionReturnsToLogin()
         {
