@@ -315,6 +315,19 @@ namespace Xamarin.Forms.Platform.Android
 
         Page shown;
 
+        Page front;
+
+        void Navigated(NavigationPage navigation, Page page)
+        {
+            if (global::Android.App.Launcher.Current != this || application.MainPage != navigation)
+                return;
+            front?.SendDisappearing();
+            page?.SendDisappearing();
+            front = navigation.CurrentPage;
+            global::Android.Util.Log.Info("Page", front.GetType().Name);
+            front.SendAppearing();
+        }
+
         static readonly System.Reflection.PropertyInfo isPlatformEnabled =
             typeof(VisualElement).GetProperty("IsPlatformEnabled", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
 
@@ -335,8 +348,15 @@ namespace Xamarin.Forms.Platform.Android
             shown?.SendDisappearing();
             shown = application.MainPage;
             EnablePlatform(shown);
-            var page = shown is NavigationPage nav ? nav.CurrentPage : shown;
-            global::Android.Util.Log.Info("Page", page?.GetType().Name ?? "none");
+            if (shown is NavigationPage navigation)
+            {
+                // The platform's navigation: the page in front appears, the one it covers disappears.
+                navigation.Pushed += (s, e) => Navigated(navigation, e.Page);
+                navigation.Popped += (s, e) => Navigated(navigation, e.Page);
+                navigation.PoppedToRoot += (s, e) => Navigated(navigation, null);
+            }
+            front = shown is NavigationPage nav ? nav.CurrentPage : shown;
+            global::Android.Util.Log.Info("Page", front?.GetType().Name ?? "none");
             shown?.SendAppearing();
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -127,6 +128,37 @@ namespace Mirelor.Mobile.Tests
             foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>())
                 typeof(TapGestureRecognizer).GetMethod("SendTapped", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)
                     .Invoke(tap, new object[] { view });
+        });
+
+        /// <summary>The cells of a list as its platform list shows them (group by group).</summary>
+        public IList<Cell> Cells(ListView list) => OnMain(() =>
+        {
+            var items = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+            return list.IsGroupingEnabled
+                ? Enumerable.Range(0, items.Count).SelectMany(g => items.GetGroup(g).Cast<Cell>()).ToList()
+                : items.Cast<Cell>().ToList();
+        });
+
+        /// <summary>A user's tap on the row that shows this item.</summary>
+        public void TapRow(ListView list, object item) => OnMain(() =>
+        {
+            var items = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+            if (!list.IsGroupingEnabled)
+            {
+                list.NotifyRowTapped(items.GetGlobalIndexOfItem(item), null);
+                return;
+            }
+            for (int g = 0; g < items.Count; g++)
+            {
+                var group = items.GetGroup(g);
+                var index = group.ListProxy.IndexOf(item);
+                if (index >= 0)
+                {
+                    list.NotifyRowTapped(g, index, null);
+                    return;
+                }
+            }
+            throw new InvalidOperationException("no row shows " + item);
         });
 
         /// <summary>Waits for a dialog with this message and taps one of its buttons.</summary>
