@@ -308,7 +308,7 @@ namespace IO.Swagger
             return Message("Your comment has been updated.");
         }
 
-        /// <summary>The customers with their instances; those in the perspective are selected.</summary>
+        /// <summary>The customers with their instances; given a perspective, only the instances in it.</summary>
         internal JToken GetCustomers(string perspectiveId)
         {
             var selected = new HashSet<string>(Table("perspectives").Where(p => (string)p["UID_Perspective"] == perspectiveId)
@@ -317,8 +317,8 @@ namespace IO.Swagger
             foreach (var c in Table("customers"))
             {
                 var customer = (JObject)c.DeepClone();
-                foreach (JObject instance in (JArray)customer["Instances"])
-                    instance["IsSelected"] = selected.Contains((string)instance["UID_Instance"]);
+                if (perspectiveId != null)
+                    customer["Instances"] = new JArray(((JArray)customer["Instances"]).Where(i => selected.Contains((string)i["UID_Instance"])));
                 customers.Add(customer);
             }
             return new JObject { ["Customer"] = customers };

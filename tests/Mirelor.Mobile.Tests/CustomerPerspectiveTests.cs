@@ -92,5 +92,135 @@ namespace Mirelor.Mobile.Tests
                 Assert.All(phone.OnMain(() => ((IEnumerable<AlertData>)alerts.ItemsSource).ToList()), a => Assert.Equal("c-globex", a.Instance.UID_Customer));
             }
         }
+    
+        static PerspectiveView OpenNewPerspective(Phone phone, TabsView tabs)
+        {
+            Item(phone, List(phone, tabs), "Acme Logistics");
+            phone.Tap(tabs.FindByName<Image>("PlusIcon"));
+            var page = phone.WaitForPage<PerspectiveView>();
+            phone.WaitFor(() => page.FindByName<ListView>("GroupedView").ItemsSource, "the instances");
+            return page;
+        }
+
+        static void Tick(Phone phone, PerspectiveView page, string instanceName)
+        {
+            var list = page.FindByName<ListView>("GroupedView");
+            var box = phone.WaitFor(() => phone.Cells(list).Select(c => Phone.Find<Plugin.InputKit.Shared.Controls.CheckBox>(((ViewCell)c).View))
+                .FirstOrDefault(b => b?.Text?.ToLower() == instanceName), instanceName);
+            phone.OnMain(box.Toggle);
+        }
+
+        static JObject Saved(string name) =>
+            Backend.Current.Data["perspectives"].Cast<JObject>().FirstOrDefault(p => (string)p["Name_Perspective"] == name);
+
+        [Fact]
+        public void CreatesASavedView()
+        {
+            using (var phone = SignInTests.SignedIn())
+            {
+                var tabs = phone.WaitForPage<TabsView>();
+                var page = OpenNewPerspective(phone, tabs);
+                phone.OnMain(() => page.FindByName<Entry>("perspectiveName").Text = "Web and POS");
+                Tick(phone, page, "web shop");
+                Tick(phone, page, "pos backend");
+                phone.OnMain(() => page.FindByName<Button>("SaveBtn").SendClicked());
+
+                phone.WaitForToast("Web and POS " + T.PersSuccessMsg);
+                Assert.Same(tabs, phone.WaitForPage<TabsView>());
+                Assert.Equal(new[] { "i-acme-web", "i-globex-pos" }, Saved("Web and POS")["PerspectiveFilters"].Select(f => (string)f["UID_Instance"]).OrderBy(i => i));
+                Item(phone, List(phone, tabs), "Web and POS");
+            }
+        }
+
+        [Fact]
+        public void SavingAViewNeedsANameAndATickedInstance()
+        {
+            using (var phone = SignInTests.SignedIn())
+            {
+                var page = OpenNewPerspective(phone, phone.WaitForPage<TabsView>());
+                phone.OnMain(() => page.FindByName<Button>("SaveBtn").SendClicked());
+                phone.Answer(T.PerspectiveNameMsg, T.OKLbl);
+
+                phone.OnMain(() => page.FindByName<Entry>("perspectiveName").Text = "Nothing");
+                phone.OnMain(() => page.FindByName<Button>("SaveBtn").SendClicked());
+                phone.Answer(T.NoInstanceVal, T.OKLbl);
+
+                Tick(phone, page, "web shop");
+                Tick(phone, page, "web shop");
+                phone.OnMain(() => page.FindByName<Button>("SaveBtn").SendClicked());
+                phone.Answer(T.SelectInstanceLbl, T.OKLbl);
+                Assert.Null(Saved("Nothing"));
+            }
+        }
+
+        static MenuItem LongPress(Phone phone, ListView list, string name, string action)
+        {
+            Item(phone, list, name);
+            return phone.WaitFor(() => phone.Cells(list).FirstOrDefault(c => (c.BindingContext as CustomerPerspective)?.Name == name)?
+                .ContextActions.FirstOrDefault(m => m.Text == action), action + " on " + name);
+        }
+
+        [Fact]
+        public void EditsASavedView()
+        {
+            using (var phone = SignInTests.SignedIn())
+            {
+                var tabs = phone.WaitForPage<TabsView>();
+                var edit = LongPress(phone, List(phone, tabs), "ERP watch", T.EditTxt);
+                phone.OnMain(() => ((IMenuItemController)edit).Activate());
+                var page = phone.WaitForPage<PerspectiveView>();
+                Assert.Equal("ERP watch", phone.OnMain(() => page.FindByName<Entry>("perspectiveName").Text));
+                phone.WaitFor(() => phone.Cells(page.FindByName<ListView>("GroupedView"))
+                    .Select(c => Phone.Find<Plugin.InputKit.Shared.Controls.CheckBox>(((ViewCell)c).View))
+                    .Any(b => b?.Text == "Erp production" && b.IsChecked), "the saved instance ticked");
+
+                Tick(phone, page, "web shop");
+                phone.OnMain(() => page.FindByName<Button>("SaveBtn").SendClicked());
+
+                phone.WaitForToast("ERP watch " + T.perspectiveUpdateLbl);
+                Assert.Equal(new[] { "i-acme-erp", "i-acme-web" }, Saved("ERP watch")["PerspectiveFilters"].Select(f => (string)f["UID_Instance"]).OrderBy(i => i));
+            }
+        }
+
+        [Fact]
+        public void DeletesASavedView()
+        {
+            using (var phone = SignInTests.SignedIn())
+            {
+                var tabs = phone.WaitForPage<TabsView>();
+                var list = List(phone, tabs);
+                var delete = LongPress(phone, list, "ERP watch", T.DeleteLbl);
+                phone.OnMain(() => ((IMenuItemController)delete).Activate());
+
+                phone.WaitForToast("ERP watch " + T.PersDeleteMsg);
+                Assert.Null(Saved("ERP watch"));
+                phone.WaitFor(() => !Shown(phone, list).Any(s => s.EndsWith("ERP watch")), "the view gone from the list");
+            }
+        }
+
+        [Fact]
+        public void CancelCrossAndBackLeaveWithoutSaving()
+        {
+            using (var phone = SignInTests.SignedIn())
+            {
+                var tabs = phone.WaitForPage<TabsView>();
+                var page = OpenNewPerspective(phone, tabs);
+                phone.OnMain(() => page.FindByName<Entry>("perspectiveName").Text = "Draft");
+                phone.OnMain(() => page.FindByName<Button>("CancelBtn").SendClicked());
+                phone.Answer(T.CancelPerspective, T.YesLbl);
+                phone.WaitForPage<TabsView>();
+
+                page = OpenNewPerspective(phone, tabs);
+                phone.OnMain(() => page.FindByName<ImageButton>("CrossImageOrange").SendClicked());
+                phone.Answer(T.DismissPerspective, T.YesLbl);
+                phone.WaitForPage<TabsView>();
+
+                page = OpenNewPerspective(phone, tabs);
+                Android.App.Launcher.PressBack();
+                phone.Answer(T.CancelPerspective, T.YesLbl);
+                phone.WaitForPage<TabsView>();
+                Assert.Null(Saved("Draft"));
+            }
+        }
     }
 }

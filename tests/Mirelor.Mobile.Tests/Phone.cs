@@ -27,6 +27,7 @@ namespace Mirelor.Mobile.Tests
 
         public Phone()
         {
+            Settle();
             Directory.CreateDirectory(Storage);
             Environment.SetEnvironmentVariable("HOME", Storage);
             IO.Swagger.Backend.Load(null);
@@ -48,6 +49,15 @@ namespace Mirelor.Mobile.Tests
             // The app creates its tables in the background as it starts; a user is not that quick.
             WaitFor(() => TableExists("User"), "the app's tables");
             return first;
+        }
+
+        /// <summary>Gives what the last app left running (background loads, their callbacks on
+        /// the main looper) time to finish.</summary>
+        void Settle()
+        {
+            OnMain(() => { });
+            Thread.Sleep(400);
+            OnMain(() => { });
         }
 
         /// <summary>Runs the type's static constructor again, as a new process would.</summary>
