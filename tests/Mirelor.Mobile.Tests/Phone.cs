@@ -171,6 +171,11 @@ namespace Mirelor.Mobile.Tests
             throw new InvalidOperationException("no row shows " + item);
         });
 
+        /// <summary>Every element of this type under root.</summary>
+        public static IEnumerable<T> FindAll<T>(Element root) where T : Element =>
+            (root is T match ? new[] { match } : Enumerable.Empty<T>())
+                .Concat(((IElementController)root).LogicalChildren.SelectMany(FindAll<T>));
+
         /// <summary>Waits for a dialog with this message and taps one of its buttons.</summary>
         public void Answer(string message, string button)
         {
