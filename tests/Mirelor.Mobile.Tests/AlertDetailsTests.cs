@@ -1,0 +1,172 @@
+using System.Collections.Generic;
+using System.Linq;
+using IO.Swagger;
+using Mirelor.Mobile.Models;
+using Mirelor.Mobile.Views.Screens;
+using Newtonsoft.Json.Linq;
+using Xamarin.Forms;
+using Xunit;
+using T = Mirelor.Mobile.Translations.Translations;
+
+namespace Mirelor.Mobile.Tests
+{
+    public class AlertDetailsTests
+    {
+        /// <summary>Signs in as Anna and opens the alert from the Issues tab (page 0, 1 or 2).</summary>
+        internal static AlertDetailsView Open(Phone phone, string alertId, int page)
+        {
+            var carousel = IssuesTests.OpenIssues(phone, phone.WaitForPage<TabsView>());
+            var list = phone.WaitFor(() => Phone.Find<ListView>(carousel.Children[page], l => l.StyleId == "issuesList" && (l.ItemsSource as IEnumerable<AlertData>)?.Any(a => a.UID_Alert == alertId) == true), alertId);
+            phone.TapRow(list, phone.OnMain(() => ((IEnumerable<AlertData>)list.ItemsSource).First(a => a.UID_Alert == alertId)));
+            return phone.WaitForPage<AlertDetailsView>();
+        }
+
+        static ListView Rows(AlertDetailsView details) => Phone.Find<ListView>(details, l => l.ItemsSource is IEnumerable<AlertDetails>);
+
+        /// <summary>What the details list shows: "title: text" for each row, "name: comment" for comments.</summary>
+        internal static List<string> Shown(Phone phone, AlertDetailsView details) => phone.OnMain(() =>
+            ((IEnumerable<AlertDetails>)Rows(details)?.ItemsSource ?? Enumerable.Empty<AlertDetails>())
+                .Select(r => (r.Title ?? r.Fullname ?? r.CommentTitle) + ": " + r.Desc).ToList());
+
+        static JObject Alert(string id) => (JObject)Backend.Current.Data["alerts"].First(a => (string)a["UID_Alert"] == id);
+
+        [Fact]
+        public void ShowsTheAlertWithItsCommentsAndGoesBack()
+        {
+            using (var phone = SignInTests.SignedIn())
+            {
+                var details = Open(phone, "a-1003", 1);
+                phone.WaitFor(() => Shown(phone, details).SequenceEqual(new[]
+                {
+                    T.Label_Customer + ": Acme Logistics", T.PriorityLbl + ": Medium", T.AssigneLblTxt + ": Anna Jansen",
+                    T.DescriptionLbl + ": Nightly backup did not finish",
+                }.Concat(Shown(phone, details).Skip(4).Take(2)).Concat(new[]
+                {
+                    T.CommentLbl + ": ", "Anna Jansen: Looking into the backup log now.", "Bram de Vries: The tape drive was offline last night."
+                })), "the alert's details");
+                Assert.Equal("erp production", phone.OnMain(() => Phone.Find<Label>(details, l => l.StyleId == "IssueNumber" || l.Text == "erp production").Text));
+
+                phone.OnMain(() => Phone.Find<ImageButton>(details).SendClicked());
+                phone.WaitForPage<TabsView>();
+            }
+        }
+
+        [Fact]
+        public void OfflineShowsTheCacheOrLeavesWhenNothingIsCached()
+        {
+            using (var phone = SignInTests.SignedIn())
+            {
+                var carousel = IssuesTests.OpenIssues(phone, phone.WaitForPage<TabsView>());
+                IssuesTests.WaitListed(phone, carousel, 1, "a-1003", "a-1004");
+                Xamarin.Essentials.Connectivity.NetworkAccess = Xamarin.Essentials.NetworkAccess.None;
+                var details = Open(phone, "a-1004", 1);
+                phone.WaitFor(() => Shown(phone, details).Contains(T.Label_Customer + ": Globex Retail"), "the cached alert");
+
+                phone.OnMain(() => Phone.Find<ImageButton>(details).SendClicked());
+                phone.WaitForPage<TabsView>();
+                phone.OnMain(() => Application.Current.MainPage.Navigation.PushAsync(new AlertDetailsView("a-9999")));
+                phone.Answer(T.NoConnectionTxt, T.OKLbl);
+                phone.WaitForPage<TabsView>();
+            }
+        }
+
+        static AssignView OpenAssign(Phone phone, AlertDetailsView details)
+        {
+            phone.WaitFor(() => Shown(phone, details).Any(), "the details");
+            // The users the app keeps from the issue list are what it shows first.
+            using (var db = new SQLite.SQLiteConnection(phone.DatabasePath))
+                phone.WaitFor(() => db.Table<UserList>().Any(u => u.UID_User == "u-anna"), "the cached users");
+            phone.Tap(phone.OnMain(() => Phone.Find<Frame>(details, f => f.GestureRecognizers.Any())));
+            var assign = phone.WaitForPage<AssignView>();
+            phone.WaitFor(() => assign.FindByName<ListView>("AssignUsersList").ItemsSource is IEnumerable<UserList> users && users.Count() == 2, "the users");
+            return assign;
+        }
+
+        static void Choose(Phone phone, AssignView assign, string name)
+        {
+            var list = assign.FindByName<ListView>("AssignUsersList");
+            phone.TapRow(list, phone.OnMain(() => ((IEnumerable<UserList>)list.ItemsSource).First(u => u.Fullname.Trim() == name)));
+        }
+
+        [Fact]
+        public void AssignsToMyselfAndUnassignsMyAlert()
+        {
+            using (var phone = SignInTests.SignedIn())
+            {
+                var details = Open(phone, "a-1001", 0);
+                Choose(phone, OpenAssign(phone, details), "Anna Jansen");
+                phone.WaitForToast("The alert has been assigned.");
+                Assert.Equal("u-anna", (string)Alert("a-1001")["Assigned_To"]);
+                phone.WaitForPage<AlertDetailsView>();
+                phone.WaitFor(() => Shown(phone, details).Contains(T.AssigneLblTxt + ": Anna Jansen"), "me as the assignee");
+
+                Choose(phone, OpenAssign(phone, details), T.UnAssignedLblTxt);
+                phone.WaitForToast("The alert has been unassigned.");
+                Assert.Null((string)Alert("a-1001")["Assigned_To"]);
+            }
+        }
+
+        [Fact]
+        public void UnassigningSomeoneElsesAlertIsRefused()
+        {
+            using (var phone = SignInTests.SignedIn())
+            {
+                var details = Open(phone, "a-1004", 1);
+                phone.WaitFor(() => Shown(phone, details).Contains(T.AssigneLblTxt + ": Bram de Vries"), "Bram as the assignee");
+                Choose(phone, OpenAssign(phone, details), T.UnAssignedLblTxt);
+                phone.WaitForToast(T.NoAccess);
+                Assert.Equal("u-bram", (string)Alert("a-1004")["Assigned_To"]);
+            }
+        }
+
+        static void Send(Phone phone, AlertDetailsView details, string text) => phone.OnMain(() =>
+        {
+            Phone.Find<Editor>(details).Text = text;
+            Phone.Find<ImageButton>(details, b => b.Command != null && ((FileImageSource)b.Source).File == "GraySend").SendClicked();
+        });
+
+        static IEnumerable<JToken> Comments(string alertId) => Backend.Current.Data["comments"].Where(c => (string)c["UID_Alert"] == alertId);
+
+        [Fact]
+        public void CommentsNeedTextAndShowOnceSent()
+        {
+            using (var phone = SignInTests.SignedIn())
+            {
+                var details = Open(phone, "a-1001", 0);
+                phone.WaitFor(() => Shown(phone, details).Any(), "the details");
+                Send(phone, details, "  ");
+                phone.Answer(T.CommentVal, T.OKLbl);
+
+                Send(phone, details, "Cleaning up old logs.");
+                phone.WaitFor(() => Shown(phone, details).Contains("Anna Jansen: Cleaning up old logs."), "the new comment");
+                Assert.Equal("Cleaning up old logs.", (string)Comments("a-1001").Single()["Comment_Data"]);
+            }
+        }
+
+        [Fact]
+        public void EditsAndDeletesMyComment()
+        {
+            using (var phone = SignInTests.SignedIn())
+            {
+                var details = Open(phone, "a-1003", 1);
+                var rows = phone.WaitFor(() => Rows(details), "the rows");
+                AlertDetails Mine() => phone.WaitFor(() => ((IEnumerable<AlertDetails>)rows.ItemsSource).FirstOrDefault(r => r.CommentId == "m-1"), "my comment");
+
+                phone.TapRow(rows, Mine());
+                var sheet = phone.WaitForDialog();
+                phone.OnMain(() => sheet.Tap(T.EditTxt));
+                phone.WaitFor(() => Phone.Find<Editor>(details).Text == "Looking into the backup log now.", "the comment to edit");
+                Send(phone, details, "Backup log checked.");
+                phone.WaitForToast(T.editMsg);
+                phone.WaitFor(() => Mine().Desc == "Backup log checked.", "the edited comment");
+                Assert.True((bool)Comments("a-1003").First(c => (string)c["UID_AlertComment"] == "m-1")["isEdited"]);
+
+                phone.TapRow(rows, Mine());
+                sheet = phone.WaitForDialog();
+                phone.OnMain(() => sheet.Tap(T.DeleteLbl));
+                phone.WaitForToast(T.DelMsg);
+                Assert.DoesNotContain(Comments("a-1003"), c => (string)c["UID_AlertComment"] == "m-1");
+            }
+        }
+    }
+}
