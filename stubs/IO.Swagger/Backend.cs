@@ -17,6 +17,7 @@ namespace IO.Swagger
         /// <summary>The largest profile picture (base64 characters) the server takes.</summary>
         public const int MaxPictureLength = 2_000_000;
         const string DateFormat = "yyyy-MM-ddTHH:mm:ss";
+        static readonly TimeSpan NetworkDelay = TimeSpan.FromMilliseconds(30);
 
         static readonly object gate = new object();
         static Backend current;
@@ -71,8 +72,10 @@ namespace IO.Swagger
         internal static Task<ResponseModel> Call(bool authenticated, Func<Backend, JObject, JToken> work)
         {
             var backend = Current;
-            return Task.Run(() =>
+            return Task.Run(async () =>
             {
+                // The round trip to the server takes a moment.
+                await Task.Delay(NetworkDelay);
                 JObject user = null;
                 lock (backend)
                 {
