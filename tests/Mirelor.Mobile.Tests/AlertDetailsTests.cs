@@ -17,7 +17,7 @@ namespace Mirelor.Mobile.Tests
         {
             var carousel = IssuesTests.OpenIssues(phone, phone.WaitForPage<TabsView>());
             var list = phone.WaitFor(() => Phone.Find<ListView>(carousel.Children[page], l => l.StyleId == "issuesList" && (l.ItemsSource as IEnumerable<AlertData>)?.Any(a => a.UID_Alert == alertId) == true), alertId);
-            phone.TapRow(list, phone.OnMain(() => ((IEnumerable<AlertData>)list.ItemsSource).First(a => a.UID_Alert == alertId)));
+            phone.TapRow<AlertData>(list, a => a.UID_Alert == alertId);
             return phone.WaitForPage<AlertDetailsView>();
         }
 
@@ -85,7 +85,7 @@ namespace Mirelor.Mobile.Tests
         static void Choose(Phone phone, AssignView assign, string name)
         {
             var list = assign.FindByName<ListView>("AssignUsersList");
-            phone.TapRow(list, phone.OnMain(() => ((IEnumerable<UserList>)list.ItemsSource).First(u => u.Fullname.Trim() == name)));
+            phone.TapRow<UserList>(list, u => u.Fullname.Trim() == name);
         }
 
         [Fact]
@@ -152,7 +152,7 @@ namespace Mirelor.Mobile.Tests
                 var rows = phone.WaitFor(() => Rows(details), "the rows");
                 AlertDetails Mine() => phone.WaitFor(() => ((IEnumerable<AlertDetails>)rows.ItemsSource).FirstOrDefault(r => r.CommentId == "m-1"), "my comment");
 
-                phone.TapRow(rows, Mine());
+                phone.TapRow<AlertDetails>(rows, r => r.CommentId == "m-1");
                 var sheet = phone.WaitForDialog();
                 phone.OnMain(() => sheet.Tap(T.EditTxt));
                 phone.WaitFor(() => Phone.Find<Editor>(details).Text == "Looking into the backup log now.", "the comment to edit");
@@ -161,7 +161,7 @@ namespace Mirelor.Mobile.Tests
                 phone.WaitFor(() => Mine().Desc == "Backup log checked.", "the edited comment");
                 Assert.True((bool)Comments("a-1003").First(c => (string)c["UID_AlertComment"] == "m-1")["isEdited"]);
 
-                phone.TapRow(rows, Mine());
+                phone.TapRow<AlertDetails>(rows, r => r.CommentId == "m-1");
                 sheet = phone.WaitForDialog();
                 phone.OnMain(() => sheet.Tap(T.DeleteLbl));
                 phone.WaitForToast(T.DelMsg);

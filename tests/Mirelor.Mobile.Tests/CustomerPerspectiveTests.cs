@@ -84,7 +84,7 @@ namespace Mirelor.Mobile.Tests
             {
                 var tabs = phone.WaitForPage<TabsView>();
                 var list = List(phone, tabs);
-                phone.TapRow(list, Item(phone, list, "Globex Retail"));
+                phone.TapRow<CustomerPerspective>(list, i => i.Name == "Globex Retail");
 
                 var issues = phone.WaitFor(() => phone.CurrentPage is TabsView pushed && pushed != tabs ? pushed : null, "the customer's issues");
                 phone.WaitFor(() => Phone.Find<Label>(issues, l => l.Text == "Globex Retail " + T.Label_Issues), "the title");

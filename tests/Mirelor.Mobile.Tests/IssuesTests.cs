@@ -99,7 +99,7 @@ namespace Mirelor.Mobile.Tests
                 var carousel = OpenIssues(phone, phone.WaitForPage<TabsView>());
                 WaitListed(phone, carousel, 1, "a-1003", "a-1004");
                 var list = phone.OnMain(() => Phone.Find<ListView>(carousel.Children[1], l => l.StyleId == "issuesList"));
-                phone.TapRow(list, phone.OnMain(() => ((IEnumerable<AlertData>)list.ItemsSource).First(a => a.UID_Alert == "a-1003")));
+                phone.TapRow<AlertData>(list, a => a.UID_Alert == "a-1003");
 
                 phone.WaitForPage<AlertDetailsView>();
                 Assert.Equal("a-1003", Helpers.GlobalConstants.AlertId);

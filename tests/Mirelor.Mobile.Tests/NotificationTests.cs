@@ -52,7 +52,7 @@ namespace Mirelor.Mobile.Tests
             {
                 var list = OpenNotifications(phone, phone.WaitForPage<TabsView>());
                 phone.WaitFor(() => Listed(phone, list).Contains("n-2"), "the notification");
-                phone.TapRow(list, phone.OnMain(() => ((IEnumerable<Notification>)list.ItemsSource).First(n => n.UID_Notification == "n-2")));
+                phone.TapRow<Notification>(list, n => n.UID_Notification == "n-2");
 
                 phone.WaitForPage<AlertDetailsView>();
                 Assert.Equal("a-1001", Helpers.GlobalConstants.AlertId);

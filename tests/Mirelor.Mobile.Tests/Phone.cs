@@ -149,27 +149,29 @@ namespace Mirelor.Mobile.Tests
                 : items.Cast<Cell>().ToList();
         });
 
-        /// <summary>A user's tap on the row that shows this item.</summary>
-        public void TapRow(ListView list, object item) => OnMain(() =>
+        /// <summary>A user's tap on the row that shows the first item that fits, as the list shows it
+        /// at that moment (waiting until it shows one).</summary>
+        public void TapRow<TItem>(ListView list, Func<TItem, bool> fits) => WaitFor(() =>
         {
             var items = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
             if (!list.IsGroupingEnabled)
             {
-                list.NotifyRowTapped(items.GetGlobalIndexOfItem(item), null);
-                return;
+                var index = (list.ItemsSource as IEnumerable<TItem>)?.ToList().FindIndex(i => fits(i)) ?? -1;
+                if (index >= 0)
+                    list.NotifyRowTapped(index, null);
+                return index >= 0;
             }
             for (int g = 0; g < items.Count; g++)
             {
-                var group = items.GetGroup(g);
-                var index = group.ListProxy.IndexOf(item);
+                var index = items.GetGroup(g).ListProxy.Cast<object>().ToList().FindIndex(i => i is TItem item && fits(item));
                 if (index >= 0)
                 {
                     list.NotifyRowTapped(g, index, null);
-                    return;
+                    return true;
                 }
             }
-            throw new InvalidOperationException("no row shows " + item);
-        });
+            return false;
+        }, "a row to tap");
 
         /// <summary>Every element of this type under root.</summary>
         public static IEnumerable<T> FindAll<T>(Element root) where T : Element =>
