@@ -30,7 +30,7 @@ namespace Mirelor.Mobile.Tests
                 var token = FirebaseInstanceId.Instance.Token;
                 using (var db = new SQLiteConnection(phone.DatabasePath))
                     phone.WaitFor(() => db.Table<TokenModel>().FirstOrDefault()?.Token == token, "the stored token");
-                Assert.Contains(NotificationManager.Instance.Channels, c => c.Id == FCMHelper.FirebaseNotificationService.CHANNEL_ID);
+                phone.WaitFor(() => NotificationManager.Instance.Channels.Any(c => c.Id == FCMHelper.FirebaseNotificationService.CHANNEL_ID), "the notification channel");
 
                 SignInTests.SignIn(phone, "anna@mirelor.test", "Anna#2024");
                 var anna = Backend.Current.Data["users"].Single(u => (string)u["UID_User"] == "u-anna");
