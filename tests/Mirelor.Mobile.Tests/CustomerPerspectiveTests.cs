@@ -44,6 +44,21 @@ namespace Mirelor.Mobile.Tests
         }
 
         [Fact]
+        public void CachedListIsRefreshedFromTheBackendOnTheNextStart()
+        {
+            using (var phone = SignInTests.SignedIn())
+            {
+                Item(phone, List(phone, phone.WaitForPage<TabsView>()), "Globex Retail");
+                Backend.Current.Data["customers"].Single(c => (string)c["UID_Customer"] == "c-globex")["Name_Customer"] = "Globex Stores";
+
+                phone.Launch();
+                Item(phone, List(phone, phone.WaitForPage<TabsView>()), "Globex Stores");
+                using (var db = new SQLiteConnection(phone.DatabasePath))
+                    phone.WaitFor(() => db.Table<CustomerDataResponse>().Any(c => c.Name_Customer == "Globex Stores"), "the refreshed cache");
+            }
+        }
+
+        [Fact]
         public void PullToRefreshReloadsFromTheBackend()
         {
             using (var phone = SignInTests.SignedIn())

@@ -83,6 +83,8 @@ namespace Mirelor.Mobile.Tests
                 phone.OnMain(() => Phone.Find<ListView>(carousel.Children[0], l => l.StyleId == "issuesList").RefreshCommand.Execute(null));
                 WaitListed(phone, carousel, 0, "a-1002");
                 WaitListed(phone, carousel, 1, "a-1001", "a-1003", "a-1004");
+                using (var db = new SQLite.SQLiteConnection(phone.DatabasePath))
+                    phone.WaitFor(() => db.Table<AlertData>().Count() == 8 && db.Table<AlertData>().Any(a => a.UID_Alert == "a-1001" && a.Status == 1), "the refreshed cache");
 
                 Xamarin.Essentials.Connectivity.NetworkAccess = Xamarin.Essentials.NetworkAccess.None;
                 phone.Launch();
