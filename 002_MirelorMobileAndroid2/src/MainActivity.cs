@@ -34,7 +34,7 @@ namespace Mirelor.Mobile.Android2
 
             // A tap on a push notification starts the app with the message; the alert it names
             // is opened once the app is shown.
-            GlobalConstants.IsNotification = GlobalConstants.IsFromMainActivity = Intent.GetBooleanExtra("isFromNotification", false);
+            GlobalConstants.IsFromMainActivity = Intent.GetBooleanExtra("isFromNotification", false);
             LoadApplication(new App());
             if (GlobalConstants.IsFromMainActivity)
                 ((Xamarin.Forms.Application.Current.MainPage as NavigationPage)?.CurrentPage as BaseView)?.SetPushNoticationData(Intent.GetStringExtra("data"));
