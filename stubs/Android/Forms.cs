@@ -224,21 +224,7 @@ namespace Xamarin.Forms.Platform.Android
     {
         protected ViewRenderer(AContext context) : base(context) { }
         public TView Element { get; private set; }
-        public TNativeView Control { get; private set; }
-
-        protected void SetNativeControl(TNativeView control) { Control = control; }
-
-        protected virtual TNativeView CreateNativeControl() => null;
-
-        /// <summary>What the platform does when the renderer is given its element.</summary>
-        public void SetElement(TView element)
-        {
-            var old = Element;
-            Element = element;
-            if (Control == null)
-                Control = CreateNativeControl();
-            OnElementChanged(new ElementChangedEventArgs<TView>(old, element));
-        }
+        public TNativeView Control { get; protected set; }
 
         protected virtual void OnElementChanged(ElementChangedEventArgs<TView> e) { }
     }
@@ -256,7 +242,6 @@ namespace Xamarin.Forms.Platform.Android
     public class EntryRenderer : ViewRenderer<Entry, FormsEditText>
     {
         public EntryRenderer(AContext context) : base(context) { }
-        protected override FormsEditText CreateNativeControl() => new FormsAppCompatEditText(Context);
     }
 
     public class ListViewRenderer : ViewRenderer<ListView, global::Android.Views.View>
@@ -267,7 +252,6 @@ namespace Xamarin.Forms.Platform.Android
     public class SwitchRenderer : ViewRenderer<Switch, global::Android.Widget.Switch>
     {
         public SwitchRenderer(AContext context) : base(context) { }
-        protected override global::Android.Widget.Switch CreateNativeControl() => new global::Android.Widget.Switch(Context);
     }
 
     public class PageRenderer : ViewRenderer<Page, global::Android.Views.View>
@@ -282,10 +266,6 @@ namespace Xamarin.Forms.Platform.Android
             item.PropertyChanged += OnCellPropertyChanged;
             return convertView ?? new AView(context);
         }
-
-        /// <summary>What the platform does to show a cell.</summary>
-        public AView GetCell(Cell item, AView convertView, global::Android.Views.ViewGroup parent, AContext context) =>
-            GetCellCore(item, convertView, parent, context);
 
         protected virtual void OnCellPropertyChanged(object sender, PropertyChangedEventArgs args) { }
     }

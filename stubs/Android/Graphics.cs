@@ -19,7 +19,6 @@ namespace Android.Graphics
     {
         public int Left, Top, Right, Bottom;
         public int Width() => Right - Left;
-        public int Height() => Bottom - Top;
     }
 }
 

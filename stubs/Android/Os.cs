@@ -48,7 +48,6 @@ namespace Android.OS
         public void Put(string key, object value) => values[key] = value;
         public ICollection<string> KeySet() => values.Keys.ToList();
         public object Get(string key) => values.TryGetValue(key, out var v) ? v : null;
-        public bool GetBoolean(string key) => Get(key) is bool b && b;
         public string GetString(string key) => Get(key) as string;
     }
 }
