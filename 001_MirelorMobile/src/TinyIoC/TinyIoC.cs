@@ -100,11 +100,7 @@ namespace TinyIoC
         {
             lock (_padlock)
             {
-                if (_registrations.TryGetValue(resolveType, out var factory))
-                    return factory();
-                if (!CanResolve(resolveType, new HashSet<Type>()))
-                    throw new TinyIoCResolutionException(resolveType);
-                return Construct(resolveType);
+                return _registrations.TryGetValue(resolveType, out var factory) ? factory() : Construct(resolveType);
             }
         }
 
