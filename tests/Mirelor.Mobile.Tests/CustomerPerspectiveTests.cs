@@ -117,11 +117,13 @@ namespace Mirelor.Mobile.Tests
             return page;
         }
 
+        /// <summary>The instance check boxes the page's list shows.</summary>
+        static IEnumerable<Plugin.InputKit.Shared.Controls.CheckBox> Boxes(Phone phone, PerspectiveView page) =>
+            phone.Cells(page.FindByName<ListView>("GroupedView")).Select(c => Phone.Find<Plugin.InputKit.Shared.Controls.CheckBox>(((ViewCell)c).View));
+
         static void Tick(Phone phone, PerspectiveView page, string instanceName)
         {
-            var list = page.FindByName<ListView>("GroupedView");
-            var box = phone.WaitFor(() => phone.Cells(list).Select(c => Phone.Find<Plugin.InputKit.Shared.Controls.CheckBox>(((ViewCell)c).View))
-                .FirstOrDefault(b => b?.Text?.ToLower() == instanceName), instanceName);
+            var box = phone.WaitFor(() => Boxes(phone, page).FirstOrDefault(b => b?.Text?.ToLower() == instanceName), instanceName);
             phone.OnMain(box.Toggle);
         }
 
@@ -185,9 +187,7 @@ namespace Mirelor.Mobile.Tests
                 phone.OnMain(() => ((IMenuItemController)edit).Activate());
                 var page = phone.WaitForPage<PerspectiveView>();
                 Assert.Equal("ERP watch", phone.OnMain(() => page.FindByName<Entry>("perspectiveName").Text));
-                phone.WaitFor(() => phone.Cells(page.FindByName<ListView>("GroupedView"))
-                    .Select(c => Phone.Find<Plugin.InputKit.Shared.Controls.CheckBox>(((ViewCell)c).View))
-                    .Any(b => b?.Text == "Erp production" && b.IsChecked), "the saved instance ticked");
+                phone.WaitFor(() => Boxes(phone, page).Any(b => b?.Text == "Erp production" && b.IsChecked), "the saved instance ticked");
 
                 Tick(phone, page, "web shop");
                 phone.OnMain(() => page.FindByName<Button>("SaveBtn").SendClicked());

@@ -22,6 +22,14 @@ namespace Mirelor.Mobile.Tests
             });
         }
 
+        static void UpdatePassword(Phone phone, UpdatePasswordView update, string current, string fresh, string confirm) => phone.OnMain(() =>
+        {
+            update.FindByName<Entry>("OldPassword").Text = current;
+            update.FindByName<Entry>("NewPassword").Text = fresh;
+            update.FindByName<Entry>("ConfPassword").Text = confirm;
+            update.FindByName<Button>("UpdatePasswordbtn").SendClicked();
+        });
+
         internal static Phone SignedIn(string email = "anna@mirelor.test", string password = "Anna#2024")
         {
             var phone = new Phone();
@@ -80,13 +88,7 @@ namespace Mirelor.Mobile.Tests
                 phone.Launch();
                 SignIn(phone, "carla@mirelor.test", "Temp1234");
                 var update = phone.WaitForPage<UpdatePasswordView>();
-                phone.OnMain(() =>
-                {
-                    update.FindByName<Entry>("OldPassword").Text = "Temp1234";
-                    update.FindByName<Entry>("NewPassword").Text = "Carla#2025";
-                    update.FindByName<Entry>("ConfPassword").Text = "Carla#2024";
-                    update.FindByName<Button>("UpdatePasswordbtn").SendClicked();
-                });
+                UpdatePassword(phone, update, "Temp1234", "Carla#2025", "Carla#2024");
                 phone.WaitForToast(T.confPwdAlert);
                 phone.OnMain(() =>
                 {
@@ -144,13 +146,7 @@ namespace Mirelor.Mobile.Tests
                 var options = UserOptions(phone, tabs);
                 phone.OnMain(() => options.SelectedItem = ((System.Collections.Generic.IEnumerable<Models.UserOptions>)options.ItemsSource).Single(o => o.OptionName == T.changePasswordTxt));
                 var update = phone.WaitForPage<UpdatePasswordView>();
-                phone.OnMain(() =>
-                {
-                    update.FindByName<Entry>("OldPassword").Text = "Anna#2024";
-                    update.FindByName<Entry>("NewPassword").Text = "Anna#2025";
-                    update.FindByName<Entry>("ConfPassword").Text = "Anna#2025";
-                    update.FindByName<Button>("UpdatePasswordbtn").SendClicked();
-                });
+                UpdatePassword(phone, update, "Anna#2024", "Anna#2025", "Anna#2025");
 
                 phone.WaitForToast(T.PassUpdatedMsg);
                 Assert.Same(tabs, phone.WaitForPage<TabsView>());
