@@ -94,6 +94,12 @@ namespace Mirelor.Mobile.Tests
             using (var phone = SignInTests.SignedIn())
             {
                 var details = Open(phone, "a-1001", 0);
+                OpenAssign(phone, details);
+                Android.App.Launcher.PressBack();
+                phone.WaitForPage<AlertDetailsView>();
+                System.Threading.Thread.Sleep(300);
+                Assert.Same(details, phone.CurrentPage);
+
                 Choose(phone, OpenAssign(phone, details), "Anna Jansen");
                 phone.WaitForToast("The alert has been assigned.");
                 Assert.Equal("u-anna", (string)Alert("a-1001")["Assigned_To"]);
@@ -150,6 +156,8 @@ namespace Mirelor.Mobile.Tests
             {
                 var details = Open(phone, "a-1003", 1);
                 var rows = phone.WaitFor(() => Rows(details), "the rows");
+                Send(phone, details, "Second note.");
+                phone.WaitFor(() => Shown(phone, details).Contains("Anna Jansen: Second note."), "the second comment");
                 AlertDetails Mine() => phone.WaitFor(() => ((IEnumerable<AlertDetails>)rows.ItemsSource).FirstOrDefault(r => r.CommentId == "m-1"), "my comment");
 
                 phone.TapRow<AlertDetails>(rows, r => r.CommentId == "m-1");
@@ -166,6 +174,13 @@ namespace Mirelor.Mobile.Tests
                 phone.OnMain(() => sheet.Tap(T.DeleteLbl));
                 phone.WaitForToast(T.DelMsg);
                 Assert.DoesNotContain(Comments("a-1003"), c => (string)c["UID_AlertComment"] == "m-1");
+
+                // A sheet dismissed without a choice does nothing.
+                phone.TapRow<AlertDetails>(rows, r => r.Desc == "Second note.");
+                sheet = phone.WaitForDialog();
+                phone.OnMain(() => sheet.Tap(null));
+                System.Threading.Thread.Sleep(300);
+                Assert.Contains(Comments("a-1003"), c => (string)c["Comment_Data"] == "Second note.");
             }
         }
     }

@@ -189,11 +189,34 @@ namespace Mirelor.Mobile.Tests
                 Assert.Equal("ERP watch", phone.OnMain(() => page.FindByName<Entry>("perspectiveName").Text));
                 phone.WaitFor(() => Boxes(phone, page).Any(b => b?.Text == "Erp production" && b.IsChecked), "the saved instance ticked");
 
+                // Deleted on the server meanwhile: the save is refused and the page stays.
+                var stored = Saved("ERP watch");
+                stored.Remove();
+                phone.OnMain(() => page.FindByName<Button>("SaveBtn").SendClicked());
+                phone.WaitForToast("The perspective could not be saved.");
+                ((JArray)Backend.Current.Data["perspectives"]).Add(stored);
+
                 Tick(phone, page, "web shop");
+                Tick(phone, page, "erp production");
                 phone.OnMain(() => page.FindByName<Button>("SaveBtn").SendClicked());
 
                 phone.WaitForToast("ERP watch " + T.perspectiveUpdateLbl);
-                Assert.Equal(new[] { "i-acme-erp", "i-acme-web" }, Saved("ERP watch")["PerspectiveFilters"].Select(f => (string)f["UID_Instance"]).OrderBy(i => i));
+                Assert.Equal(new[] { "i-acme-web" }, Saved("ERP watch")["PerspectiveFilters"].Select(f => (string)f["UID_Instance"]));
+
+                // Offline, the view's issues come from the cache, without the dropped instance.
+                tabs = phone.WaitForPage<TabsView>();
+                using (var db = new SQLiteConnection(phone.DatabasePath))
+                {
+                    phone.WaitFor(() => db.Table<PerspectiveFilter>().Any(f => f.UID_Instance == "i-acme-web"), "the edited view cached");
+                    IssuesTests.WaitListed(phone, IssuesTests.OpenIssues(phone, tabs), 0, "a-1001", "a-1002");
+                    phone.WaitFor(() => db.Table<AlertData>().Count(a => a.UID_Alert == "a-1001" || a.UID_Alert == "a-1002") == 2, "the cached alerts");
+                }
+                Xamarin.Essentials.Connectivity.NetworkAccess = Xamarin.Essentials.NetworkAccess.None;
+                phone.Launch();
+                tabs = phone.WaitForPage<TabsView>();
+                phone.TapRow<CustomerPerspective>(List(phone, tabs), i => i.Name == "ERP watch");
+                var issues = phone.WaitFor(() => phone.CurrentPage is TabsView pushed && pushed != tabs ? pushed : null, "the view's issues");
+                IssuesTests.WaitListed(phone, phone.WaitFor(() => Phone.Find<CarouselView.FormsPlugin.Abstractions.CarouselViewControl>(issues, c => c.Children.Count == 3)), 0, "a-1002");
             }
         }
 

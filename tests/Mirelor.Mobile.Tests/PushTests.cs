@@ -27,9 +27,14 @@ namespace Mirelor.Mobile.Tests
             {
                 phone.Launch();
                 phone.OnMain(() => FirebaseInstanceId.Instance.RefreshToken());
-                var token = FirebaseInstanceId.Instance.Token;
+                var first = FirebaseInstanceId.Instance.Token;
                 using (var db = new SQLiteConnection(phone.DatabasePath))
-                    phone.WaitFor(() => db.Table<TokenModel>().FirstOrDefault()?.Token == token, "the stored token");
+                {
+                    phone.WaitFor(() => db.Table<TokenModel>().FirstOrDefault()?.Token == first, "the stored token");
+                    phone.OnMain(() => FirebaseInstanceId.Instance.RefreshToken());
+                    phone.WaitFor(() => db.Table<TokenModel>().SingleOrDefault()?.Token == FirebaseInstanceId.Instance.Token, "the refreshed token stored");
+                }
+                var token = FirebaseInstanceId.Instance.Token;
                 phone.WaitFor(() => NotificationManager.Instance.Channels.Any(c => c.Id == FCMHelper.FirebaseNotificationService.CHANNEL_ID), "the notification channel");
 
                 SignInTests.SignIn(phone, "anna@mirelor.test", "Anna#2024");

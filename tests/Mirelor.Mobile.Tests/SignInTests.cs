@@ -83,11 +83,24 @@ namespace Mirelor.Mobile.Tests
         [Fact]
         public void TemporaryPasswordIsChangedBeforeTheTabs()
         {
-            using (var phone = new Phone())
+            using (var phone = SignedIn())
             {
-                phone.Launch();
+                // Change password opened from the User tab and left unsaved.
+                var tabs = phone.WaitForPage<TabsView>();
+                var options = UserOptions(phone, tabs);
+                phone.OnMain(() => options.SelectedItem = ((System.Collections.Generic.IEnumerable<Models.UserOptions>)options.ItemsSource).Single(o => o.OptionName == T.changePasswordTxt));
+                phone.WaitForPage<UpdatePasswordView>();
+                Android.App.Launcher.PressBack();
+                phone.WaitForPage<TabsView>();
+                LogOut(phone, tabs);
+
+                // Leaving the forced page and signing in again brings it back.
                 SignIn(phone, "carla@mirelor.test", "Temp1234");
-                var update = phone.WaitForPage<UpdatePasswordView>();
+                var left = phone.WaitForPage<UpdatePasswordView>();
+                Android.App.Launcher.PressBack();
+                phone.WaitForPage<LoginMailView>();
+                SignIn(phone, "carla@mirelor.test", "Temp1234");
+                var update = phone.WaitFor(() => phone.CurrentPage is UpdatePasswordView page && page != left ? page : null, "the update page again");
                 UpdatePassword(phone, update, "Temp1234", "Carla#2025", "Carla#2024");
                 phone.WaitForToast(T.confPwdAlert);
                 phone.OnMain(() =>
@@ -137,6 +150,14 @@ namespace Mirelor.Mobile.Tests
             return phone.WaitFor(() => Phone.Find<ListView>(tabs, l => l.ItemsSource is System.Collections.ObjectModel.ObservableCollection<Models.UserOptions>), "the user options");
         }
 
+        static void LogOut(Phone phone, TabsView tabs)
+        {
+            UserOptions(phone, tabs);
+            phone.OnMain(() => Phone.Find<Button>(tabs, b => b.Text == T.LogoutTxt).SendClicked());
+            phone.Answer(T.LogoutConfirmMsg, T.OKLbl);
+            phone.WaitForPage<LoginMailView>();
+        }
+
         [Fact]
         public void ChangesPasswordFromTheUserTab()
         {
@@ -167,11 +188,8 @@ namespace Mirelor.Mobile.Tests
                 var anna = Backend.Current.Data["users"].Single(u => (string)u["UID_User"] == "u-anna");
                 phone.WaitFor(() => anna["pushTokens"]?.Any(t => (string)t == token), "the push token on the backend");
 
-                UserOptions(phone, tabs);
-                phone.OnMain(() => Phone.Find<Button>(tabs, b => b.Text == T.LogoutTxt).SendClicked());
-                phone.Answer(T.LogoutConfirmMsg, T.OKLbl);
+                LogOut(phone, tabs);
 
-                phone.WaitForPage<LoginMailView>();
                 Assert.Empty(anna["pushTokens"]);
                 Assert.False(phone.OnMain(() => Application.Current.Properties.ContainsKey("accessToken")));
                 Assert.Equal("LoginMailView", phone.Launch());

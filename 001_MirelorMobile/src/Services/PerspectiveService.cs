@@ -137,8 +137,9 @@ namespace Mirelor.Mobile.Services
         private async Task InsertOfflinePerspectives(List<Mirelor.Mobile.Models.Perspective> perspectives)
         {
             // The table is cleared first, so the per-item lookup only catches duplicates inside
-            // the incoming list. Filters are not cleared and build up across refreshes.
+            // the incoming list. Their filters are cleared with them.
             await _perspectiveDbService.DeleteAllAsync();
+            await _perspectiveFilterDbService.DeleteAllAsync();
             foreach (Mirelor.Mobile.Models.Perspective perspective in perspectives)
             {
                 try

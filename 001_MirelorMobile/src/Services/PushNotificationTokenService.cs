@@ -82,15 +82,14 @@ namespace Mirelor.Mobile.Services
         }
 
         /// <summary>
-        /// Always inserts a new row. Because DbService.InsertAsync swallows errors, a duplicate key
-        /// fails without any sign.
+        /// Keeps one row (Id 0): a refreshed token replaces the one stored before.
         /// </summary>
         public async Task StoreFCMToken(string token)
         {
             TokenModel tokenModel = new TokenModel();
             tokenModel.Token = token;
 
-            await _tokenDbService.InsertAsync(tokenModel);
+            await _tokenDbService.InsertOrReplaceAsync(tokenModel);
         }
     }
 }

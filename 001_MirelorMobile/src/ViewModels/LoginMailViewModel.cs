@@ -159,17 +159,13 @@ namespace Mirelor.Mobile.ViewModels
                         await StoreUserData(response);
 
                     }
-                    // Add throws if the key already exists, for example after a same-user login
-                    // without the clear above; the outer catch then logs the error and the screen
-                    // does not change.
-                    Application.Current.Properties.Add("accessToken", response.data.Token);
+                    Application.Current.Properties["accessToken"] = response.data.Token;
                     await Application.Current.SavePropertiesAsync();
                     GlobalConstants.UserAccessToken = response.data.Token;
                     GlobalConstants.UserId = response.data.User.UID_User;
                     var userToken = Application.Current.Properties["accessToken"] as string;
-                    // DefaultHeader is shared by all generated API clients, and Add fails if an
-                    // Authorization entry is already there from an earlier login.
-                    IO.Swagger.Client.Configuration.Default.DefaultHeader.Add("Authorization", "Bearer " + userToken);
+                    // DefaultHeader is shared by all generated API clients.
+                    IO.Swagger.Client.Configuration.Default.DefaultHeader["Authorization"] = "Bearer " + userToken;
 
                     // These flags make the main screens load fresh data for the newly signed-in
                     // user.
@@ -225,12 +221,12 @@ namespace Mirelor.Mobile.ViewModels
                             {
                                 await StoreUserData(res);
                             }
-                            Application.Current.Properties.Add("accessToken", res.data.Token);
+                            Application.Current.Properties["accessToken"] = res.data.Token;
                             await Application.Current.SavePropertiesAsync();
                             GlobalConstants.UserAccessToken = res.data.Token;
                             GlobalConstants.UserId = res.data.User.UID_User;
                             var userToken = Application.Current.Properties["accessToken"] as string;
-                            IO.Swagger.Client.Configuration.Default.DefaultHeader.Add("Authorization", "Bearer " + userToken);
+                            IO.Swagger.Client.Configuration.Default.DefaultHeader["Authorization"] = "Bearer " + userToken;
 
                             GlobalConstants.IsPerspectivesLoad = true;
                             GlobalConstants.IsIssuesLoad = true;

@@ -352,7 +352,9 @@ namespace Mirelor.Mobile.ViewModels.Screens
                
 
             // Compared with the translated button labels, so these checks follow the current
-            // language; the action sheet returns the label text, not an index.
+            // language; the action sheet returns the label text, not an index. A dismissed sheet
+            // answers null and, like Cancel, does nothing.
+            commentTypes = CommentTypes.Cancel;
             if (action == Translations.Translations.CancelBtn)
             {
                 commentTypes = CommentTypes.Cancel;

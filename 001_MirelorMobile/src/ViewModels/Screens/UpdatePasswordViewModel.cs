@@ -211,6 +211,7 @@ namespace Mirelor.Mobile.ViewModels.Screens
         {
             // Setting the flag to true tells other screens that the user came back from here.
             GlobalConstants.IsFromMainPage = true;
+            GlobalConstants.IsChangePassword = false;
             await Application.Current.MainPage.Navigation.PopAsync();
         }
     }

@@ -64,7 +64,7 @@ namespace Mirelor.Mobile.Views.Screens
         {
             GlobalConstants.IsFromMainPage = true;
             vm.GoBackCommand.Execute(null);
-            return base.OnBackButtonPressed();
+            return true;
         }
 
         #endregion Methods

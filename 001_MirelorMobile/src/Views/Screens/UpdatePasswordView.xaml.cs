@@ -70,6 +70,7 @@ namespace Mirelor.Mobile.Views.Screens
             // Set before the base call so the flag is already in place when the back navigation is
             // handled.
             GlobalConstants.IsFromMainPage = true;
+            GlobalConstants.IsChangePassword = false;
             return base.OnBackButtonPressed();
         }
     }
