@@ -229,7 +229,12 @@ namespace Android.App
 
         public void Cancel(int id) { lock (posted) posted.Remove(id); }
 
-        public void CancelAll() { lock (posted) posted.Clear(); }
+        /// <summary>The shade of a fresh install: no channels, nothing posted.</summary>
+        public void Clear()
+        {
+            lock (channels) channels.Clear();
+            lock (posted) posted.Clear();
+        }
     }
 
     [Flags]

@@ -33,6 +33,8 @@ namespace Mirelor.Mobile.Tests
         [Fact]
         public void ShowsTheAlertWithItsCommentsAndGoesBack()
         {
+            // The backend's UTC times as the page shows them, in the device's zone.
+            string Local(string field) => System.TimeZoneInfo.ConvertTimeFromUtc(System.DateTime.ParseExact((string)Alert("a-1003")[field], "yyyy-MM-ddTHH:mm:ss", null), System.TimeZoneInfo.Local).ToString("dd/MM/yyyy HH:mm:ss");
             using (var phone = SignInTests.SignedIn())
             {
                 var details = Open(phone, "a-1003", 1);
@@ -40,11 +42,11 @@ namespace Mirelor.Mobile.Tests
                 {
                     T.Label_Customer + ": Acme Logistics", T.PriorityLbl + ": Medium", T.AssigneLblTxt + ": Anna Jansen",
                     T.DescriptionLbl + ": Nightly backup did not finish",
-                }.Concat(Shown(phone, details).Skip(4).Take(2)).Concat(new[]
-                {
+                    T.CreatedLbl + ": " + Local("Created_Date"), T.UpdatedLbl + ": " + Local("Updated_Date"),
                     T.CommentLbl + ": ", "Anna Jansen: Looking into the backup log now.", "Bram de Vries: The tape drive was offline last night."
-                })), "the alert's details");
-                Assert.Equal("erp production", phone.OnMain(() => Phone.Find<Label>(details, l => l.StyleId == "IssueNumber" || l.Text == "erp production").Text));
+                }), "the alert's details");
+                var header = phone.OnMain(() => Phone.Find<Image>(details, i => (i.Source as FileImageSource)?.File == "GroupRed").Parent);
+                Assert.Equal("erp production", phone.OnMain(() => Phone.Find<Label>(header).Text));
 
                 phone.OnMain(() => Phone.Find<ImageButton>(details).SendClicked());
                 phone.WaitForPage<TabsView>();

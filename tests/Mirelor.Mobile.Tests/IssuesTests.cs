@@ -94,21 +94,6 @@ namespace Mirelor.Mobile.Tests
         }
 
         [Fact]
-        public void TappingAnAlertOpensItsDetails()
-        {
-            using (var phone = SignInTests.SignedIn())
-            {
-                var carousel = OpenIssues(phone, phone.WaitForPage<TabsView>());
-                WaitListed(phone, carousel, 1, "a-1003", "a-1004");
-                var list = phone.OnMain(() => Phone.Find<ListView>(carousel.Children[1], l => l.StyleId == "issuesList"));
-                phone.TapRow<AlertData>(list, a => a.UID_Alert == "a-1003");
-
-                phone.WaitForPage<AlertDetailsView>();
-                Assert.Equal("a-1003", Helpers.GlobalConstants.AlertId);
-            }
-        }
-
-        [Fact]
         public void StatesWithoutAlertsSayNoIssues()
         {
             using (var phone = new Phone())

@@ -33,6 +33,7 @@ namespace Mirelor.Mobile.Tests
             IO.Swagger.Backend.Load(null);
             IO.Swagger.Client.Configuration.Default.DefaultHeader.Clear();
             Xamarin.Essentials.Connectivity.NetworkAccess = Xamarin.Essentials.NetworkAccess.Internet;
+            NotificationManager.Instance.Clear();
             foreach (var dialog in Dialogs.Shown)
                 dialog.Tap(null);
         }
@@ -193,6 +194,8 @@ namespace Mirelor.Mobile.Tests
         {
             foreach (var dialog in Dialogs.Shown)
                 dialog.Tap(null);
+            Settle();
+            Directory.Delete(Storage, true);
         }
     }
 }

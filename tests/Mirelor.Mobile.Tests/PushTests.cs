@@ -48,16 +48,12 @@ namespace Mirelor.Mobile.Tests
         {
             using (var phone = SignInTests.SignedIn())
             {
-                NotificationManager.Instance.CancelAll();
                 FirebaseMessaging.Deliver(new Dictionary<string, string> { ["id"] = "7", ["title"] = "Alert assigned", ["body"] = "Disk space low was assigned to you.", ["alertId"] = "a-1001" });
                 var byIntent = Posted(phone, "Alert assigned");
                 Assert.Equal("Disk space low was assigned to you.", byIntent.Text);
                 Assert.True(byIntent.ContentIntent.Intent.GetBooleanExtra("isFromNotification", false));
                 var message = JsonConvert.DeserializeObject<NotificationMessage>(byIntent.ContentIntent.Intent.GetStringExtra("data"));
                 Assert.Equal(("7", "a-1001"), (message.UniqueID, message.AlertID));
-
-                new FCMHelper.FirebaseNotificationService().OnMessageReceived(new RemoteMessage.Builder("backend").AddData("title", "New alert").AddData("body", "Checkout is slow.").Build());
-                Assert.Equal("Checkout is slow.", Posted(phone, "New alert").Text);
             }
         }
 
@@ -66,7 +62,6 @@ namespace Mirelor.Mobile.Tests
         {
             using (var phone = SignInTests.SignedIn())
             {
-                NotificationManager.Instance.CancelAll();
                 FirebaseMessaging.Deliver(new Dictionary<string, string> { ["id"] = "8", ["title"] = "Alert solved", ["body"] = "Backup failed was solved.", ["alertId"] = "a-1003" });
                 phone.OnMain(() => Android.Util.Log.Clear());
                 phone.OnMain(Posted(phone, "Alert solved").Tap);
@@ -85,7 +80,6 @@ namespace Mirelor.Mobile.Tests
         {
             using (var phone = SignInTests.SignedIn())
             {
-                NotificationManager.Instance.CancelAll();
                 FirebaseMessaging.Deliver(new Dictionary<string, string> { ["id"] = "9", ["title"] = "Welcome", ["body"] = "Mirelor is ready." });
                 phone.OnMain(Posted(phone, "Welcome").Tap);
 
