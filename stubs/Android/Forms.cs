@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
@@ -75,6 +74,21 @@ namespace Xamarin.Forms
             }
         }
 
+        /// <summary>The app's own store (Xamarin.Forms keeps downloaded images there): a folder in
+        /// the app's storage.</summary>
+        class AppStore : IIsolatedStorageFile
+        {
+            static string FullPath(string path) => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), ".isolated-storage", path);
+
+            public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(FullPath(path)));
+            public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(FullPath(path)));
+            public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(FullPath(path)));
+            public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(FullPath(path))));
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) =>
+                Task.FromResult<Stream>(new FileStream(FullPath(path), mode, access, share));
+        }
+
         class AndroidTicker : Ticker
         {
             Timer timer;
@@ -124,13 +138,10 @@ namespace Xamarin.Forms
 
             public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest(new Size(0, 0));
 
-            public async Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken)
-            {
-                using (var client = new HttpClient())
-                    return new MemoryStream(await client.GetByteArrayAsync(uri));
-            }
+            public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) =>
+                Task.Run(() => Xamarin.Essentials.Network.Get(uri), cancellationToken);
 
-            public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+            public IIsolatedStorageFile GetUserStoreForApplication() => new AppStore();
 
             public void OpenUriAction(Uri uri) => Android.Util.Log.Info("ActivityManager", "open " + uri);
 

@@ -1,8 +1,11 @@
 // Stand-in for Mono.Android's Java.Lang, Android.Runtime, Android.OS and Android.Util members
-// the app uses, and for Xamarin.Essentials' Connectivity (the served package throws off a device).
+// the app uses, for Xamarin.Essentials' Connectivity (the served package throws off a device),
+// and for the device's network.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net.Http;
 
 namespace Java.Lang
 {
@@ -108,5 +111,23 @@ namespace Xamarin.Essentials
     {
         /// <summary>The stand-in device's network; Internet until a test switches it off.</summary>
         public static NetworkAccess NetworkAccess { get; set; } = NetworkAccess.Internet;
+    }
+
+    /// <summary>The stand-in device's network: the servers in this process answer the addresses
+    /// they hold; nothing is reached while the device has no network.</summary>
+    public static class Network
+    {
+        static readonly List<Func<Uri, Stream>> servers = new List<Func<Uri, Stream>>();
+
+        public static void Serve(Func<Uri, Stream> server) { lock (servers) servers.Add(server); }
+
+        public static Stream Get(Uri uri)
+        {
+            if (Connectivity.NetworkAccess == NetworkAccess.None)
+                throw new HttpRequestException("The network is unreachable.");
+            lock (servers)
+                return servers.Select(server => server(uri)).FirstOrDefault(stream => stream != null)
+                    ?? throw new HttpRequestException("Not found: " + uri);
+        }
     }
 }

@@ -1,6 +1,8 @@
 // Stand-in for the backend server the IO.Swagger client talks to: its data lives in memory,
 // loaded at first use from seed.json (or a seed a test gives). Login issues bearer tokens; every
-// other call checks the Authorization header against them. Writes change the stored data.
+// other call checks the Authorization header against them. Writes change the stored data. It is
+// reached through the device's network: not at all while the device has none, and its stored
+// files (profile pictures) at their addresses.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,6 +27,8 @@ namespace IO.Swagger
         readonly JObject db;
         readonly Dictionary<string, string> tokens = new Dictionary<string, string>();
         readonly List<string> mails = new List<string>();
+
+        static Backend() => Xamarin.Essentials.Network.Serve(uri => Current.StoredFile(uri));
 
         Backend(string seed)
         {
@@ -74,6 +78,9 @@ namespace IO.Swagger
             var backend = Current;
             return Task.Run(async () =>
             {
+                // As the generated client fails when it cannot reach the server.
+                if (Xamarin.Essentials.Connectivity.NetworkAccess == Xamarin.Essentials.NetworkAccess.None)
+                    throw new ApiException(0, "Error calling the server: the network is unreachable.");
                 // The round trip to the server takes a moment.
                 await Task.Delay(NetworkDelay);
                 JObject user = null;
@@ -187,6 +194,16 @@ namespace IO.Swagger
             pictures[path] = image;
             user["Profile_Image"] = path;
             return Message("Your profile picture has been saved.");
+        }
+
+        /// <summary>The stored file at this address, or null.</summary>
+        Stream StoredFile(Uri uri)
+        {
+            lock (this)
+            {
+                var image = (string)db["pictures"]?[uri.ToString()];
+                return image == null ? null : new MemoryStream(Convert.FromBase64String(image.Substring(image.IndexOf(',') + 1)));
+            }
         }
 
         internal JToken GetPicture(JObject user)

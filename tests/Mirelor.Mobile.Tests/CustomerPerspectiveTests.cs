@@ -93,6 +93,27 @@ namespace Mirelor.Mobile.Tests
         }
 
         [Fact]
+        public void OfflineWithNothingCachedShowsNoData()
+        {
+            using (var phone = SignInTests.SignedIn())
+            {
+                var tabs = phone.WaitForPage<TabsView>();
+                Item(phone, List(phone, tabs), "Globex Retail");
+                var options = SignInTests.UserOptions(phone, tabs);
+                phone.OnMain(() => options.SelectedItem = ((IEnumerable<UserOptions>)options.ItemsSource).Single(o => o.OptionName == T.CacheTxt));
+                phone.WaitForToast(T.ClearCacheTxt);
+                using (var db = new SQLiteConnection(phone.DatabasePath))
+                    phone.WaitFor(() => db.Table<CustomerDataResponse>().Count() == 0 && db.Table<Perspective>().Count() == 0, "empty tables");
+
+                Xamarin.Essentials.Connectivity.NetworkAccess = Xamarin.Essentials.NetworkAccess.None;
+                Assert.Equal("TabsView", phone.Launch());
+                tabs = phone.WaitForPage<TabsView>();
+                phone.WaitFor(() => Phone.Find<Label>(tabs, l => l.Text == T.NoDataLbl + " " + T.NoInternetLbl && l.IsVisible), "the no-data label");
+                Assert.Empty(Shown(phone, List(phone, tabs)));
+            }
+        }
+
+        [Fact]
         public void TappingACustomerOpensItsIssues()
         {
             using (var phone = SignInTests.SignedIn())

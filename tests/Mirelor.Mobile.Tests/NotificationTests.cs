@@ -12,13 +12,13 @@ namespace Mirelor.Mobile.Tests
 {
     public class NotificationTests
     {
-        static ListView OpenNotifications(Phone phone, TabsView tabs)
+        internal static ListView OpenNotifications(Phone phone, TabsView tabs)
         {
             phone.Tap(tabs.FindByName<Image>("Notifications_Image").Parent as View);
             return phone.WaitFor(() => Phone.Find<ListView>(tabs, l => l.StyleId == "NotificationList"), "the notifications");
         }
 
-        static string[] Listed(Phone phone, ListView list) => phone.OnMain(() =>
+        internal static string[] Listed(Phone phone, ListView list) => phone.OnMain(() =>
             ((IEnumerable<Notification>)list.ItemsSource ?? Enumerable.Empty<Notification>()).Select(n => n.UID_Notification).OrderBy(n => n).ToArray());
 
         static IEnumerable<string> Kept() =>

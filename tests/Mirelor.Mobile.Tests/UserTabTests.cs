@@ -58,6 +58,17 @@ namespace Mirelor.Mobile.Tests
                 phone.WaitFor(() => Helpers.GlobalConstants.UserImageUrl == Picture("u-anna"), "the header's picture");
                 using (var db = new SQLiteConnection(phone.DatabasePath))
                     Assert.Equal(Picture("u-anna"), db.Table<User>().Single().Profile_Image);
+
+                // Started again, the app shows the picture from the server, in its lists too.
+                phone.Launch();
+                tabs = phone.WaitForPage<TabsView>();
+                var shown = phone.WaitFor(() => Phone.Find<Image>(tabs, i => i.Source is UriImageSource)?.Source as UriImageSource, "the picture from the server");
+                Assert.Equal(Picture("u-anna"), shown.Uri.ToString());
+                using (var stream = shown.GetStreamAsync().Result)
+                using (var square = SKBitmap.Decode(stream))
+                    Assert.Equal((200, 200), (square.Width, square.Height));
+                var list = NotificationTests.OpenNotifications(phone, tabs);
+                phone.WaitFor(() => NotificationTests.Listed(phone, list).SequenceEqual(new[] { "n-1", "n-2" }), "the notifications");
             }
         }
 
