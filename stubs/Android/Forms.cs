@@ -1,8 +1,9 @@
 // Stand-in for Xamarin.Forms.Platform.Android: Forms.Init does the platform's part (platform
-// services with a main looper, system resources, Application.Properties kept in a file, the
-// registrar), FormsAppCompatActivity shows the app, and the renderer and effect bases that the
-// app's renderers derive from. Alerts and action sheets go to the device log and wait in
-// Dialogs until answered. Nothing draws.
+// services with a main looper, the screen, system resources, Application.Properties kept in a
+// file, the app's store, the registrar), FormsAppCompatActivity shows the app: the page in front
+// fills the screen, and its elements get their renderers and effects (Platform). The renderer
+// and effect bases that the app's renderers derive from. Alerts and action sheets go to the
+// device log and wait in Dialogs until answered. Nothing draws.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -41,11 +42,22 @@ namespace Xamarin.Forms
                 return;
             initialized = true;
             Device.PlatformServices = new AndroidPlatformServices();
+            Device.Info = new AndroidDeviceInfo(activity.Resources.DisplayMetrics);
             DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
             DependencyService.Register<IDeserializer, PropertiesDeserializer>();
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
             MessagingCenter.Subscribe<Page, AlertArguments>(Dialogs.Owner, "Xamarin.SendAlert", (page, args) => Dialogs.Show(new Dialog(args)));
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(Dialogs.Owner, "Xamarin.ShowActionSheet", (page, args) => Dialogs.Show(new Dialog(args)));
+        }
+
+        /// <summary>The device's screen, in pixels and in the units Xamarin.Forms lays out in.</summary>
+        class AndroidDeviceInfo : DeviceInfo
+        {
+            readonly Android.Util.DisplayMetrics metrics;
+            public AndroidDeviceInfo(Android.Util.DisplayMetrics metrics) { this.metrics = metrics; }
+            public override Size PixelScreenSize => new Size(metrics.WidthPixels, metrics.HeightPixels);
+            public override Size ScaledScreenSize => new Size(metrics.WidthPixels / metrics.Density, metrics.HeightPixels / metrics.Density);
+            public override double ScalingFactor => metrics.Density;
         }
 
         class SystemResourcesProvider : ISystemResourcesProvider
@@ -230,14 +242,63 @@ namespace Xamarin.Forms.Platform.Android
             new global::Android.Graphics.Color(color.IsDefault ? 0 : (int)((uint)(color.A * 255) << 24 | (uint)(color.R * 255) << 16 | (uint)(color.G * 255) << 8 | (uint)(color.B * 255)));
     }
 
-    public abstract class ViewRenderer<TView, TNativeView> : global::Android.Views.ViewGroup
+    public interface IVisualElementRenderer : IDisposable
+    {
+        AView View { get; }
+        void SetElement(VisualElement element);
+    }
+
+    public abstract class ViewRenderer<TView, TNativeView> : global::Android.Views.ViewGroup, IVisualElementRenderer, IEffectControlProvider
         where TView : VisualElement where TNativeView : AView
     {
+        static readonly PropertyInfo effectContainer = typeof(PlatformEffect).GetProperty(nameof(PlatformEffect.Container));
+        static readonly PropertyInfo effectControl = typeof(PlatformEffect).GetProperty(nameof(PlatformEffect.Control));
+
         protected ViewRenderer(AContext context) : base(context) { }
         public TView Element { get; private set; }
         public TNativeView Control { get; protected set; }
+        public AView View => this;
 
         protected virtual void OnElementChanged(ElementChangedEventArgs<TView> e) { }
+
+        public void SetElement(VisualElement element)
+        {
+            var old = Element;
+            Element = (TView)element;
+            OnElementChanged(new ElementChangedEventArgs<TView>(old, Element));
+            Element.SizeChanged += Layout;
+            Layout(Element, EventArgs.Empty);
+        }
+
+        /// <summary>An effect of the element gets this renderer as its container and its control.</summary>
+        void IEffectControlProvider.RegisterEffect(Effect effect)
+        {
+            if (effect is PlatformEffect platformEffect)
+            {
+                effectContainer.SetValue(platformEffect, this);
+                effectControl.SetValue(platformEffect, Control);
+            }
+        }
+
+        /// <summary>The renderer is laid out where its element is, and its control fills it.</summary>
+        void Layout(object sender, EventArgs e)
+        {
+            var density = Context.Resources.DisplayMetrics.Density;
+            Right = (int)((Element.X + Element.Width) * density);
+            if (Control != null)
+                Control.Right = (int)(Element.Width * density);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && Element != null)
+                Element.SizeChanged -= Layout;
+            base.Dispose(disposing);
+        }
+
+        /// <summary>A touch goes to the control, unless the renderer intercepts it.</summary>
+        public override bool DispatchTouchEvent(global::Android.Views.MotionEvent e) =>
+            Control != null && !OnInterceptTouchEvent(e) ? Control.DispatchTouchEvent(e) : base.DispatchTouchEvent(e);
     }
 
     public class FormsEditText : global::Android.Widget.EditText
@@ -253,6 +314,18 @@ namespace Xamarin.Forms.Platform.Android
     public class EntryRenderer : ViewRenderer<Entry, FormsEditText>
     {
         public EntryRenderer(AContext context) : base(context) { }
+
+        /// <summary>The native field; a password entry's text is masked.</summary>
+        protected override void OnElementChanged(ElementChangedEventArgs<Entry> e)
+        {
+            if (e.NewElement != null && Control == null)
+            {
+                Control = new FormsEditText(Context);
+                if (e.NewElement.IsPassword)
+                    Control.TransformationMethod = global::Android.Text.Method.PasswordTransformationMethod.Instance;
+            }
+            base.OnElementChanged(e);
+        }
     }
 
     public class ListViewRenderer : ViewRenderer<ListView, global::Android.Views.View>
@@ -272,13 +345,101 @@ namespace Xamarin.Forms.Platform.Android
 
     public class ViewCellRenderer
     {
+        /// <summary>The row a list shows for the cell; the cell's property changes reach the renderer.</summary>
+        public AView GetCell(Cell item, AView convertView, global::Android.Views.ViewGroup parent, AContext context)
+        {
+            var view = GetCellCore(item, convertView, parent, context);
+            item.PropertyChanged += OnCellPropertyChanged;
+            return view;
+        }
+
         protected virtual AView GetCellCore(Cell item, AView convertView, global::Android.Views.ViewGroup parent, AContext context)
         {
-            item.PropertyChanged += OnCellPropertyChanged;
+            if (item is ViewCell cell && cell.View != null)
+                Platform.Render(cell.View, context);
             return convertView ?? new AView(context);
         }
 
         protected virtual void OnCellPropertyChanged(object sender, PropertyChangedEventArgs args) { }
+    }
+
+    /// <summary>What the platform does for the elements it shows: each gets the renderer registered
+    /// for its type (ExportRenderer), created with the activity as context, or the base renderer for
+    /// its type when it carries effects; its effects are attached, and detached when it goes. A
+    /// list's cells go through their cell renderer as the list shows them.</summary>
+    public static class Platform
+    {
+        static readonly BindableProperty RendererProperty = BindableProperty.CreateAttached("Renderer", typeof(IVisualElementRenderer), typeof(Platform), null);
+        static readonly Dictionary<Type, Type> baseRenderers = new Dictionary<Type, Type>
+        {
+            [typeof(Entry)] = typeof(EntryRenderer), [typeof(ListView)] = typeof(ListViewRenderer),
+            [typeof(Switch)] = typeof(SwitchRenderer), [typeof(Page)] = typeof(PageRenderer),
+        };
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<ListView, object> shownLists = new System.Runtime.CompilerServices.ConditionalWeakTable<ListView, object>();
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Cell, ViewCellRenderer> shownCells = new System.Runtime.CompilerServices.ConditionalWeakTable<Cell, ViewCellRenderer>();
+
+        public static IVisualElementRenderer GetRenderer(VisualElement element) => (IVisualElementRenderer)element.GetValue(RendererProperty);
+
+        /// <summary>Shows the element and everything under it.</summary>
+        internal static void Render(Element element, AContext context)
+        {
+            RenderOne(element, context);
+            foreach (var child in ((IElementController)element).LogicalChildren)
+                Render(child, context);
+        }
+
+        internal static void RenderOne(Element element, AContext context)
+        {
+            if (element is VisualElement visual && GetRenderer(visual) == null)
+            {
+                var type = Registrar.Registered.GetHandlerType(visual.GetType());
+                for (var t = visual.GetType(); type == null && visual.Effects.Count > 0 && t != null; t = t.BaseType)
+                    baseRenderers.TryGetValue(t, out type);
+                if (type != null && typeof(IVisualElementRenderer).IsAssignableFrom(type))
+                {
+                    var renderer = (IVisualElementRenderer)Activator.CreateInstance(type, context);
+                    visual.SetValue(RendererProperty, renderer);
+                    renderer.SetElement(visual);
+                    visual.EffectControlProvider = (IEffectControlProvider)renderer;
+                }
+            }
+            if (element is ListView list && !shownLists.TryGetValue(list, out _))
+            {
+                shownLists.Add(list, null);
+                var items = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+                items.CollectionChanged += (s, e) => ShowCells(list, context);
+                items.GroupedCollectionChanged += (s, e) => ShowCells(list, context);
+                ShowCells(list, context);
+            }
+        }
+
+        /// <summary>The element goes: its effects are detached and its renderer let go.</summary>
+        internal static void Remove(Element element)
+        {
+            if (element is VisualElement visual && GetRenderer(visual) != null)
+            {
+                visual.EffectControlProvider = null;
+                GetRenderer(visual).Dispose();
+                visual.ClearValue(RendererProperty);
+            }
+        }
+
+        static void ShowCells(ListView list, AContext context)
+        {
+            var items = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+            var cells = list.IsGroupingEnabled
+                ? Enumerable.Range(0, items.Count).SelectMany(g => items.GetGroup(g).Cast<Cell>()).ToList()
+                : items.Cast<Cell>().ToList();
+            foreach (var cell in cells.Where(c => c != null && !shownCells.TryGetValue(c, out _)))
+            {
+                var type = Registrar.Registered.GetHandlerType(cell.GetType()) ?? (cell is ViewCell ? typeof(ViewCellRenderer) : null);
+                if (type == null || !typeof(ViewCellRenderer).IsAssignableFrom(type))
+                    continue;
+                var renderer = (ViewCellRenderer)Activator.CreateInstance(type);
+                shownCells.Add(cell, renderer);
+                renderer.GetCell(cell, null, GetRenderer(list) as global::Android.Views.ViewGroup, context);
+            }
+        }
     }
 
     public abstract class PlatformEffect : PlatformEffect<global::Android.Views.ViewGroup, AView>
@@ -295,7 +456,13 @@ namespace Xamarin.Forms.Platform.Android
             this.application = application;
             // What the platform does for each element it renders: alerts and action sheets of a
             // page go out only once its platform is enabled.
-            application.DescendantAdded += (s, e) => EnablePlatform(e.Element);
+            application.DescendantAdded += (s, e) =>
+            {
+                EnablePlatform(e.Element);
+                if (Shows(e.Element))
+                    Platform.RenderOne(e.Element, this);
+            };
+            application.DescendantRemoved += (s, e) => Platform.Remove(e.Element);
             ShowPage();
             application.PropertyChanged += (s, e) =>
             {
@@ -316,7 +483,23 @@ namespace Xamarin.Forms.Platform.Android
             page?.SendDisappearing();
             front = navigation.CurrentPage;
             global::Android.Util.Log.Info("Page", front.GetType().Name);
+            Render(front);
             front.SendAppearing();
+        }
+
+        /// <summary>The page in front fills the screen and is rendered.</summary>
+        void Render(Page page)
+        {
+            page.Layout(new Rectangle(Point.Zero, Device.Info.ScaledScreenSize));
+            Platform.Render(page, this);
+        }
+
+        bool Shows(Element element)
+        {
+            for (; element != null; element = element.Parent)
+                if (element == front)
+                    return true;
+            return false;
         }
 
         static readonly System.Reflection.PropertyInfo isPlatformEnabled =
@@ -348,6 +531,8 @@ namespace Xamarin.Forms.Platform.Android
             }
             front = shown is NavigationPage nav ? nav.CurrentPage : shown;
             global::Android.Util.Log.Info("Page", front?.GetType().Name ?? "none");
+            if (front != null)
+                Render(front);
             shown?.SendAppearing();
         }
 

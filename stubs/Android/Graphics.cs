@@ -74,14 +74,18 @@ namespace Android.Views
         public int PaddingTop { get; private set; }
         public int PaddingRight { get; private set; }
         public int PaddingBottom { get; private set; }
+        /// <summary>The right edge in pixels, relative to the parent, as the last layout put it.</summary>
         public int Right { get; set; }
         public IViewParent Parent { get; set; }
-        public IOnTouchListener TouchListener { get; private set; }
+        IOnTouchListener touchListener;
 
         public void SetBackground(Drawable background) { Background = background; }
         public void SetBackgroundColor(Color color) { Background = new ColorDrawable(color); }
         public void SetPadding(int left, int top, int right, int bottom) { PaddingLeft = left; PaddingTop = top; PaddingRight = right; PaddingBottom = bottom; }
-        public void SetOnTouchListener(IOnTouchListener listener) { TouchListener = listener; }
+        public void SetOnTouchListener(IOnTouchListener listener) { touchListener = listener; }
+
+        /// <summary>A touch on this view: its touch listener has it first; true when it is handled.</summary>
+        public virtual bool DispatchTouchEvent(MotionEvent e) => touchListener?.OnTouch(this, e) == true;
 
         public interface IOnTouchListener
         {
@@ -103,9 +107,13 @@ namespace Android.Views
 
     public class MotionEvent : Java.Lang.Object
     {
-        public MotionEventActions Action { get; set; }
-        public float RawX { get; set; }
-        public float RawY { get; set; }
+        public MotionEventActions Action { get; private set; }
+        public float RawX { get; private set; }
+        public float RawY { get; private set; }
+
+        /// <summary>A touch at (x, y) on the screen.</summary>
+        public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) =>
+            new MotionEvent { Action = action, RawX = x, RawY = y };
     }
 
     public class ViewConfiguration : Java.Lang.Object
@@ -148,7 +156,8 @@ namespace Android.Widget
         public void SetCompoundDrawablesRelativeWithIntrinsicBounds(int start, int top, int end, int bottom)
         {
             EndDrawableResource = end;
-            drawables[2] = end == 0 ? null : new Drawable();
+            // The device's drawables are 24 dp icons.
+            drawables[2] = end == 0 ? null : new Drawable { Bounds = new Graphics.Rect { Right = (int)(24 * Context.Resources.DisplayMetrics.Density) } };
         }
 
         public Drawable[] GetCompoundDrawables() => drawables;

@@ -89,9 +89,12 @@ namespace Android.Util
         public static int Error(string tag, string msg) => Write('E', tag, msg);
     }
 
+    /// <summary>The stand-in device's screen: 1080 x 2340 pixels at 420 dpi.</summary>
     public class DisplayMetrics
     {
         public float Density { get; set; } = 2.625f;
+        public int WidthPixels { get; } = 1080;
+        public int HeightPixels { get; } = 2340;
     }
 
     public enum ComplexUnitType { Px = 0, Dip = 1, Sp = 2 }

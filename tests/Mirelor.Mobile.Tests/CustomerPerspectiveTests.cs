@@ -98,7 +98,9 @@ namespace Mirelor.Mobile.Tests
             using (var phone = SignInTests.SignedIn())
             {
                 var tabs = phone.WaitForPage<TabsView>();
-                Item(phone, List(phone, tabs), "Globex Retail");
+                Item(phone, List(phone, tabs), "ERP watch");
+                using (var db = new SQLiteConnection(phone.DatabasePath))
+                    phone.WaitFor(() => db.Table<CustomerDataResponse>().Count() == 2 && db.Table<Perspective>().Count() == 1, "the cache");
                 var options = SignInTests.UserOptions(phone, tabs);
                 phone.OnMain(() => options.SelectedItem = ((IEnumerable<UserOptions>)options.ItemsSource).Single(o => o.OptionName == T.CacheTxt));
                 phone.WaitForToast(T.ClearCacheTxt);

@@ -1,4 +1,6 @@
 using System.Threading.Tasks;
+using Android.Text.Method;
+using Android.Views;
 using Mirelor.Mobile.Android2.CustomControls;
 using Mirelor.Mobile.Android2.DependencyServices;
 using Mirelor.Mobile.Android2.Effects;
@@ -9,6 +11,7 @@ using Mirelor.Mobile.Services;
 using TinyIoC;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace Mirelor.Mobile.Tests
@@ -31,6 +34,29 @@ namespace Mirelor.Mobile.Tests
                 Assert.IsType<ProgressLoader>(DependencyService.Get<IProgressLoader>());
                 Assert.IsType<SqLiteAndriod>(DependencyService.Get<ISQLite>());
                 Assert.Equal(phone.DatabasePath, DependencyService.Get<IDBFilePath>().GetDBFilePath("Mirelor.db3"));
+            }
+        }
+
+        [Fact]
+        public void EyeIconShowsAndHidesThePassword()
+        {
+            using (var phone = new Phone())
+            {
+                phone.Launch();
+                var login = phone.WaitForPage<Views.LoginMailView>();
+                Assert.IsType<LoginPageRenderer>(phone.OnMain(() => Platform.GetRenderer(login)));
+                var renderer = phone.OnMain(() => (EntryRenderer)Platform.GetRenderer(login.FindByName<Entry>("Password")));
+                var field = renderer.Control;
+                bool Touch(float x) => phone.OnMain(() => renderer.View.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, x, 20, 0)));
+
+                Assert.False(Touch(10));
+                Assert.Same(PasswordTransformationMethod.Instance, field.TransformationMethod);
+                Assert.True(Touch(field.Right - 10));
+                Assert.Null(field.TransformationMethod);
+                Assert.Equal(Android2.Resource.Drawable.hide, field.EndDrawableResource);
+                Assert.True(Touch(field.Right - 10));
+                Assert.Same(PasswordTransformationMethod.Instance, field.TransformationMethod);
+                Assert.Equal(Android2.Resource.Drawable.show, field.EndDrawableResource);
             }
         }
 
