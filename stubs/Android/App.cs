@@ -29,11 +29,10 @@ namespace Android.Content
         public Intent(Context packageContext, Type type) { Component = type; }
         public Type Component { get; set; }
         public string Action { get; private set; }
-        public IList<string> Categories { get; } = new List<string>();
         public Bundle Extras { get; private set; }
 
         public Intent SetAction(string action) { Action = action; return this; }
-        public Intent AddCategory(string category) { Categories.Add(category); return this; }
+        public Intent AddCategory(string category) => this;
         public Intent PutExtra(string name, bool value) => Put(name, value);
         public Intent PutExtra(string name, string value) => Put(name, value);
         public bool GetBooleanExtra(string name, bool defaultValue) => Extras?.Get(name) is bool b ? b : defaultValue;
@@ -125,7 +124,6 @@ namespace Android.App
     {
         public string Label { get; set; }
         public string Icon { get; set; }
-        public string Theme { get; set; }
         public bool MainLauncher { get; set; }
     }
 
@@ -183,24 +181,19 @@ namespace Android.App
     {
         public ProgressDialog(Context context) { }
         public bool Indeterminate { get; set; }
-        public bool IsShowing { get; private set; }
-        public string Message { get; private set; }
         public void SetProgressStyle(ProgressDialogStyle style) { }
         public void SetCancelable(bool flag) { }
-        public void SetMessage(string message) { Message = message; }
-        public void Show() { IsShowing = true; }
-        public void Dismiss() { IsShowing = false; }
+        public void SetMessage(string message) { }
+        public void Show() { }
+        public void Dismiss() { }
     }
 
     public enum NotificationImportance { None = 0, Min = 1, Low = 2, Default = 3, High = 4, Max = 5 }
 
     public class NotificationChannel : Java.Lang.Object
     {
-        public NotificationChannel(string id, string name, NotificationImportance importance) { Id = id; Name = name; Importance = importance; }
+        public NotificationChannel(string id, string name, NotificationImportance importance) { Id = id; }
         public string Id { get; }
-        public string Name { get; }
-        public NotificationImportance Importance { get; }
-        public string Description { get; set; }
     }
 
     /// <summary>The stand-in device's notification shade: keeps the channels and what was posted.</summary>
@@ -253,9 +246,8 @@ namespace Android.App
 
     public class TaskStackBuilder : Java.Lang.Object
     {
-        public IList<Intent> Intents { get; } = new List<Intent>();
         public static TaskStackBuilder Create(Context context) => new TaskStackBuilder();
-        public TaskStackBuilder AddNextIntentWithParentStack(Intent intent) { Intents.Add(intent); return this; }
+        public TaskStackBuilder AddNextIntentWithParentStack(Intent intent) => this;
     }
 
     public class Notification : Java.Lang.Object
@@ -263,8 +255,6 @@ namespace Android.App
         public int Id { get; internal set; }
         public string Title { get; set; }
         public string Text { get; set; }
-        public int SmallIcon { get; set; }
-        public string ChannelId { get; set; }
         public bool AutoCancel { get; set; }
         public PendingIntent ContentIntent { get; set; }
 
@@ -288,9 +278,9 @@ namespace Android.App
             public Builder(Context context) { }
             public Builder SetContentTitle(string title) { notification.Title = title; return this; }
             public Builder SetContentText(string text) { notification.Text = text; return this; }
-            public Builder SetSmallIcon(int icon) { notification.SmallIcon = icon; return this; }
+            public Builder SetSmallIcon(int icon) => this;
             public Builder SetContentIntent(PendingIntent intent) { notification.ContentIntent = intent; return this; }
-            public Builder SetChannelId(string channelId) { notification.ChannelId = channelId; return this; }
+            public Builder SetChannelId(string channelId) => this;
             public Builder SetStyle(BigTextStyle style) { notification.Text = style.Text; return this; }
             public Builder SetAutoCancel(bool autoCancel) { notification.AutoCancel = autoCancel; return this; }
             public Notification Build() => notification;

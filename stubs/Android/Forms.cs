@@ -33,7 +33,6 @@ namespace Xamarin.Forms
         static bool initialized;
 
         public static AContext Context { get; private set; }
-        public static bool IsInitialized => initialized;
 
         public static void Init(AContext activity, Bundle bundle)
         {

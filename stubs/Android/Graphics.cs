@@ -29,14 +29,12 @@ namespace Android.Graphics.Drawables
     public class Drawable : Java.Lang.Object
     {
         public Rect Bounds { get; set; } = new Rect();
-        public Color? ColorFilter { get; private set; }
-        public void SetColorFilter(Color color, PorterDuff.Mode mode) { ColorFilter = color; }
+        public void SetColorFilter(Color color, PorterDuff.Mode mode) { }
     }
 
     public class GradientDrawable : Drawable
     {
-        public ShapeType Shape { get; private set; }
-        public void SetShape(ShapeType shape) { Shape = shape; }
+        public void SetShape(ShapeType shape) { }
         public void SetColor(Color color) { }
         public void SetStroke(int width, Color color) { }
         public void SetCornerRadius(float radius) { }
@@ -70,9 +68,7 @@ namespace Android.Views
         public View(Context context) { Context = context; }
         public Context Context { get; }
         public Drawable Background { get; set; }
-        public int PaddingLeft { get; private set; }
         public int PaddingTop { get; private set; }
-        public int PaddingRight { get; private set; }
         public int PaddingBottom { get; private set; }
         /// <summary>The right edge in pixels, relative to the parent, as the last layout put it.</summary>
         public int Right { get; set; }
@@ -80,8 +76,8 @@ namespace Android.Views
         IOnTouchListener touchListener;
 
         public void SetBackground(Drawable background) { Background = background; }
-        public void SetBackgroundColor(Color color) { Background = new ColorDrawable(color); }
-        public void SetPadding(int left, int top, int right, int bottom) { PaddingLeft = left; PaddingTop = top; PaddingRight = right; PaddingBottom = bottom; }
+        public void SetBackgroundColor(Color color) { Background = new Drawable(); }
+        public void SetPadding(int left, int top, int right, int bottom) { PaddingTop = top; PaddingBottom = bottom; }
         public void SetOnTouchListener(IOnTouchListener listener) { touchListener = listener; }
 
         /// <summary>A touch on this view: its touch listener has it first; true when it is handled.</summary>
@@ -91,15 +87,12 @@ namespace Android.Views
         {
             bool OnTouch(View v, MotionEvent e);
         }
-
-        class ColorDrawable : Drawable { public ColorDrawable(Color color) { SetColorFilter(color, PorterDuff.Mode.Src); } }
     }
 
     public class ViewGroup : View, IViewParent
     {
         public ViewGroup(Context context) : base(context) { }
-        public bool DisallowIntercept { get; private set; }
-        public void RequestDisallowInterceptTouchEvent(bool disallowIntercept) { DisallowIntercept = disallowIntercept; }
+        public void RequestDisallowInterceptTouchEvent(bool disallowIntercept) { }
         public virtual bool OnInterceptTouchEvent(MotionEvent ev) => false;
     }
 
@@ -133,9 +126,8 @@ namespace Android.Views
     public class Window
     {
         public WindowManagerLayoutParams Attributes { get; set; } = new WindowManagerLayoutParams();
-        public Color StatusBarColor { get; private set; }
         public void AddFlags(WindowManagerFlags flags) { Attributes.Flags |= flags; }
-        public void SetStatusBarColor(Color color) { StatusBarColor = color; }
+        public void SetStatusBarColor(Color color) { }
     }
 }
 
@@ -197,7 +189,6 @@ namespace Android.Widget
         public Switch(Context context) : base(context) { }
         public Drawable TrackDrawable { get; } = new Drawable();
         public Drawable ThumbDrawable { get; } = new Drawable();
-        public int ThumbResource { get; private set; }
-        public void SetThumbResource(int resId) { ThumbResource = resId; }
+        public void SetThumbResource(int resId) { }
     }
 }

@@ -17,8 +17,7 @@ namespace IO.Swagger.Client
 
     public class ApiException : Exception
     {
-        public ApiException(int errorCode, string message) : base(message) { ErrorCode = errorCode; }
-        public int ErrorCode { get; }
+        public ApiException(int errorCode, string message) : base(message) { }
     }
 
     public class Configuration

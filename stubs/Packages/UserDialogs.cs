@@ -11,10 +11,8 @@ namespace Acr.UserDialogs
         public string Message { get; set; }
         public ToastPosition Position { get; set; }
         public TimeSpan Duration { get; set; }
-        public System.Drawing.Color? MessageTextColor { get; set; }
-        public System.Drawing.Color? BackgroundColor { get; set; }
-        public ToastConfig SetMessageTextColor(System.Drawing.Color color) { MessageTextColor = color; return this; }
-        public ToastConfig SetBackgroundColor(System.Drawing.Color color) { BackgroundColor = color; return this; }
+        public ToastConfig SetMessageTextColor(System.Drawing.Color color) => this;
+        public ToastConfig SetBackgroundColor(System.Drawing.Color color) => this;
     }
 
     public interface IUserDialogs

@@ -11,16 +11,13 @@ namespace Plugin.InputKit.Shared.Controls
         public enum CheckType { Box, Check, Cross, Star, Material }
 
         public static readonly BindableProperty IsCheckedProperty =
-            BindableProperty.Create(nameof(IsChecked), typeof(bool), typeof(CheckBox), false, BindingMode.TwoWay,
-                propertyChanged: (b, o, n) => ((CheckBox)b).CheckChanged?.Invoke(b, EventArgs.Empty));
+            BindableProperty.Create(nameof(IsChecked), typeof(bool), typeof(CheckBox), false, BindingMode.TwoWay);
         public static readonly BindableProperty TextProperty =
             BindableProperty.Create(nameof(Text), typeof(string), typeof(CheckBox), null);
         public static readonly BindableProperty CheckChangedCommandProperty =
             BindableProperty.Create(nameof(CheckChangedCommand), typeof(ICommand), typeof(CheckBox), null);
         public static readonly BindableProperty CommandParameterProperty =
             BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(CheckBox), null);
-
-        public event EventHandler CheckChanged;
 
         public bool IsChecked { get => (bool)GetValue(IsCheckedProperty); set => SetValue(IsCheckedProperty, value); }
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
