@@ -40,8 +40,7 @@ namespace Mirelor.Mobile.ViewModels.Screens
 
         ImageSource userImage;
         /// <summary>
-        /// Keeps its last value between action sheet calls. A choice that matches none of the three
-        /// labels therefore repeats the previous Edit or Delete.
+        /// Set from each action sheet answer; an answer that is neither Edit nor Delete is Cancel.
         /// </summary>
         CommentTypes commentTypes;
 
