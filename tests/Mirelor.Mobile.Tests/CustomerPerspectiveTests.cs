@@ -101,8 +101,7 @@ namespace Mirelor.Mobile.Tests
                 Item(phone, List(phone, tabs), "ERP watch");
                 using (var db = new SQLiteConnection(phone.DatabasePath))
                     phone.WaitFor(() => db.Table<CustomerDataResponse>().Count() == 2 && db.Table<Perspective>().Count() == 1, "the cache");
-                var options = SignInTests.UserOptions(phone, tabs);
-                phone.OnMain(() => options.SelectedItem = ((IEnumerable<UserOptions>)options.ItemsSource).Single(o => o.OptionName == T.CacheTxt));
+                SignInTests.ChooseUserOption(phone, tabs, T.CacheTxt);
                 phone.WaitForToast(T.ClearCacheTxt);
                 using (var db = new SQLiteConnection(phone.DatabasePath))
                     phone.WaitFor(() => db.Table<CustomerDataResponse>().Count() == 0 && db.Table<Perspective>().Count() == 0, "empty tables");

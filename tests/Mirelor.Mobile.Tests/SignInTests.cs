@@ -87,8 +87,7 @@ namespace Mirelor.Mobile.Tests
             {
                 // Change password opened from the User tab and left unsaved.
                 var tabs = phone.WaitForPage<TabsView>();
-                var options = UserOptions(phone, tabs);
-                phone.OnMain(() => options.SelectedItem = ((System.Collections.Generic.IEnumerable<Models.UserOptions>)options.ItemsSource).Single(o => o.OptionName == T.changePasswordTxt));
+                ChooseUserOption(phone, tabs, T.changePasswordTxt);
                 phone.WaitForPage<UpdatePasswordView>();
                 Android.App.Launcher.PressBack();
                 phone.WaitForPage<TabsView>();
@@ -150,6 +149,13 @@ namespace Mirelor.Mobile.Tests
             return phone.WaitFor(() => Phone.Find<ListView>(tabs, l => l.ItemsSource is System.Collections.ObjectModel.ObservableCollection<Models.UserOptions>), "the user options");
         }
 
+        /// <summary>Chooses an option of the User tab by its text.</summary>
+        internal static void ChooseUserOption(Phone phone, TabsView tabs, string option)
+        {
+            var options = UserOptions(phone, tabs);
+            phone.OnMain(() => options.SelectedItem = ((System.Collections.Generic.IEnumerable<Models.UserOptions>)options.ItemsSource).Single(o => o.OptionName == option));
+        }
+
         static void LogOut(Phone phone, TabsView tabs)
         {
             UserOptions(phone, tabs);
@@ -164,8 +170,7 @@ namespace Mirelor.Mobile.Tests
             using (var phone = SignedIn())
             {
                 var tabs = phone.WaitForPage<TabsView>();
-                var options = UserOptions(phone, tabs);
-                phone.OnMain(() => options.SelectedItem = ((System.Collections.Generic.IEnumerable<Models.UserOptions>)options.ItemsSource).Single(o => o.OptionName == T.changePasswordTxt));
+                ChooseUserOption(phone, tabs, T.changePasswordTxt);
                 var update = phone.WaitForPage<UpdatePasswordView>();
                 UpdatePassword(phone, update, "Anna#2024", "Anna#2025", "Anna#2025");
 

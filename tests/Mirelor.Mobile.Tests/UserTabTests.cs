@@ -115,8 +115,7 @@ namespace Mirelor.Mobile.Tests
                 using (var db = new SQLiteConnection(phone.DatabasePath))
                     phone.WaitFor(() => db.Table<AlertData>().Count() > 0 && db.Table<CustomerDataResponse>().Count() > 0, "the cache");
 
-                var options = SignInTests.UserOptions(phone, tabs);
-                phone.OnMain(() => options.SelectedItem = ((System.Collections.Generic.IEnumerable<UserOptions>)options.ItemsSource).Single(o => o.OptionName == T.CacheTxt));
+                SignInTests.ChooseUserOption(phone, tabs, T.CacheTxt);
                 phone.WaitForToast(T.ClearCacheTxt);
                 using (var db = new SQLiteConnection(phone.DatabasePath))
                 {
