@@ -223,6 +223,15 @@ namespace Xamarin.Forms
         }
 
         internal static void Close(Dialog dialog) { lock (shown) shown.Remove(dialog); }
+
+        /// <summary>A chooser that another app or service shows over the app; the answer is the
+        /// button tapped.</summary>
+        public static Task<string> Choose(string title, string cancel, IEnumerable<string> buttons)
+        {
+            var sheet = new ActionSheetArguments(title, cancel, null, buttons);
+            Show(new Dialog(sheet));
+            return sheet.Result.Task;
+        }
     }
 }
 

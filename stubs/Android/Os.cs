@@ -117,11 +117,23 @@ namespace Xamarin.Essentials
 
     /// <summary>The stand-in device's network: the servers in this process answer the addresses
     /// they hold; nothing is reached while the device has no network.</summary>
-    public static class Network
+    public static partial class Network
     {
         static readonly List<Func<Uri, Stream>> servers = new List<Func<Uri, Stream>>();
+        static readonly Dictionary<string, Func<HttpRequestMessage, HttpResponseMessage>> hosts =
+            new Dictionary<string, Func<HttpRequestMessage, HttpResponseMessage>>();
 
         public static void Serve(Func<Uri, Stream> server) { lock (servers) servers.Add(server); }
+
+        /// <summary>A server in this process answers the https requests of the app's HttpClient
+        /// to this host (through the device's tunnel).</summary>
+        public static void Serve(string host, Func<HttpRequestMessage, HttpResponseMessage> server)
+        {
+            lock (hosts) hosts[host] = server;
+            OpenTunnel();
+        }
+
+        static partial void OpenTunnel();
 
         public static Stream Get(Uri uri)
         {

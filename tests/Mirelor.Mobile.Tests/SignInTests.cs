@@ -202,18 +202,32 @@ namespace Mirelor.Mobile.Tests
         }
 
         [Fact]
-        public void MicrosoftSignInEndsInItsOwnErrorHandlingHere()
+        public void SignsInWithMicrosoft()
         {
             using (var phone = new Phone())
             {
                 phone.Launch();
                 var login = phone.WaitForPage<LoginMailView>();
-                phone.OnMain(() => login.FindByName<Button>("MSLoginbtn").SendClicked());
+                void PickAccount(string button)
+                {
+                    phone.OnMain(() => login.FindByName<Button>("MSLoginbtn").SendClicked());
+                    var chooser = phone.WaitFor(() => Dialogs.Shown.FirstOrDefault(d => d.Title == "Pick an account"), "the account chooser");
+                    Assert.Equal(new[] { "bram@mirelor.test", "eva@contoso.test", "Cancel" }, chooser.Buttons);
+                    phone.OnMain(() => chooser.Tap(button));
+                }
 
-                var dialog = phone.WaitForDialog();
-                Assert.Equal(new[] { "Dismiss" }, dialog.Buttons);
-                phone.OnMain(() => dialog.Tap("Dismiss"));
+                PickAccount("Cancel");
+                phone.Answer("The sign-in was cancelled.", "Dismiss");
                 Assert.IsType<LoginMailView>(phone.CurrentPage);
+                PickAccount("eva@contoso.test");
+                phone.Answer("No account is linked to this Microsoft user.", T.OKLbl);
+                PickAccount("bram@mirelor.test");
+
+                // The stored token is the one the app's calls carry, and the backend answers them.
+                var tabs = phone.WaitForPage<TabsView>();
+                Assert.Equal("u-bram", phone.OnMain(() => Application.Current.Properties["userId"]));
+                var list = CustomerPerspectiveTests.List(phone, tabs);
+                phone.WaitFor(() => CustomerPerspectiveTests.Shown(phone, list).Contains(T.Label_Customers + ": Acme Logistics"), "Bram's customers");
                 phone.AssertNoCrash();
             }
         }
