@@ -77,19 +77,22 @@ namespace Microsoft.Identity.Client
         public string Token { get; set; }
     }
 
-    public class AcquireTokenSilentParameterBuilder
+    public abstract class AbstractAcquireTokenParameterBuilder
     {
         readonly Func<Task<AuthenticationResult>> execute;
-        internal AcquireTokenSilentParameterBuilder(Func<Task<AuthenticationResult>> execute) { this.execute = execute; }
+        internal AbstractAcquireTokenParameterBuilder(Func<Task<AuthenticationResult>> execute) { this.execute = execute; }
         public Task<AuthenticationResult> ExecuteAsync() => execute();
     }
 
-    public class AcquireTokenInteractiveParameterBuilder
+    public class AcquireTokenSilentParameterBuilder : AbstractAcquireTokenParameterBuilder
     {
-        readonly Func<Task<AuthenticationResult>> execute;
-        internal AcquireTokenInteractiveParameterBuilder(Func<Task<AuthenticationResult>> execute) { this.execute = execute; }
+        internal AcquireTokenSilentParameterBuilder(Func<Task<AuthenticationResult>> execute) : base(execute) { }
+    }
+
+    public class AcquireTokenInteractiveParameterBuilder : AbstractAcquireTokenParameterBuilder
+    {
+        internal AcquireTokenInteractiveParameterBuilder(Func<Task<AuthenticationResult>> execute) : base(execute) { }
         public AcquireTokenInteractiveParameterBuilder WithParentActivityOrWindow(object parent) => this;
-        public Task<AuthenticationResult> ExecuteAsync() => execute();
     }
 
     public class AuthenticationResult
@@ -100,14 +103,12 @@ namespace Microsoft.Identity.Client
 
     public class MsalUiRequiredException : Exception
     {
-        public MsalUiRequiredException(string errorCode, string errorMessage) : base(errorMessage) { ErrorCode = errorCode; }
-        public string ErrorCode { get; }
+        public MsalUiRequiredException(string errorCode, string errorMessage) : base(errorMessage) { }
     }
 
     public class MsalClientException : Exception
     {
-        public MsalClientException(string errorCode, string errorMessage) : base(errorMessage) { ErrorCode = errorCode; }
-        public string ErrorCode { get; }
+        public MsalClientException(string errorCode, string errorMessage) : base(errorMessage) { }
     }
 
     /// <summary>The Microsoft sign-in service and Graph: the directory's accounts and the tokens
