@@ -24,7 +24,7 @@ namespace Mirelor.Mobile.Effects
             return (TextAlignment)view.GetValue(HorizontalTextAlignmentProperty);
         }
 
-        public static void SetHorizontalTextAlignment(BindableObject view, bool value)
+        public static void SetHorizontalTextAlignment(BindableObject view, TextAlignment value)
         {
             view.SetValue(HorizontalTextAlignmentProperty, value);
         }

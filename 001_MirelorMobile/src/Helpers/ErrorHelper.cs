@@ -18,7 +18,8 @@ namespace Mirelor.Mobile.Helpers
             {
                 { "filepath", filePath },
                 { "methodName", methodName },
-                { "lineNumber", lineNumber.ToString() }
+                { "lineNumber", lineNumber.ToString() },
+                { "customMessage", customMessage }
             };
 
             Crashes.TrackError(ex, dictionary);

@@ -26,7 +26,7 @@ namespace Mirelor.Mobile.Helpers
         public const string DateTimeFormat = "dd MMM yyyy HH:mm";
         public const string DateFormat = "dd MMM yyyy";
         public const string TimeFormat = "HH:mm";
-        public const string ServiceDateTimeFormat = "yyyy-MM-ddThh:mm:ss.fff";
+        public const string ServiceDateTimeFormat = "yyyy-MM-ddTHH:mm:ss.fff";
         public const string NotificationDateTimeFormat = "yyyy-MM-dd HH:mm:ss";
         /// <summary>
         /// Uses the 12-hour clock with an AM/PM designator from the current culture.

@@ -8,18 +8,24 @@ namespace Mirelor.Mobile.Helpers
     public static class StreamExtension
     {
         /// <summary>
-        /// Copies from the current position to the end. If the copy throws, the source stays open.
+        /// Copies from the current position to the end. The source is closed as asked even if the
+        /// copy throws.
         /// </summary>
         public static async Task<byte[]> ToBytesAsync(this Stream stream, bool disposeStream = true)
         {
             using (var ms = new MemoryStream())
             {
-                await stream.CopyToAsync(ms);
-
-                if (disposeStream)
+                try
                 {
-                    stream.Close();
-                    stream.Dispose();
+                    await stream.CopyToAsync(ms);
+                }
+                finally
+                {
+                    if (disposeStream)
+                    {
+                        stream.Close();
+                        stream.Dispose();
+                    }
                 }
 
                 return ms.ToArray();

@@ -3,8 +3,8 @@ using System;
 namespace Mirelor.Mobile.Models
 {
     /// <summary>
-    /// Pairs a time with a zone. Both the UTC value and the shifted display value are worked out
-    /// once, at construction.
+    /// Pairs a UTC time with a zone. Both the UTC value and the shifted display value are worked
+    /// out once, at construction.
     /// </summary>
     public struct DateTimeWithZone
     {
@@ -14,16 +14,11 @@ namespace Mirelor.Mobile.Models
 
         public DateTimeWithZone(DateTime dateTime, TimeZoneInfo timeZone)
         {
-            var dateTimeUnspec = DateTime.SpecifyKind(dateTime, DateTimeKind.Unspecified);
-            utcDateTime = TimeZoneInfo.ConvertTimeToUtc(dateTimeUnspec, timeZone);
-            // Example: 10:00 with a base offset of +05:30 gives 15:30, or 16:30 if that result
-            // falls in daylight saving time.
-            currentDateTime = dateTimeUnspec.Add(timeZone.BaseUtcOffset);
+            utcDateTime = DateTime.SpecifyKind(dateTime, DateTimeKind.Utc);
+            // Example: 10:00 in a zone of +05:30 gives 15:30, or the zone's own daylight saving
+            // offset where that applies at that moment.
+            currentDateTime = TimeZoneInfo.ConvertTimeFromUtc(utcDateTime, timeZone);
             this.timeZone = timeZone;
-            if (timeZone.IsDaylightSavingTime(currentDateTime))
-            {
-                currentDateTime = currentDateTime.AddHours(1);
-            }
         }
 
         public DateTime CurrentDateTime

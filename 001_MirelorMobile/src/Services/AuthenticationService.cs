@@ -75,30 +75,29 @@ namespace Mirelor.Mobile.Services
         }
 
         /// <summary>
-        /// Neither delete is awaited, so callers return before the tables are empty; the user table
-        /// is cleared here but not by ClearCache.
+        /// Completes once the tables are empty; the user table is cleared here but not by
+        /// ClearCache.
         /// </summary>
-        public void ClearSqLiteData()
+        public async Task ClearSqLiteData()
         {
-            _userDbService.DeleteAllAsync();
-            DeleteLocalDB();
+            await _userDbService.DeleteAllAsync();
+            await DeleteLocalDB();
         }
 
         /// <summary>
         /// delete all local data
         /// </summary>
-        public void ClearCache()
+        public async Task ClearCache()
         {
-            // Returns at once; the deletes run later on the async void method and their exceptions
-            // are not seen by the caller.
-            DeleteLocalDB();
+            // Completes once the deletes are done; their exceptions reach the caller.
+            await DeleteLocalDB();
         }
 
 
         /// <summary>
         /// delete all local db data
         /// </summary>
-        private async void DeleteLocalDB()
+        private async Task DeleteLocalDB()
         {
             // The user table and the token table are not cleared here, so they survive a logout.
             await _instanceDbService.DeleteAllAsync();
@@ -227,8 +226,8 @@ namespace Mirelor.Mobile.Services
                     Application.Current.Properties.Remove("accessToken");
                 }
 
-                // Not awaited, so the local tables may still hold data after Logout finishes.
-                this.ClearCache();
+                // Awaited, so the local tables are empty before Logout finishes.
+                await this.ClearCache();
 
                 // Removing the token only changes the in-memory property bag; saving is what drops
                 // it from storage.

@@ -129,11 +129,10 @@ namespace Mirelor.Mobile.Services
                         await _customerDbService.UpdateAsync(customerData);
                         foreach (var instance in customerData.Instances)
                         {
-                            // When the instance exists, the stored row is written back unchanged
-                            // rather than the new one from the response.
+                            // When the instance exists, its row is updated from the response.
                             var alertData = await _instancesDbService.GetAsync(instance.UID_Instance);
                             if (alertData != null)
-                                await _instancesDbService.UpdateAsync(alertData);
+                                await _instancesDbService.UpdateAsync(instance);
                             else
                                 await _instancesDbService.InsertAsync(instance);
                         }

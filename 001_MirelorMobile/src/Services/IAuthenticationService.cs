@@ -27,8 +27,8 @@ namespace Mirelor.Mobile.Services
         /// <summary>
         /// Unlike the awaitable Logout, both local wipes are synchronous and return nothing.
         /// </summary>
-        void ClearSqLiteData();
-        void ClearCache();
+        Task ClearSqLiteData();
+        Task ClearCache();
         Task Logout();
     }
 }

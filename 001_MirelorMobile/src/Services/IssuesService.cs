@@ -104,11 +104,16 @@ namespace Mirelor.Mobile.Services
             if (responseAPIAlerts != null && responseAPIAlerts.isSuccess && responseAPIAlerts.data != null)
             {
                 // The offline write is not awaited, so the returned list can be ahead of the local
-                // store for a while. The loader is hidden only at the end of that write.
+                // store for a while. The loader is hidden at the end of that write.
                 Task.Run(async () =>
             {
                 await InsertOfflineAlerts(responseAPIAlerts.data.task);
             });
+            }
+            else
+            {
+                // Nothing to write, so the loader is hidden now.
+                Device.BeginInvokeOnMainThread(() => TabsView.ShowLoader?.Invoke(false));
             }
             // A failed or empty response gives an empty collection, never null.
             return responseAPIAlerts?.data?.task ?? new ObservableCollection<AlertData>();
@@ -176,8 +181,7 @@ namespace Mirelor.Mobile.Services
 
         public async Task<ServiceResponse<AlertDetailsResponse>> GetAlertDetails(string alertId)
         {
-            // On an exception the method returns from the catch block, so the loader is never
-            // hidden on that path.
+            // The loader is hidden on both the success and the exception path.
             AlertDetailsView.ShowLoader?.Invoke(true);
             ServiceResponse<AlertDetailsResponse> alertDetailsResponse = new ServiceResponse<AlertDetailsResponse>();
             try
@@ -192,7 +196,7 @@ namespace Mirelor.Mobile.Services
             }
             catch (Exception ex)
             {
-
+                AlertDetailsView.ShowLoader?.Invoke(false);
                 return ErrorHelper.GetServiceErrorObject<AlertDetailsResponse>(ex);
             }
             AlertDetailsView.ShowLoader?.Invoke(false);
@@ -222,18 +226,26 @@ namespace Mirelor.Mobile.Services
         }
 
         /// <summary>
-        /// An exception here is not caught and does not reach GetUsersList's catch, because that
-        /// call is not awaited. The loader then stays shown and the callback never runs.
+        /// This call is not awaited, so an exception here would not reach GetUsersList's catch. It
+        /// becomes an error response instead: the loader is hidden and the callback still runs.
         /// </summary>
         private async Task GetAPIUsersListAndInsertOffline(Action<ServiceResponse<UserListResponse>> action, string instanceId)
         {
             AssignView.ShowLoader?.Invoke(true);
-            var response = await _alertApi.GetUserListAsync(instanceId).ConfigureAwait(false);
-            string dataString = JsonConvert.SerializeObject(response);
-            var serviceResponse = JsonConvert.DeserializeObject<ServiceResponse<UserListResponse>>(dataString);
-            if (serviceResponse.isSuccess)
+            ServiceResponse<UserListResponse> serviceResponse;
+            try
             {
-                await InsertOfflineUsers(serviceResponse.data.userList);
+                var response = await _alertApi.GetUserListAsync(instanceId).ConfigureAwait(false);
+                string dataString = JsonConvert.SerializeObject(response);
+                serviceResponse = JsonConvert.DeserializeObject<ServiceResponse<UserListResponse>>(dataString);
+                if (serviceResponse.isSuccess)
+                {
+                    await InsertOfflineUsers(serviceResponse.data.userList);
+                }
+            }
+            catch (Exception ex)
+            {
+                serviceResponse = ErrorHelper.GetServiceErrorObject<UserListResponse>(ex);
             }
             AssignView.ShowLoader?.Invoke(false);
             action(serviceResponse);
@@ -245,9 +257,8 @@ namespace Mirelor.Mobile.Services
         {
             foreach (UserList userItem in userList)
             {
-                // GetAsync returns a task, which is never null, so this test always passes and
-                // UpdateAsync is always called.
-                if (_userListDbService.GetAsync(userItem.UID_User) != null)
+                // A user already stored is updated, a new one inserted.
+                if (await _userListDbService.GetAsync(userItem.UID_User) != null)
                 {
                     await _userListDbService.UpdateAsync(userItem);
                 }

@@ -86,7 +86,7 @@ namespace Mirelor.Mobile.Services
             }
             catch (Exception e)
             {
-                ErrorHelper.GetServiceErrorObject<Mirelor.Mobile.Models.NotificationListResponse>(e);
+                notificationServiceResponse = ErrorHelper.GetServiceErrorObject<Mirelor.Mobile.Models.NotificationListResponse>(e);
             }
             // The action is invoked on every path, including after an exception, so the caller
             // always gets a response object.
@@ -99,8 +99,7 @@ namespace Mirelor.Mobile.Services
         /// <param name="date"></param>
         public async Task<ServiceResponse<Mirelor.Mobile.Models.NotificationListResponse>> GetAPINotifications(string date)
         {
-            // The loader is turned off only on the success path; the early return in the catch
-            // leaves it showing.
+            // The loader is turned off on both the success and the exception path.
             TabsView.ShowLoader?.Invoke(true);
             ServiceResponse<Mirelor.Mobile.Models.NotificationListResponse> notificationListResponse = new ServiceResponse<Models.NotificationListResponse>();
             try
@@ -112,6 +111,7 @@ namespace Mirelor.Mobile.Services
             }
             catch (Exception e)
             {
+                TabsView.ShowLoader?.Invoke(false);
                 return ErrorHelper.GetServiceErrorObject<Mirelor.Mobile.Models.NotificationListResponse>(e);
             }
             TabsView.ShowLoader?.Invoke(false);

@@ -134,12 +134,15 @@ namespace Mirelor.Mobile.Services
         /// Insert Perspective
         /// </summary>
         /// <param name="perspectives"></param>
-        private async Task InsertOfflinePerspectives(List<Mirelor.Mobile.Models.Perspective> perspectives)
+        private async Task InsertOfflinePerspectives(List<Mirelor.Mobile.Models.Perspective> perspectives, bool replaceAll = true)
         {
-            // The table is cleared first, so the per-item lookup only catches duplicates inside
-            // the incoming list. Their filters are cleared with them.
-            await _perspectiveDbService.DeleteAllAsync();
-            await _perspectiveFilterDbService.DeleteAllAsync();
+            // With replaceAll the table is cleared first, so the per-item lookup only catches
+            // duplicates inside the incoming list. Their filters are cleared with them.
+            if (replaceAll)
+            {
+                await _perspectiveDbService.DeleteAllAsync();
+                await _perspectiveFilterDbService.DeleteAllAsync();
+            }
             foreach (Mirelor.Mobile.Models.Perspective perspective in perspectives)
             {
                 try
@@ -202,9 +205,6 @@ namespace Mirelor.Mobile.Services
             var perspectiveOfflineData = await _offlinePerspectiveDbService.GetAsync();
 
             perspectiveListOffline = new List<Perspective>();
-            // One Perspective instance is reused for every loop pass, so every entry added to the
-            // list points to the same object and holds the values from the last pass.
-            perspectiveOffline = new Perspective();
 
             Random random = new Random();
 
@@ -216,6 +216,8 @@ namespace Mirelor.Mobile.Services
 
                 foreach (var items in modelDelatils.CustomPerspective.PerspectiveData)
                 {
+                    // Each pass adds its own Perspective to the list.
+                    perspectiveOffline = new Perspective();
                     perspectiveOffline.Created_Date = DateTime.Now;
                     perspectiveOffline.Name_Perspective = item.PerspectiveName;
                     perspectiveOffline.Type_Perspective = GlobalConstants.Customer;
@@ -240,7 +242,10 @@ namespace Mirelor.Mobile.Services
                     perspectiveListOffline.Add(perspectiveOffline);
                 }
             }
-            await InsertOfflinePerspectives(perspectiveListOffline);
+            // The cached server perspectives stay; only the offline ones' earlier filters go.
+            foreach (var staleFilter in (await _perspectiveFilterDbService.GetAsync()).Where(x => perspectiveListOffline.Any(p => p.UID_Perspective == x.UID_Perspective)))
+                await _perspectiveFilterDbService.DeleteAsync(staleFilter);
+            await InsertOfflinePerspectives(perspectiveListOffline, false);
             }
             catch (Exception e)
             {
@@ -257,8 +262,6 @@ namespace Mirelor.Mobile.Services
         public async Task<ServiceResponse<Mirelor.Mobile.Models.DeletePerspectiveResponse>> DeletePerspectrive(string perspectiveId)
         {
             ServiceResponse<Mirelor.Mobile.Models.DeletePerspectiveResponse> deletePerspectiveResponse = new ServiceResponse<DeletePerspectiveResponse>();
-            // The local row is deleted before the API call and is not restored if the call fails.
-            await DeleteOfflinePerspective(perspectiveId);
             DeletePerspectiveParams perspectiveParams = new DeletePerspectiveParams(perspectiveId);
             try
             {
@@ -269,6 +272,9 @@ namespace Mirelor.Mobile.Services
             {
                 return ErrorHelper.GetServiceErrorObject<Mirelor.Mobile.Models.DeletePerspectiveResponse>(e);
             }
+            // The local row goes only once the server has deleted the perspective.
+            if (deletePerspectiveResponse.isSuccess)
+                await DeleteOfflinePerspective(perspectiveId);
             return deletePerspectiveResponse;
         }
 
@@ -276,8 +282,7 @@ namespace Mirelor.Mobile.Services
         {
             try
             {
-                // Throws if perspectiveId is null; the catch logs the error and the server delete
-                // goes ahead anyway.
+                // Throws if perspectiveId is null; the catch logs the error.
                 var offlineData = (await _perspectiveDbService.GetAsync()).FirstOrDefault(x => x.UID_Perspective.ToLower().Equals(perspectiveId.ToLower()));
                 if (offlineData != null)
                     await _perspectiveDbService.DeleteAsync(offlineData);

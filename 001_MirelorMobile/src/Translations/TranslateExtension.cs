@@ -35,7 +35,7 @@ namespace Mirelor.Mobile.Translations
             if (translation == null)
                 translation = Text;
             else if (Converter != null)
-                translation = Converter.Convert(translation, typeof(string), null, uiCultureInfo).ToString() ?? translation;
+                translation = Converter.Convert(translation, typeof(string), null, uiCultureInfo)?.ToString() ?? translation;
 
             return translation;
         }

@@ -123,6 +123,8 @@ namespace Mirelor.Mobile.ViewModels
                 {
                     IsLoading = false;
                     ErrorHelper.Write(ex);
+                    // As with a failed prompt, the user is told the sign-in did not go through.
+                    await ShowAlertDialog(Translations.Translations.MirelorLbl, ex.Message, "Dismiss");
                 }
             }
             else
@@ -148,7 +150,7 @@ namespace Mirelor.Mobile.ViewModels
                     {
                         if (Application.Current.Properties["userId"] as string != response.data.User.UID_User)
                         {
-                            _authenticationService.ClearSqLiteData();
+                            await _authenticationService.ClearSqLiteData();
                             Application.Current.Properties.Clear();
                             await StoreUserData(response);
                         }
@@ -212,7 +214,7 @@ namespace Mirelor.Mobile.ViewModels
                             {
                                 if (Application.Current.Properties["userId"] as string != res.data.User.UID_User)
                                 {
-                                    _authenticationService.ClearSqLiteData();
+                                    await _authenticationService.ClearSqLiteData();
                                     Application.Current.Properties.Clear();
                                     await StoreUserData(res);
                                 }
@@ -284,6 +286,12 @@ namespace Mirelor.Mobile.ViewModels
         /// </summary>
         private async Task<bool> IsValid()
         {
+            // Tabs and line breaks are removed from the email before the checks, so a pasted value
+            // that contains them is judged without them.
+            if (!string.IsNullOrEmpty(Email))
+            {
+                Email = Regex.Replace(Email, "\\t|\\n|\\r", "");
+            }
 
             if (string.IsNullOrEmpty(Email) && string.IsNullOrEmpty(Password))
             {
@@ -308,13 +316,7 @@ namespace Mirelor.Mobile.ViewModels
                 return false;
             }
 
-            // Tabs and line breaks are removed only after the format check, so a pasted value that
-            // contains them is judged before they are stripped.
-            if (!string.IsNullOrEmpty(Email))
-            {
-                Email = Regex.Replace(Email, "\\t|\\n|\\r", "");
-            }
-
+            // Tabs and line breaks in the password are removed after the checks.
             if (!string.IsNullOrEmpty(Password))
             {
                 Password = Regex.Replace(Password, "\\t|\\n|\\r", "");

@@ -101,11 +101,13 @@ namespace Mirelor.Mobile.Android2.CustomControls
         }
 
         /// <summary>
-        /// Unhooks the handler so the disposed renderer is no longer called.
+        /// Unhooks the handler so the disposed renderer is no longer called. A renderer without a
+        /// control has none to unhook.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
-            Control.CheckedChange -= OnCheckedChange;
+            if (Control != null)
+                Control.CheckedChange -= OnCheckedChange;
             base.Dispose(disposing);
         }
 

@@ -35,15 +35,15 @@ namespace Mirelor.Mobile.Android2.DependencyServices
 
 
         /// <summary>
-        /// Saves the current flags before adding Fullscreen so ShowStatusBar can put them back. A
-        /// second call saves flags that already include Fullscreen.
+        /// Saves the current flags, without Fullscreen, before adding Fullscreen so ShowStatusBar
+        /// can put them back, however often this is called.
         /// </summary>
         public void HideStatusBar()
         {
             var activity = (Activity)Forms.Context;
 
             var attributes = activity.Window.Attributes;
-            _originalFlags = attributes.Flags;
+            _originalFlags = attributes.Flags & ~WindowManagerFlags.Fullscreen;
             attributes.Flags |= WindowManagerFlags.Fullscreen;
             // Reassigning Attributes is what makes the window apply the changed flags.
             activity.Window.Attributes = attributes;

@@ -93,16 +93,21 @@ namespace Mirelor.Mobile.Android2.Helpers
                     i.PutExtra("data", Newtonsoft.Json.JsonConvert.SerializeObject(messages));
 
 
+                    // A random ID gives each message its own notification instead of replacing the
+                    // previous one, and its own pending intent, which keeps this message's data.
+                    var r = new Random();
+                    var notificationId = r.Next();
+
                     PendingIntent pendingIntent;
                     // From Android 12 a PendingIntent must state its mutability, so Immutable is
-                    // used there. Every notification uses request code 1.
+                    // used there. Each notification uses its ID as the request code.
                     if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.S)
                     {
-                        pendingIntent = PendingIntent.GetActivity(this, 1, i, PendingIntentFlags.Immutable);
+                        pendingIntent = PendingIntent.GetActivity(this, notificationId, i, PendingIntentFlags.Immutable);
                     }
                     else
                     {
-                        pendingIntent = PendingIntent.GetActivity(this, 1, i, PendingIntentFlags.UpdateCurrent);
+                        pendingIntent = PendingIntent.GetActivity(this, notificationId, i, PendingIntentFlags.UpdateCurrent);
 
                     }
                     Notification.BigTextStyle bigtextstyle = new Notification.BigTextStyle();
@@ -135,11 +140,7 @@ namespace Mirelor.Mobile.Android2.Helpers
                                               .SetAutoCancel(true)
                                               .Build();
                     }
-                    // A random ID gives each message its own notification instead of replacing the
-                    // previous one.
-                    var r = new Random();
-
-                    notificationManager.Notify(r.Next(), notification);
+                    notificationManager.Notify(notificationId, notification);
                 }
                 catch (Exception ex)
                 {

@@ -284,9 +284,8 @@ namespace Mirelor.Mobile.ViewModels.Screens
         {
             if (CheckConnectivity.IsConnected())
             {
-                // The assign screen gets the instance id saved by the last successful
-                // GetAlertDetails call. Before any online load it may still hold the value of an
-                // earlier alert.
+                // The assign screen gets the instance id saved by the last load of the details,
+                // online or from the cache.
                 await Application.Current.MainPage.Navigation.PushAsync(new AssignView(GlobalConstants.InstanceId));
             }
             else
@@ -448,9 +447,9 @@ namespace Mirelor.Mobile.ViewModels.Screens
             }
             catch (Exception ex)
             {
-                // An exception leaves IsLoading set to true, so the loader stays visible after a
+                // An exception clears IsLoading, so the loader does not stay visible after a
                 // failure. The same pattern appears in UpdateComment and PostComment.
-                IsLoading = true;
+                IsLoading = false;
 
                 ErrorHelper.Write(ex);
             }
@@ -506,7 +505,7 @@ namespace Mirelor.Mobile.ViewModels.Screens
             }
             catch (Exception ex)
             {
-                IsLoading = true;
+                IsLoading = false;
 
                 ErrorHelper.Write(ex);
             }
@@ -587,7 +586,7 @@ namespace Mirelor.Mobile.ViewModels.Screens
             }
             catch (Exception ex)
             {
-                IsLoading = true;
+                IsLoading = false;
 
                 ErrorHelper.Write(ex);
             }
@@ -857,6 +856,7 @@ namespace Mirelor.Mobile.ViewModels.Screens
             {
                 GlobalConstants.AlertId = alertId;
                 var alertDetailsData = await _alertsDbService.GetAsync(alertId);
+                GlobalConstants.InstanceId = alertDetailsData.UID_Instance;
                 var instanceData = await _instanceDbService.GetAsync(alertId);
                 var ruleData = await _ruleDbService.GetAsync(alertId);
                 var customerData = await _customerDbService.GetAsync(alertId);
@@ -1039,11 +1039,10 @@ namespace Mirelor.Mobile.ViewModels.Screens
                             userImage = ImageSource.FromFile("UserIcon");
                         }
 
+                        // A comment whose user is not in the cache shows no name.
+                        userName = string.Empty;
                         if (userModel != null)
                         {
-                            // userName is a field and is only assigned here. A comment whose user
-                            // is not in the cache therefore shows the previous comment's name, or
-                            // an empty string for the first one.
                             userName = userModel.First_Name + " " + userModel.Last_Name;
 
                             if (!string.IsNullOrEmpty(userModel.Profile_Image))

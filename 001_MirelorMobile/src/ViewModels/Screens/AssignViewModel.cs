@@ -119,6 +119,7 @@ namespace Mirelor.Mobile.ViewModels.Screens
             }
             catch (Exception exp)
             {
+                IsLoading = false;
                 ErrorHelper.Write(exp);
             }
         }
@@ -214,8 +215,12 @@ namespace Mirelor.Mobile.ViewModels.Screens
         }
         private void UpdateUsersList(ServiceResponse<UserListResponse> userServiceResponse)
         {
-            // Assumes GetUsersList already created the collection; if the callback arrives first,
-            // UsersList is null and this throws.
+            // A failed refresh keeps the list shown; a callback that arrives before GetUsersList
+            // built the collection builds it here.
+            if (userServiceResponse.data == null)
+                return;
+            if (UsersList == null)
+                UsersList = new ObservableCollection<UserList>();
             UsersList.Clear();
             // Unlike the first build, this entry has no UID_User or Last_Name; release does not
             // read them.

@@ -235,10 +235,9 @@ namespace Mirelor.Mobile.ViewModels.Screens
                         ((Application.Current.MainPage as NavigationPage).Navigation).PushAsync(
                          new AlertDetailsView(_selectedAlertItem.UID_Alert));
                    
-                    // Reset without raising PropertyChanged, so the backing field is null while
-                    // the bound list may still show the item as selected. The next tap on the same
-                    // item then passes the equality check above and opens it again.
-                    _selectedAlertItem = null;
+                    // Reset through the property, so the bound list drops its selection too and
+                    // the next tap on the same item opens it again.
+                    SelectedAlertItem = null;
                 }
             }
         }
@@ -391,12 +390,12 @@ namespace Mirelor.Mobile.ViewModels.Screens
                 assignedIssues = new ObservableCollection<AlertData>(IssuesList.Where(x => x.Status.Equals(1)));
                 closedIssues = new ObservableCollection<AlertData>(IssuesList.Where(x => x.Status.Equals(2)));
 
-                // The three tab entries are created once and then reused. Later loads update the
-                // same objects the view is bound to. The indexing below assumes exactly three
-                // entries exist.
+                // The three tab entries are created once, through the property so the bound view
+                // gets them, and then reused. Later loads update the same objects the view is
+                // bound to. The indexing below assumes exactly three entries exist.
                 if (_issuesTypecollection == null)
                 {
-                    _issuesTypecollection = new ObservableCollection<TemplateCollection>
+                    IssuesTypeCollection = new ObservableCollection<TemplateCollection>
                 {
                     new TemplateCollection(),
                     new TemplateCollection(),

@@ -211,6 +211,7 @@ namespace Mirelor.Mobile.ViewModels.Screens
             }
             catch (Exception ex)
             {
+                IsLoading = false;
                 ErrorHelper.Write(ex);
             }
 

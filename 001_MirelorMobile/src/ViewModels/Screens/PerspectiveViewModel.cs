@@ -174,9 +174,6 @@ namespace Mirelor.Mobile.ViewModels.Screens
                             // otherwise a new one is created.
                             if (!string.IsNullOrEmpty(PerspectiveUpdateId))
                             {
-                                //we need to empty the list because we are using the same ViewModel to edit another perspective - there is no need for the original list anymore
-                                SelectedCustomerWithInstances = new List<CustomersList>();
-
                                 var perspectiveParams = new UpdatePerspectiveParams(PerspectiveUpdateId, perspectiveData);
                                 await UpdatePerspectiveService(perspectiveParams);
                             }
@@ -246,6 +243,8 @@ namespace Mirelor.Mobile.ViewModels.Screens
             // A null result counts as a failure and the page stays open so the user can retry.
             if (result != null && result.isSuccess)
             {
+                //we need to empty the list because we are using the same ViewModel to edit another perspective - there is no need for the original list anymore
+                SelectedCustomerWithInstances = new List<CustomersList>();
                 await DisplayToastMessage(PerspectiveName + " " + Translations.Translations.perspectiveUpdateLbl);
 
                 await ((Application.Current.MainPage as NavigationPage)).Navigation.PopAsync();
@@ -337,7 +336,9 @@ namespace Mirelor.Mobile.ViewModels.Screens
                         {
                             SelectedCustomerWithInstances.Add(_selctedCustomer);
                         }
-                        var filteredInstance = _selctedCustomer.FirstOrDefault(x => x.UID_Instance.Equals(instance.UID_Instance));
+                        // The flag goes to the group kept for saving, which stays the same even when
+                        // CustomerList is rebuilt later.
+                        var filteredInstance = SelectedCustomerWithInstances.First(x => x.UID_Customer.Equals(instance.UID_Customer)).FirstOrDefault(x => x.UID_Instance.Equals(instance.UID_Instance));
                         // If the group has no instance with this UID, filteredInstance is null and
                         // the exception is only logged.
                         filteredInstance.IsSelected = instance.IsSelected;

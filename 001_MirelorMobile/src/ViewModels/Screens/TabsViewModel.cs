@@ -785,7 +785,7 @@ namespace Mirelor.Mobile.ViewModels.Screens
                 StoreCameraMediaOptions options = new StoreCameraMediaOptions()
                 {
                     Directory = GlobalConstants.DirectoryName,
-                    Name = $"{DateTime.UtcNow}.jpg",
+                    Name = $"{DateTime.UtcNow:yyyyMMddHHmmss}.jpg",
                     CompressionQuality = 30,
                     SaveMetaData=false
                 };

@@ -62,10 +62,9 @@ namespace Mirelor.Mobile.ViewModels.Screens
             if (Application.Current.Properties.ContainsKey("userId"))
             {
                 userId = Application.Current.Properties["userId"] as string;
-                // If GetAsync finds no record, user stays null and the IsNotifyMe read below
-                // throws inside the un-awaited task.
+                // If GetAsync finds no record, user stays null and isNotify keeps its default.
                 user = await _userDbService.GetAsync(userId);
-                if (userId != null)
+                if (user != null)
                 {
                     if (user.IsNotifyMe)
                     {
@@ -143,7 +142,7 @@ namespace Mirelor.Mobile.ViewModels.Screens
             if (_selectedOption.OptionName.Equals(Translations.Translations.CacheTxt))
             {
                 IsLoading = true;
-                _authenticationService.ClearCache();
+                await _authenticationService.ClearCache();
                 DisplayCacheToast(Translations.Translations.ClearCacheTxt);
                 IsLoading = false;
                 // These flags tell other screens to reload their data after the cache has been
@@ -184,20 +183,27 @@ namespace Mirelor.Mobile.ViewModels.Screens
                 if (await Application.Current.MainPage.DisplayAlert(Translations.Translations.MirelorLbl, Translations.Translations.LogoutConfirmMsg, Translations.Translations.OKLbl, Translations.Translations.CancelBtn))
                 {
                     IsLoading = true;
-
-                    //Delete FCM Token from server 
-                    var tokenDetails = await _tokenDbService.GetAsync();
-                    // Only the first stored token is deleted. If no token is stored, the server
-                    // call is skipped.
-                    if (tokenDetails.Any())
+                    try
                     {
-                        await _pushNotificationTokenService.DeleteFCMToken(tokenDetails[0].Token);
+                        //Delete FCM Token from server 
+                        var tokenDetails = await _tokenDbService.GetAsync();
+                        // Only the first stored token is deleted. If no token is stored, the server
+                        // call is skipped.
+                        if (tokenDetails.Any())
+                        {
+                            await _pushNotificationTokenService.DeleteFCMToken(tokenDetails[0].Token);
+                        }
+                        await _authenticationService.Logout();
+                        IsLoading = false;
+                        // Replacing MainPage drops the whole navigation stack, so Back cannot return
+                        // to the signed-in screens.
+                        Application.Current.MainPage = new NavigationPage(new LoginMailView());
                     }
-                    await _authenticationService.Logout();
-                    IsLoading = false;
-                    // Replacing MainPage drops the whole navigation stack, so Back cannot return
-                    // to the signed-in screens.
-                    Application.Current.MainPage = new NavigationPage(new LoginMailView());
+                    catch (Exception e)
+                    {
+                        IsLoading = false;
+                        ErrorHelper.Write(e);
+                    }
                 }
             }
             else
@@ -213,12 +219,15 @@ namespace Mirelor.Mobile.ViewModels.Screens
                 // The local record is updated only after the server call succeeds. A failure
                 // leaves both the server and the local setting unchanged.
                 IsLoading = true;
-                await _authenticationService.NotifyMe(isNotify);
+                var response = await _authenticationService.NotifyMe(isNotify);
                 IsLoading = false;
-                // This assumes InitializeUserPage has already loaded user. If it has not, this
-                // line throws and is caught below.
-                user.IsNotifyMe = isNotify;
-               await _userDbService.UpdateAsync(user);
+                if (response.isSuccess)
+                {
+                    // This assumes InitializeUserPage has already loaded user. If it has not, this
+                    // line throws and is caught below.
+                    user.IsNotifyMe = isNotify;
+                    await _userDbService.UpdateAsync(user);
+                }
 
             }
             catch (Exception e)

@@ -36,7 +36,7 @@ namespace Mirelor.Mobile.Views.Screens
             GetCustomers();
         }
 
-        private async void  GetCustomers()
+        private async Task GetCustomers()
         {
             await vm.DoGetCustomersWithInstances();
             if (vm.CustomerList != null)
@@ -137,12 +137,11 @@ namespace Mirelor.Mobile.Views.Screens
         }
 
 
-        private void GroupedView_Refreshing(object sender, EventArgs e)
+        private async void GroupedView_Refreshing(object sender, EventArgs e)
         {
-            // GetCustomers is async void and returns at its first await, so the spinner is cleared
-            // before the reload has finished.
+            // The spinner stays until the reload has finished.
             GroupedView.IsRefreshing = true;
-            GetCustomers();
+            await GetCustomers();
             GroupedView.IsRefreshing = false;
         }
     }
