@@ -222,11 +222,12 @@ namespace Android.App
 
         public void Cancel(int id) { lock (posted) posted.Remove(id); }
 
-        /// <summary>The shade of a fresh install: no channels, nothing posted.</summary>
+        /// <summary>The shade of a fresh install: no channels, nothing posted, no pending intents.</summary>
         public void Clear()
         {
             lock (channels) channels.Clear();
             lock (posted) posted.Clear();
+            PendingIntent.Forget();
         }
     }
 
@@ -235,10 +236,27 @@ namespace Android.App
 
     public class PendingIntent : Java.Lang.Object
     {
+        static readonly Dictionary<(int, Type, string), PendingIntent> issued = new Dictionary<(int, Type, string), PendingIntent>();
+
         public Intent Intent { get; private set; }
 
-        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) =>
-            new PendingIntent { Intent = intent };
+        /// <summary>As the device does: under the same request code, an intent for the same activity
+        /// and action (extras aside) gives back the pending intent issued before, which takes the new
+        /// extras only with UpdateCurrent.</summary>
+        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
+        {
+            lock (issued)
+            {
+                var key = (requestCode, intent.Component, intent.Action);
+                if (!issued.TryGetValue(key, out var pending))
+                    issued[key] = pending = new PendingIntent { Intent = intent };
+                else if (flags.HasFlag(PendingIntentFlags.UpdateCurrent))
+                    pending.Intent = intent;
+                return pending;
+            }
+        }
+
+        internal static void Forget() { lock (issued) issued.Clear(); }
 
         /// <summary>Starts the activity the intent names, as the launcher does.</summary>
         public void Send() => Launcher.Launch(Intent.Component, Intent);

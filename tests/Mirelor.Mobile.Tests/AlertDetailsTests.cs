@@ -33,23 +33,42 @@ namespace Mirelor.Mobile.Tests
         [Fact]
         public void ShowsTheAlertWithItsCommentsAndGoesBack()
         {
-            // The backend's UTC times as the page shows them, in the device's zone.
+            // The backend's UTC times as the page shows them, in the device's zone: one whose
+            // daylight saving shift is half an hour, and an update at a UTC time that reads as a
+            // local time the zone skipped.
             string Local(string field) => System.TimeZoneInfo.ConvertTimeFromUtc(System.DateTime.ParseExact((string)Alert("a-1003")[field], "yyyy-MM-ddTHH:mm:ss", null), System.TimeZoneInfo.Local).ToString("dd/MM/yyyy HH:mm:ss");
-            using (var phone = SignInTests.SignedIn())
+            var zone = System.Environment.GetEnvironmentVariable("TZ");
+            System.Environment.SetEnvironmentVariable("TZ", "Australia/Lord_Howe");
+            System.TimeZoneInfo.ClearCachedData();
+            try
             {
-                var details = Open(phone, "a-1003", 1);
-                phone.WaitFor(() => Shown(phone, details).SequenceEqual(new[]
+                using (var phone = SignInTests.SignedIn())
                 {
-                    T.Label_Customer + ": Acme Logistics", T.PriorityLbl + ": Medium", T.AssigneLblTxt + ": Anna Jansen",
-                    T.DescriptionLbl + ": Nightly backup did not finish",
-                    T.CreatedLbl + ": " + Local("Created_Date"), T.UpdatedLbl + ": " + Local("Updated_Date"),
-                    T.CommentLbl + ": ", "Anna Jansen: Looking into the backup log now.", "Bram de Vries: The tape drive was offline last night."
-                }), "the alert's details");
-                var header = phone.OnMain(() => Phone.Find<Image>(details, i => (i.Source as FileImageSource)?.File == "GroupRed").Parent);
-                Assert.Equal("erp production", phone.OnMain(() => Phone.Find<Label>(header).Text));
+                    Alert("a-1003")["Updated_Date"] = "2025-10-05T02:15:00";
+                    var details = Open(phone, "a-1003", 1);
+                    phone.WaitFor(() => Shown(phone, details).SequenceEqual(new[]
+                    {
+                        T.Label_Customer + ": Acme Logistics", T.PriorityLbl + ": Medium", T.AssigneLblTxt + ": Anna Jansen",
+                        T.DescriptionLbl + ": Nightly backup did not finish",
+                        T.CreatedLbl + ": " + Local("Created_Date"), T.UpdatedLbl + ": " + Local("Updated_Date"),
+                        T.CommentLbl + ": ", "Anna Jansen: Looking into the backup log now.", "Bram de Vries: The tape drive was offline last night."
+                    }), "the alert's details");
+                    var header = phone.OnMain(() => Phone.Find<Image>(details, i => (i.Source as FileImageSource)?.File == "GroupRed").Parent);
+                    Assert.Equal("erp production", phone.OnMain(() => Phone.Find<Label>(header).Text));
 
-                phone.OnMain(() => Phone.Find<ImageButton>(details).SendClicked());
-                phone.WaitForPage<TabsView>();
+                    phone.OnMain(() => Phone.Find<ImageButton>(details).SendClicked());
+                    var tabs = phone.WaitForPage<TabsView>();
+
+                    // The same row opens the alert again.
+                    var list = phone.OnMain(() => Phone.Find<ListView>(Phone.Find<CarouselView.FormsPlugin.Abstractions.CarouselViewControl>(tabs).Children[1], l => l.StyleId == "issuesList"));
+                    phone.TapRow<AlertData>(list, a => a.UID_Alert == "a-1003");
+                    phone.WaitForPage<AlertDetailsView>();
+                }
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable("TZ", zone);
+                System.TimeZoneInfo.ClearCachedData();
             }
         }
 
@@ -58,12 +77,20 @@ namespace Mirelor.Mobile.Tests
         {
             using (var phone = SignInTests.SignedIn())
             {
+                // Carla, whom the app keeps no user of, commented last.
+                ((JArray)Backend.Current.Data["comments"]).Add(new JObject { ["UID_AlertComment"] = "m-3", ["UID_Alert"] = "a-1003", ["UID_User"] = "u-carla",
+                    ["Comment_Data"] = "Tape drive replaced.", ["isEdited"] = false, ["Created_Date"] = "2026-01-02T10:00:00", ["Updated_Date"] = "2026-01-02T10:00:00" });
                 var carousel = IssuesTests.OpenIssues(phone, phone.WaitForPage<TabsView>());
                 IssuesTests.WaitListed(phone, carousel, 1, "a-1003", "a-1004");
                 Xamarin.Essentials.Connectivity.NetworkAccess = Xamarin.Essentials.NetworkAccess.None;
                 var details = Open(phone, "a-1004", 1);
                 phone.WaitFor(() => Shown(phone, details).Contains(T.Label_Customer + ": Globex Retail"), "the cached alert");
 
+                phone.OnMain(() => Phone.Find<ImageButton>(details).SendClicked());
+                phone.WaitForPage<TabsView>();
+                details = Open(phone, "a-1003", 1);
+                phone.WaitFor(() => Shown(phone, details).Skip(7).SequenceEqual(new[] { "Anna Jansen: Looking into the backup log now.",
+                    "Bram de Vries: The tape drive was offline last night.", ": Tape drive replaced." }), "the cached comments");
                 phone.OnMain(() => Phone.Find<ImageButton>(details).SendClicked());
                 phone.WaitForPage<TabsView>();
                 phone.OnMain(() => Application.Current.MainPage.Navigation.PushAsync(new AlertDetailsView("a-9999")));
@@ -124,6 +151,37 @@ namespace Mirelor.Mobile.Tests
                 Choose(phone, OpenAssign(phone, details), T.UnAssignedLblTxt);
                 phone.WaitForToast(T.NoAccess);
                 Assert.Equal("u-bram", (string)Alert("a-1004")["Assigned_To"]);
+                // The instance's users are kept, Carla too, whom no alert is assigned to.
+                using (var db = new SQLite.SQLiteConnection(phone.DatabasePath))
+                    phone.WaitFor(() => db.Table<UserList>().Any(u => u.UID_User == "u-carla"), "Carla kept");
+            }
+        }
+
+        [Fact]
+        public void AssignOnANotificationsAlertOpenedOfflineListsThatInstancesUsers()
+        {
+            using (var phone = SignInTests.SignedIn())
+            {
+                var details = Open(phone, "a-1004", 1);
+                phone.WaitFor(() => Shown(phone, details).Any(), "the details");
+                using (var db = new SQLite.SQLiteConnection(phone.DatabasePath))
+                    phone.WaitFor(() => db.Table<AlertData>().Any(a => a.UID_Alert == "a-1001"), "the cached alerts");
+                phone.OnMain(() => Phone.Find<ImageButton>(details).SendClicked());
+                var notifications = NotificationTests.OpenNotifications(phone, phone.WaitForPage<TabsView>());
+                phone.WaitFor(() => NotificationTests.Listed(phone, notifications).Contains("n-2"), "the notification");
+
+                // Offline, the notification's alert (of the ERP instance) opens from the cache.
+                Xamarin.Essentials.Connectivity.NetworkAccess = Xamarin.Essentials.NetworkAccess.None;
+                phone.TapRow<NotificationList>(notifications, n => n.UID_Notification == "n-2");
+                details = phone.WaitForPage<AlertDetailsView>();
+                phone.WaitFor(() => Shown(phone, details).Contains(T.DescriptionLbl + ": Free disk space under 10%"), "the cached alert");
+
+                // Back online, with Anna no user of the ERP instance: she is not offered.
+                Xamarin.Essentials.Connectivity.NetworkAccess = Xamarin.Essentials.NetworkAccess.Internet;
+                ((JArray)Backend.Current.Data["instanceUsers"]["i-acme-erp"]).First(u => (string)u == "u-anna").Remove();
+                phone.Tap(phone.OnMain(() => Phone.Find<Frame>(details, f => f.GestureRecognizers.Any())));
+                var assign = phone.WaitForPage<AssignView>();
+                phone.WaitFor(() => assign.FindByName<ListView>("AssignUsersList").ItemsSource is IEnumerable<UserList> users && users.Count() == 1, "only the unassign row");
             }
         }
 

@@ -211,15 +211,16 @@ namespace Mirelor.Mobile.Tests
                 Assert.Equal("ERP watch", phone.OnMain(() => page.FindByName<Entry>("perspectiveName").Text));
                 phone.WaitFor(() => Boxes(phone, page).Any(b => b?.Text == "Erp production" && b.IsChecked), "the saved instance ticked");
 
-                // Deleted on the server meanwhile: the save is refused and the page stays.
+                Tick(phone, page, "web shop");
+                Tick(phone, page, "erp production");
+
+                // Deleted on the server meanwhile: the save is refused and the page stays, with
+                // its ticks, for another try once the view is back.
                 var stored = Saved("ERP watch");
                 stored.Remove();
                 phone.OnMain(() => page.FindByName<Button>("SaveBtn").SendClicked());
                 phone.WaitForToast("The perspective could not be saved.");
                 ((JArray)Backend.Current.Data["perspectives"]).Add(stored);
-
-                Tick(phone, page, "web shop");
-                Tick(phone, page, "erp production");
                 phone.OnMain(() => page.FindByName<Button>("SaveBtn").SendClicked());
 
                 phone.WaitForToast("ERP watch " + T.perspectiveUpdateLbl);

@@ -42,6 +42,16 @@ namespace Mirelor.Mobile.Tests
                 var tabs = phone.WaitForPage<TabsView>();
                 OpenNotifications(phone, tabs);
                 phone.WaitFor(() => Phone.Find<Label>(tabs, l => l.Text == T.NoDataLbl && l.IsVisible && ((VisualElement)l.Parent).IsVisible), "the no-data label");
+
+                // Offline, with nothing cached, the failed fetch also ends the top bar's loader.
+                Xamarin.Essentials.Connectivity.NetworkAccess = Xamarin.Essentials.NetworkAccess.None;
+                phone.Launch();
+                tabs = phone.WaitForPage<TabsView>();
+                var customers = CustomerPerspectiveTests.List(phone, tabs);
+                phone.WaitFor(() => CustomerPerspectiveTests.Shown(phone, customers).Contains(T.Label_Customers + ": Acme Logistics"), "the cached customers");
+                OpenNotifications(phone, tabs);
+                phone.WaitFor(() => Phone.Find<Label>(tabs, l => l.Text?.StartsWith(T.NoDataLbl) == true && l.IsVisible && ((VisualElement)l.Parent).IsVisible)
+                    != null && !tabs.FindByName<ActivityIndicator>("BGloader").IsRunning, "the no-data label and no loader");
             }
         }
 

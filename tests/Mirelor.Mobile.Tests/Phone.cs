@@ -54,7 +54,7 @@ namespace Mirelor.Mobile.Tests
 
         /// <summary>Gives what the last app left running (background loads, their callbacks on
         /// the main looper) time to finish.</summary>
-        void Settle()
+        internal void Settle()
         {
             OnMain(() => { });
             Thread.Sleep(400);

@@ -27,6 +27,8 @@ namespace Mirelor.Mobile.Tests
                 phone.Launch();
                 Assert.Equal(typeof(CustomEntryRenderer), Registrar.Registered.GetHandlerType(typeof(CustomEntry)));
                 Assert.Equal(typeof(CustomSwitchRenderer), Registrar.Registered.GetHandlerType(typeof(CustomSwitch)));
+                // Let go before it has a native switch, it has no handler to unhook.
+                phone.OnMain(() => new CustomSwitchRenderer(Android.App.Launcher.Current).Dispose());
                 Assert.Equal(typeof(CustomListViewRenderer), Registrar.Registered.GetHandlerType(typeof(CustomListView)));
                 Assert.IsType<EntryEffectAndroid>(Effect.Resolve("Mirelor.Mobile.Effects.EntryEffect"));
                 Assert.IsType<ShowHideEffectAndroid>(Effect.Resolve("Mirelor.Mobile.Effects.ShowHidePassEffect"));

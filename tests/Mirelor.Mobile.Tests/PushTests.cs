@@ -54,6 +54,23 @@ namespace Mirelor.Mobile.Tests
                 Assert.True(byIntent.ContentIntent.Intent.GetBooleanExtra("isFromNotification", false));
                 var message = JsonConvert.DeserializeObject<NotificationMessage>(byIntent.ContentIntent.Intent.GetStringExtra("data"));
                 Assert.Equal(("7", "a-1001"), (message.UniqueID, message.AlertID));
+
+                // Each of several messages keeps its own data, on Android 12 and later and before.
+                foreach (var sdk in new[] { Android.OS.BuildVersionCodes.Tiramisu, Android.OS.BuildVersionCodes.R })
+                {
+                    Android.OS.Build.VERSION.SdkInt = sdk;
+                    try
+                    {
+                        FirebaseMessaging.Deliver(new Dictionary<string, string> { ["id"] = "8" + sdk, ["title"] = "Alert solved " + sdk, ["body"] = "Solved.", ["alertId"] = "a-1003" });
+                        FirebaseMessaging.Deliver(new Dictionary<string, string> { ["id"] = "9" + sdk, ["title"] = "New alert " + sdk, ["body"] = "New.", ["alertId"] = "a-1002" });
+                        foreach (var (title, id) in new[] { ("Alert solved " + sdk, "8" + sdk), ("New alert " + sdk, "9" + sdk) })
+                            Assert.Equal(id, JsonConvert.DeserializeObject<NotificationMessage>(Posted(phone, title).ContentIntent.Intent.GetStringExtra("data")).UniqueID);
+                    }
+                    finally
+                    {
+                        Android.OS.Build.VERSION.SdkInt = Android.OS.BuildVersionCodes.Tiramisu;
+                    }
+                }
             }
         }
 

@@ -156,11 +156,16 @@ namespace Mirelor.Mobile.Tests
             phone.OnMain(() => options.SelectedItem = ((System.Collections.Generic.IEnumerable<Models.UserOptions>)options.ItemsSource).Single(o => o.OptionName == option));
         }
 
-        static void LogOut(Phone phone, TabsView tabs)
+        static void StartLogOut(Phone phone, TabsView tabs)
         {
             UserOptions(phone, tabs);
             phone.OnMain(() => Phone.Find<Button>(tabs, b => b.Text == T.LogoutTxt).SendClicked());
             phone.Answer(T.LogoutConfirmMsg, T.OKLbl);
+        }
+
+        static void LogOut(Phone phone, TabsView tabs)
+        {
+            StartLogOut(phone, tabs);
             phone.WaitForPage<LoginMailView>();
         }
 
@@ -192,8 +197,20 @@ namespace Mirelor.Mobile.Tests
                 var tabs = phone.WaitForPage<TabsView>();
                 var anna = Backend.Current.Data["users"].Single(u => (string)u["UID_User"] == "u-anna");
                 phone.WaitFor(() => anna["pushTokens"]?.Any(t => (string)t == token), "the push token on the backend");
-
-                LogOut(phone, tabs);
+                using (var db = new SQLiteConnection(phone.DatabasePath))
+                {
+                    phone.WaitFor(() => db.Table<Models.CustomerDataResponse>().Any(), "the cached customers");
+                    // With the storage busy for a moment, the login page waits for the local data
+                    // to be cleared.
+                    phone.Settle();
+                    db.Execute("begin immediate");
+                    StartLogOut(phone, tabs);
+                    System.Threading.Thread.Sleep(400);
+                    Assert.IsNotType<LoginMailView>(phone.CurrentPage);
+                    db.Execute("commit");
+                    phone.WaitForPage<LoginMailView>();
+                    Assert.Equal(0, db.Table<Models.CustomerDataResponse>().Count());
+                }
 
                 Assert.Empty(anna["pushTokens"]);
                 Assert.False(phone.OnMain(() => Application.Current.Properties.ContainsKey("accessToken")));

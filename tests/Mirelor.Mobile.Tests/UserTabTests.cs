@@ -115,11 +115,17 @@ namespace Mirelor.Mobile.Tests
                 using (var db = new SQLiteConnection(phone.DatabasePath))
                     phone.WaitFor(() => db.Table<AlertData>().Count() > 0 && db.Table<CustomerDataResponse>().Count() > 0, "the cache");
 
-                SignInTests.ChooseUserOption(phone, tabs, T.CacheTxt);
-                phone.WaitForToast(T.ClearCacheTxt);
+                // With the storage busy for a moment, the app says the cache is cleared once it is.
                 using (var db = new SQLiteConnection(phone.DatabasePath))
                 {
-                    phone.WaitFor(() => db.Table<AlertData>().Count() == 0 && db.Table<CustomerDataResponse>().Count() == 0 && db.Table<Perspective>().Count() == 0, "empty tables");
+                    phone.Settle();
+                    db.Execute("begin immediate");
+                    SignInTests.ChooseUserOption(phone, tabs, T.CacheTxt);
+                    System.Threading.Thread.Sleep(400);
+                    Assert.DoesNotContain(phone.OnMain(() => Android.Util.Log.Entries.ToList()), e => e.Tag == "Toast" && e.Message == T.ClearCacheTxt);
+                    db.Execute("commit");
+                    phone.WaitForToast(T.ClearCacheTxt);
+                    Assert.True(db.Table<AlertData>().Count() == 0 && db.Table<CustomerDataResponse>().Count() == 0 && db.Table<Perspective>().Count() == 0, "empty tables");
                     Assert.Equal(1, db.Table<User>().Count());
                 }
 
