@@ -25,7 +25,7 @@ namespace Mirelor.Mobile.Services
         Task<ServiceResponse<GetImageResponse>> GetUserImage();
         Task<ServiceResponse<StringResponse>> DeleteUserImage();
         /// <summary>
-        /// Unlike the awaitable Logout, both local wipes are synchronous and return nothing.
+        /// Like Logout, both local wipes complete once the tables are empty.
         /// </summary>
         Task ClearSqLiteData();
         Task ClearCache();
