@@ -27,7 +27,7 @@ namespace Mirelor.Mobile.Views.Screens
             try
             {
                 InitializeComponent();
-                // Each carousel page is the issue list built in code (IssuesView.3).
+                // Each carousel page is the issue list built in code (IssuesView.Templates.cs).
                 carousel.ItemTemplate = new DataTemplate(LoadIssuesPageTemplate);
                 // The view model comes from the BindingContext set in the XAML, so
                 // InitializeComponent must run before any vm member is touched.
