@@ -37,7 +37,7 @@ namespace Mirelor.Mobile.Android2
             GlobalConstants.IsFromMainActivity = Intent.GetBooleanExtra("isFromNotification", false);
             LoadApplication(new App());
             if (GlobalConstants.IsFromMainActivity)
-                ((Xamarin.Forms.Application.Current.MainPage as NavigationPage)?.CurrentPage as BaseView)?.SetPushNoticationData(Intent.GetStringExtra("data"));
+                ((Xamarin.Forms.Application.Current.MainPage as NavigationPage)?.CurrentPage as BaseView)?.SetPushNotificationData(Intent.GetStringExtra("data"));
         }
 
         public void CreateNotificationChannel()

@@ -90,7 +90,7 @@ namespace Mirelor.Mobile.Helpers
         /// Navigation and loading flags. All of them start false.
         /// </summary>
         public static bool IsChangePassword = false;
-        public static bool IsCutomers = false;
+        public static bool IsCustomers = false;
         public static bool IsNotification = false;
         public static bool IsFromMainActivity = false;
         public static bool IsPerspectivesLoad = false;

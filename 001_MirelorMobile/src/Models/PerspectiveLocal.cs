@@ -116,7 +116,7 @@ namespace Mirelor.Mobile.Models
                 {
                     // Each copy takes UID_Customer from this group and keeps the source's
                     // selection.
-                    Instances newinstance = new Instances
+                    Instances newInstance = new Instances
                     {
                         UID_Instance = instance.UID_Instance,
                         Name_Instance = instance.Name_Instance,
@@ -124,7 +124,7 @@ namespace Mirelor.Mobile.Models
                         IsSelected = instance.IsSelected,
                         UID_Customer = this.UID_Customer
                     };
-                    this.Add(newinstance);
+                    this.Add(newInstance);
                 }
             }
         }
@@ -143,7 +143,7 @@ namespace Mirelor.Mobile.Models
                 {
                     // Capitalises the first letter, e.g. "web01" becomes "Web01". Name_Instance
                     // must be non-empty, since an empty or null name throws here.
-                    Instances newinstance = new Instances
+                    Instances newInstance = new Instances
                     {
                         UID_Instance = instance.UID_Instance,
                         Name_Instance = (char.ToUpper(instance.Name_Instance[0]) + instance.Name_Instance.Substring(1)),
@@ -151,7 +151,7 @@ namespace Mirelor.Mobile.Models
                         IsSelected = instance.IsSelected,
                         UID_Customer = this.UID_Customer
                     };                   
-                    this.Add(newinstance);
+                    this.Add(newInstance);
                 }
             }
         }

@@ -13,16 +13,12 @@ namespace Mirelor.Mobile.Services
     public interface IPerspectiveService
     {
         Task<List<Perspective>> GetPerspectiveList(Action<ServiceResponse<PerspectiveData>> action);
-        /// <summary>
-        /// These names are spelled Perspectrive, and implementers and callers must use that
-        /// spelling.
-        /// </summary>
-        Task<ServiceResponse<CreatePerspectiveResponse>> CreatePerspectrive(PerspectiveParams createPerspectiveModel);
-        Task<ServiceResponse<StringResponse>> UpdatePerspectrive(UpdatePerspectiveParams updatePerspectiveModel);
+        Task<ServiceResponse<CreatePerspectiveResponse>> CreatePerspective(PerspectiveParams createPerspectiveModel);
+        Task<ServiceResponse<StringResponse>> UpdatePerspective(UpdatePerspectiveParams updatePerspectiveModel);
         /// <summary>
         /// Returns a plain string, not a ServiceResponse like the other calls.
         /// </summary>
         Task<string> InsertOfflinePerspectiveData(PerspectiveParams perspectiveModel);
-        Task<ServiceResponse<DeletePerspectiveResponse>> DeletePerspectrive(string perspectiveId);
+        Task<ServiceResponse<DeletePerspectiveResponse>> DeletePerspective(string perspectiveId);
     }
 }

@@ -381,7 +381,7 @@ namespace Mirelor.Mobile.Services
                 // instance leaves alert.Instance null, the next line throws, and the catch makes
                 // the whole method return an empty list.
                 var localInstances = await _instanceDbService.GetAsync();
-                var localRuless = await _ruleDbService.GetAsync();
+                var localRules = await _ruleDbService.GetAsync();
                 var localInstanceCustomers = await _customerDbService.GetAsync();
                 var usersList = await _userListDbService.GetAsync();
 
@@ -389,7 +389,7 @@ namespace Mirelor.Mobile.Services
                 foreach (var alert in allAlerts)
                 {
                     alert.Instance = localInstances.FirstOrDefault(x => x.UID_Instance.ToLower().Equals(alert.UID_Instance.ToLower()));
-                    alert.Rule = localRuless.FirstOrDefault(x => x.UID_Rule.ToLower().Equals(alert.UID_Rule.ToLower()));
+                    alert.Rule = localRules.FirstOrDefault(x => x.UID_Rule.ToLower().Equals(alert.UID_Rule.ToLower()));
                     alert.Instance.Customer = localInstanceCustomers.FirstOrDefault(x => x.UID_Customer.ToLower().Equals(alert.Instance.UID_Customer.ToLower()));
                     // Assigned_To may be null, and then no user matches and alert.User is null.
                     alert.User = usersList.FirstOrDefault(x =>x.UID_User.ToLower().Equals(alert.Assigned_To?.ToLower()));

@@ -104,10 +104,10 @@ namespace Mirelor.Mobile.Services
             ServiceResponse<Mirelor.Mobile.Models.NotificationListResponse> notificationListResponse = new ServiceResponse<Models.NotificationListResponse>();
             try
             {
-                dynamic respose = await _notificationApi.GetNotificationAsync(date);
+                dynamic response = await _notificationApi.GetNotificationAsync(date);
                 // The dynamic API result is serialized and parsed again to turn the generated
                 // model into the app's own response shape.
-                notificationListResponse = JsonConvert.DeserializeObject<ServiceResponse<Mirelor.Mobile.Models.NotificationListResponse>>(JsonConvert.SerializeObject(respose));
+                notificationListResponse = JsonConvert.DeserializeObject<ServiceResponse<Mirelor.Mobile.Models.NotificationListResponse>>(JsonConvert.SerializeObject(response));
             }
             catch (Exception e)
             {

@@ -101,8 +101,8 @@ namespace Mirelor.Mobile.Services
         {
             try
             {
-                dynamic respose = await _perspectiveApi.GetPerspectivesAsync();
-                return JsonConvert.DeserializeObject<ServiceResponse<Mirelor.Mobile.Models.PerspectiveData>>(respose.ToJson());
+                dynamic response = await _perspectiveApi.GetPerspectivesAsync();
+                return JsonConvert.DeserializeObject<ServiceResponse<Mirelor.Mobile.Models.PerspectiveData>>(response.ToJson());
             }
             catch (Exception e)
             {
@@ -115,13 +115,13 @@ namespace Mirelor.Mobile.Services
         /// </summary>
         /// <param name="createPerspectiveModel"></param>
         /// <returns></returns>
-        public async Task<ServiceResponse<Mirelor.Mobile.Models.CreatePerspectiveResponse>> CreatePerspectrive(PerspectiveParams createPerspectiveModel)
+        public async Task<ServiceResponse<Mirelor.Mobile.Models.CreatePerspectiveResponse>> CreatePerspective(PerspectiveParams createPerspectiveModel)
         {
             ServiceResponse<Mirelor.Mobile.Models.CreatePerspectiveResponse> createPerspectiveResponse = new ServiceResponse<CreatePerspectiveResponse>();
             try
             {
-                dynamic respose = await _perspectiveApi.PostPerspectiveAsync(createPerspectiveModel);
-                createPerspectiveResponse = JsonConvert.DeserializeObject<ServiceResponse<Mirelor.Mobile.Models.CreatePerspectiveResponse>>(respose.ToJson());
+                dynamic response = await _perspectiveApi.PostPerspectiveAsync(createPerspectiveModel);
+                createPerspectiveResponse = JsonConvert.DeserializeObject<ServiceResponse<Mirelor.Mobile.Models.CreatePerspectiveResponse>>(response.ToJson());
             }
             catch (Exception e)
             {
@@ -157,13 +157,13 @@ namespace Mirelor.Mobile.Services
                     // Save filters from perspective (customer, instances)
                     if (perspective.PerspectiveFilters != null && perspective.PerspectiveFilters.Any())
                     {
-                        foreach (var perspectiveFiltermitem in perspective.PerspectiveFilters)
+                        foreach (var perspectiveFilterItem in perspective.PerspectiveFilters)
                         {
-                            var perspectiveFilter = (await _perspectiveFilterDbService.GetAsync()).FirstOrDefault(x => x.UID_PerspectiveFilter.ToLower().Equals(perspectiveFiltermitem.UID_PerspectiveFilter.ToLower()));
+                            var perspectiveFilter = (await _perspectiveFilterDbService.GetAsync()).FirstOrDefault(x => x.UID_PerspectiveFilter.ToLower().Equals(perspectiveFilterItem.UID_PerspectiveFilter.ToLower()));
                             if (perspectiveFilter != null)
-                                await _perspectiveFilterDbService.UpdateAsync(perspectiveFiltermitem);
+                                await _perspectiveFilterDbService.UpdateAsync(perspectiveFilterItem);
                             else
-                                await _perspectiveFilterDbService.InsertAsync(perspectiveFiltermitem);
+                                await _perspectiveFilterDbService.InsertAsync(perspectiveFilterItem);
                         }
                     }
                 }
@@ -211,10 +211,10 @@ namespace Mirelor.Mobile.Services
             foreach (var item in perspectiveOfflineData)
             {
                 perspectiveName = item.PerspectiveName;
-                PerspectiveParams modelDelatils = JsonConvert.DeserializeObject<PerspectiveParams>(item.PerspectiveData);
+                PerspectiveParams modelDetails = JsonConvert.DeserializeObject<PerspectiveParams>(item.PerspectiveData);
                 var itemIsoffline = item.IsOffline;
 
-                foreach (var items in modelDelatils.CustomPerspective.PerspectiveData)
+                foreach (var items in modelDetails.CustomPerspective.PerspectiveData)
                 {
                     // Each pass adds its own Perspective to the list.
                     perspectiveOffline = new Perspective();
@@ -259,14 +259,14 @@ namespace Mirelor.Mobile.Services
         /// </summary>
         /// <param name="perspectiveId"></param>
         /// <returns></returns>
-        public async Task<ServiceResponse<Mirelor.Mobile.Models.DeletePerspectiveResponse>> DeletePerspectrive(string perspectiveId)
+        public async Task<ServiceResponse<Mirelor.Mobile.Models.DeletePerspectiveResponse>> DeletePerspective(string perspectiveId)
         {
             ServiceResponse<Mirelor.Mobile.Models.DeletePerspectiveResponse> deletePerspectiveResponse = new ServiceResponse<DeletePerspectiveResponse>();
             DeletePerspectiveParams perspectiveParams = new DeletePerspectiveParams(perspectiveId);
             try
             {
-                dynamic respose = await _perspectiveApi.DeletePerspectiveAsync(perspectiveParams);
-                deletePerspectiveResponse = JsonConvert.DeserializeObject<ServiceResponse<Mirelor.Mobile.Models.DeletePerspectiveResponse>>(respose.ToJson());
+                dynamic response = await _perspectiveApi.DeletePerspectiveAsync(perspectiveParams);
+                deletePerspectiveResponse = JsonConvert.DeserializeObject<ServiceResponse<Mirelor.Mobile.Models.DeletePerspectiveResponse>>(response.ToJson());
             }
             catch (Exception e)
             {
@@ -308,13 +308,13 @@ namespace Mirelor.Mobile.Services
         /// </summary>
         /// <param name="updatePerspectiveModel"></param>
         /// <returns></returns>
-        public async Task<ServiceResponse<Mirelor.Mobile.Models.StringResponse>> UpdatePerspectrive(UpdatePerspectiveParams updatePerspectiveModel)
+        public async Task<ServiceResponse<Mirelor.Mobile.Models.StringResponse>> UpdatePerspective(UpdatePerspectiveParams updatePerspectiveModel)
         {
             ServiceResponse<Mirelor.Mobile.Models.StringResponse> updatePerspectiveResponse = new ServiceResponse<StringResponse>();
             try
             {
-                dynamic respose = await _perspectiveApi.UpdatePerspectiveAsync(updatePerspectiveModel);
-                updatePerspectiveResponse = JsonConvert.DeserializeObject<ServiceResponse<Mirelor.Mobile.Models.StringResponse>>(respose.ToJson());
+                dynamic response = await _perspectiveApi.UpdatePerspectiveAsync(updatePerspectiveModel);
+                updatePerspectiveResponse = JsonConvert.DeserializeObject<ServiceResponse<Mirelor.Mobile.Models.StringResponse>>(response.ToJson());
             }
             catch (Exception e)
             {

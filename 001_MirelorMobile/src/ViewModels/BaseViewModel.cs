@@ -77,7 +77,7 @@ namespace Mirelor.Mobile.ViewModels
             get { return Application.Current.MainPage as NavigationPage; }
         }
 
-        public async Task<bool> DisplayAlerDialog(string title, string message, string cancel)
+        public async Task<bool> DisplayAlertDialog(string title, string message, string cancel)
         {
             return await ShowAlertDialog?.Invoke(title, message, cancel);
         }

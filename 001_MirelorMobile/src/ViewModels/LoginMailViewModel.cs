@@ -182,7 +182,7 @@ namespace Mirelor.Mobile.ViewModels
                 else
                 {
                     IsLoading = false;
-                    await DisplayAlerDialog(Translations.Translations.MirelorLbl, response.error.errorDescription, Translations.Translations.OKLbl);
+                    await DisplayAlertDialog(Translations.Translations.MirelorLbl, response.error.errorDescription, Translations.Translations.OKLbl);
                 }
             }
             else
@@ -242,7 +242,7 @@ namespace Mirelor.Mobile.ViewModels
                         else
                         {
                             //display error
-                            await DisplayAlerDialog(Translations.Translations.Label_Error, res.error.errorDescription, Translations.Translations.OKLbl);
+                            await DisplayAlertDialog(Translations.Translations.Label_Error, res.error.errorDescription, Translations.Translations.OKLbl);
                         }
 
                     }
@@ -295,24 +295,24 @@ namespace Mirelor.Mobile.ViewModels
 
             if (string.IsNullOrEmpty(Email) && string.IsNullOrEmpty(Password))
             {
-                await DisplayAlerDialog(Translations.Translations.Label_Error, Translations.Translations.AlertMessage_IDandPassword, Translations.Translations.Label_OK);
+                await DisplayAlertDialog(Translations.Translations.Label_Error, Translations.Translations.AlertMessage_IDandPassword, Translations.Translations.Label_OK);
                 return false;
             }
 
             if (string.IsNullOrEmpty(Email))
             {
-                await DisplayAlerDialog(Translations.Translations.Label_Error, Translations.Translations.AlertMessage_EmailID, Translations.Translations.Label_OK);
+                await DisplayAlertDialog(Translations.Translations.Label_Error, Translations.Translations.AlertMessage_EmailID, Translations.Translations.Label_OK);
                 return false;
             }
             else if (!Regex.IsMatch(Email, GlobalConstants.EmailRegex))
             {
-                await DisplayAlerDialog(Translations.Translations.Label_Error, Translations.Translations.EmailVal, Translations.Translations.Label_OK);
+                await DisplayAlertDialog(Translations.Translations.Label_Error, Translations.Translations.EmailVal, Translations.Translations.Label_OK);
                 return false;
             }
 
             if (string.IsNullOrEmpty(Password))
             {
-                await DisplayAlerDialog(Translations.Translations.Label_Error, Translations.Translations.AlertMessage_Password, Translations.Translations.Label_OK);
+                await DisplayAlertDialog(Translations.Translations.Label_Error, Translations.Translations.AlertMessage_Password, Translations.Translations.Label_OK);
                 return false;
             }
 

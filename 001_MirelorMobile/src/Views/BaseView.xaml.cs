@@ -36,7 +36,7 @@ namespace Mirelor.Mobile.Views
         protected void SetBaseViewModel(BaseViewModel viewModel)
         {
             _viewModel = viewModel;
-            _viewModel.ShowAlertDialog = DisplayAlerDialog;
+            _viewModel.ShowAlertDialog = DisplayAlertDialog;
             _viewModel.ShowConfirmDialog = DisplayConfirmDialog;
             _viewModel.ShowToastMessage = DisplayToastMessage;
         }
@@ -45,7 +45,7 @@ namespace Mirelor.Mobile.Views
         /// Wraps the one-button alert so it fits the same Task&lt;bool&gt; shape as the confirm
         /// dialog; it always yields true.
         /// </summary>
-        private async Task<bool> DisplayAlerDialog(string title, string message, string cancel)
+        private async Task<bool> DisplayAlertDialog(string title, string message, string cancel)
         {
             await DisplayAlert(title, message, cancel);
             return true;
@@ -93,7 +93,7 @@ namespace Mirelor.Mobile.Views
         /// Unlike the iOS path, this navigates straight away without asking the user and leaves
         /// IsNotification unchanged; null or empty data does nothing.
         /// </summary>
-        public async void SetPushNoticationData(string serializedData)
+        public async void SetPushNotificationData(string serializedData)
         {
             if(!string.IsNullOrEmpty(serializedData))
             {

@@ -17,7 +17,7 @@ namespace Mirelor.Mobile.Views
 
         #endregion
 
-        #region Contructor
+        #region Constructor
         public LoginMailView()
         {
             try

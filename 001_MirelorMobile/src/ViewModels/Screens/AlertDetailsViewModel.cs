@@ -290,7 +290,7 @@ namespace Mirelor.Mobile.ViewModels.Screens
             }
             else
             {
-                await DisplayAlerDialog(Translations.Translations.MirelorLbl, Translations.Translations.NoConnectionTxt,
+                await DisplayAlertDialog(Translations.Translations.MirelorLbl, Translations.Translations.NoConnectionTxt,
                                 Translations.Translations.OKLbl);
             }
         }
@@ -429,7 +429,7 @@ namespace Mirelor.Mobile.ViewModels.Screens
                     }
                     else
                     {
-                        await DisplayAlerDialog(Translations.Translations.Label_Error, response.error.errorDescription,
+                        await DisplayAlertDialog(Translations.Translations.Label_Error, response.error.errorDescription,
                                 Translations.Translations.OKLbl);
                     }
                 }
@@ -497,7 +497,7 @@ namespace Mirelor.Mobile.ViewModels.Screens
                 }
                 else
                 {
-                    await DisplayAlerDialog(Translations.Translations.Label_Error, response.error.errorDescription,
+                    await DisplayAlertDialog(Translations.Translations.Label_Error, response.error.errorDescription,
                                 Translations.Translations.OKLbl);
                 }
 
@@ -537,7 +537,7 @@ namespace Mirelor.Mobile.ViewModels.Screens
                 }
                 else
                 {
-                    await DisplayAlerDialog(Translations.Translations.MirelorLbl, Translations.Translations.CommentVal,
+                    await DisplayAlertDialog(Translations.Translations.MirelorLbl, Translations.Translations.CommentVal,
                                 Translations.Translations.OKLbl);
                 }
             }
@@ -578,7 +578,7 @@ namespace Mirelor.Mobile.ViewModels.Screens
                 }
                 else
                 {
-                    await DisplayAlerDialog(Translations.Translations.Label_Error, response.error.errorDescription,
+                    await DisplayAlertDialog(Translations.Translations.Label_Error, response.error.errorDescription,
                                 Translations.Translations.OKLbl);
                 }
 

@@ -137,7 +137,7 @@ namespace Mirelor.Mobile.ViewModels.Screens
             IsLoading = true;
             try
             {
-                var response = await _perspectiveService.DeletePerspectrive(customerPerspective.UID_Perspective);
+                var response = await _perspectiveService.DeletePerspective(customerPerspective.UID_Perspective);
                 IsLoading = false;
                 // A null data payload is treated as unknown outcome: no toast, just reload to show
                 // the server's state.
@@ -201,11 +201,11 @@ namespace Mirelor.Mobile.ViewModels.Screens
             // Null and empty both mean there are no customers.
             if (response == null || !response.Any())
             {
-                GlobalConstants.IsCutomers = false;
+                GlobalConstants.IsCustomers = false;
             }
             else
             {
-                GlobalConstants.IsCutomers = true;
+                GlobalConstants.IsCustomers = true;
             }
             // On null the previous Customers list stays in place.
             if (response != null)

@@ -126,7 +126,7 @@ namespace Mirelor.Mobile.ViewModels.Screens
 
                 if (string.IsNullOrEmpty(PerspectiveName))
                 {
-                    await DisplayAlerDialog(Translations.Translations.Label_Error,
+                    await DisplayAlertDialog(Translations.Translations.Label_Error,
                         Translations.Translations.PerspectiveNameMsg, Translations.Translations.OKLbl);
                     return;
                 }
@@ -186,19 +186,19 @@ namespace Mirelor.Mobile.ViewModels.Screens
                         }
                         else
                         {
-                            await DisplayAlerDialog(Translations.Translations.MirelorLbl,
+                            await DisplayAlertDialog(Translations.Translations.MirelorLbl,
                                 Translations.Translations.NoConnectionTxt, Translations.Translations.OKLbl);
                         }
                     }
                     else
                     {
-                        await DisplayAlerDialog(Translations.Translations.Label_Error,
+                        await DisplayAlertDialog(Translations.Translations.Label_Error,
                             Translations.Translations.SelectInstanceLbl, Translations.Translations.OKLbl);
                     }
                 }
                 else
                 {
-                    await DisplayAlerDialog(Translations.Translations.Label_Error,
+                    await DisplayAlertDialog(Translations.Translations.Label_Error,
                         Translations.Translations.NoInstanceVal, Translations.Translations.OKLbl);
                 }
             }
@@ -238,7 +238,7 @@ namespace Mirelor.Mobile.ViewModels.Screens
         public async Task UpdatePerspectiveService(UpdatePerspectiveParams perspectiveModel)
         {
             IsLoading = true;
-            var result = await _perspectiveService.UpdatePerspectrive(perspectiveModel);
+            var result = await _perspectiveService.UpdatePerspective(perspectiveModel);
             IsLoading = false;
             // A null result counts as a failure and the page stays open so the user can retry.
             if (result != null && result.isSuccess)
@@ -258,7 +258,7 @@ namespace Mirelor.Mobile.ViewModels.Screens
         public async Task CreatePerspectiveService(PerspectiveParams perspectiveModel)
         {
             IsLoading = true;
-            var result = await _perspectiveService.CreatePerspectrive(perspectiveModel);
+            var result = await _perspectiveService.CreatePerspective(perspectiveModel);
             IsLoading = false;
             if (result != null && result.isSuccess)
             {
@@ -327,14 +327,14 @@ namespace Mirelor.Mobile.ViewModels.Screens
                 {
                     // The instance passed in is the bound item; the matching customer group is
                     // looked up so its copy of IsSelected can be updated.
-                    CustomersList _selctedCustomer = CustomerList.FirstOrDefault(x => x.UID_Customer.Equals(instance.UID_Customer));
-                    if (_selctedCustomer != null)
+                    CustomersList selectedCustomer = CustomerList.FirstOrDefault(x => x.UID_Customer.Equals(instance.UID_Customer));
+                    if (selectedCustomer != null)
                     {
                         // Each customer is added at most once, the first time any of its instances
                         // is toggled.
                         if (!SelectedCustomerWithInstances.Any(x => x.UID_Customer.Equals(instance.UID_Customer)))
                         {
-                            SelectedCustomerWithInstances.Add(_selctedCustomer);
+                            SelectedCustomerWithInstances.Add(selectedCustomer);
                         }
                         // The flag goes to the group kept for saving, which stays the same even when
                         // CustomerList is rebuilt later.
@@ -383,7 +383,7 @@ namespace Mirelor.Mobile.ViewModels.Screens
             if (customers != null)
             {
                 var customerList = customers;
-                CreateCustomerInstrancesGroupModel(customerList);
+                CreateCustomerInstancesGroupModel(customerList);
             }
         }
 
@@ -394,12 +394,12 @@ namespace Mirelor.Mobile.ViewModels.Screens
             if (customerWithInstancesResponse.data.Customer != null)
             {
                 var customerList = customerWithInstancesResponse.data.Customer;
-                CreateCustomerInstrancesGroupModel(customerList);
+                CreateCustomerInstancesGroupModel(customerList);
             }
         }
 
 
-        private void CreateCustomerInstrancesGroupModel(List<CustomerDataResponse> customers)
+        private void CreateCustomerInstancesGroupModel(List<CustomerDataResponse> customers)
         {
             // A new collection replaces the old one, so earlier IsSelected flags on CustomerList
             // items do not carry over.

@@ -449,19 +449,19 @@ namespace Mirelor.Mobile.ViewModels.Screens
 
         /// <summary>
         /// async void because it is started from a Command. The perspective page is pushed only
-        /// when online and GlobalConstants.IsCutomers is set.
+        /// when online and GlobalConstants.IsCustomers is set.
         /// </summary>
         private async void AddPerspective()
         {
             if (CheckConnectivity.IsConnected())
             {
-                if (GlobalConstants.IsCutomers)
+                if (GlobalConstants.IsCustomers)
                 {
                     await Application.Current.MainPage.Navigation.PushAsync(new PerspectiveView(null,null));
                 }
                 else
                 {
-                    await DisplayAlerDialog(Translations.Translations.MirelorLbl, Translations.Translations.NoCustTxt, Translations.Translations.OKLbl);
+                    await DisplayAlertDialog(Translations.Translations.MirelorLbl, Translations.Translations.NoCustTxt, Translations.Translations.OKLbl);
                 }
             }
             else
@@ -750,9 +750,9 @@ namespace Mirelor.Mobile.ViewModels.Screens
             UserSource = ImageSource.FromFile("UserIcon");
             UserPlaceholderSource = ImageSource.FromFile("");
             IsLoading = true;
-            var reponse = await _authenticationService.DeleteUserImage();
+            var response = await _authenticationService.DeleteUserImage();
             IsLoading = false;
-            if (reponse.isSuccess)
+            if (response.isSuccess)
             {
                 await Application.Current.MainPage.DisplayAlert(Translations.Translations.MirelorLbl, Translations.Translations.removePicLbl, Translations.Translations.OKLbl);
                 // Reloads the cached user to clear its image URL. This assumes the user row
