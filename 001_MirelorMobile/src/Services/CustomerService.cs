@@ -130,8 +130,8 @@ namespace Mirelor.Mobile.Services
                         foreach (var instance in customerData.Instances)
                         {
                             // When the instance exists, its row is updated from the response.
-                            var alertData = await _instancesDbService.GetAsync(instance.UID_Instance);
-                            if (alertData != null)
+                            var savedInstance = await _instancesDbService.GetAsync(instance.UID_Instance);
+                            if (savedInstance != null)
                                 await _instancesDbService.UpdateAsync(instance);
                             else
                                 await _instancesDbService.InsertAsync(instance);

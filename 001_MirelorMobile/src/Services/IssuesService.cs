@@ -502,16 +502,16 @@ namespace Mirelor.Mobile.Services
                     }
                     if (alert.AlertComments != null)
                     {
-                        foreach (var comments in alert.AlertComments)
+                        foreach (var comment in alert.AlertComments)
                         {
                             var allComments = await _commentsDbService.GetAsync();
-                            if (allComments.FirstOrDefault(x => x.UID_AlertComment.ToLower().Equals(comments.UID_AlertComment.ToLower())) != null)
+                            if (allComments.FirstOrDefault(x => x.UID_AlertComment.ToLower().Equals(comment.UID_AlertComment.ToLower())) != null)
                             {
-                                await _commentsDbService.UpdateAsync(comments);
+                                await _commentsDbService.UpdateAsync(comment);
                             }
                             else
                             {
-                                await _commentsDbService.InsertAsync(comments);
+                                await _commentsDbService.InsertAsync(comment);
                             }
                         }
                     }

@@ -154,7 +154,7 @@ namespace Mirelor.Mobile.Services
         /// <returns></returns>
         public async Task<ServiceResponse<Mirelor.Mobile.Models.StringResponse>> DeleteNotification(string notificationId = null)
         {
-            ServiceResponse<Mirelor.Mobile.Models.StringResponse> createDeleteResponse = new ServiceResponse<Models.StringResponse>();
+            ServiceResponse<Mirelor.Mobile.Models.StringResponse> deleteResponse = new ServiceResponse<Models.StringResponse>();
             try
             {
                 IO.Swagger.Model.DeleteNotification deleteNotification;
@@ -177,13 +177,13 @@ namespace Mirelor.Mobile.Services
 
                 var response = await _notificationApi.DeleteNotificationAsync(deleteNotification);
 
-                createDeleteResponse = JsonConvert.DeserializeObject<ServiceResponse<Mirelor.Mobile.Models.StringResponse>>(response.ToJson());
+                deleteResponse = JsonConvert.DeserializeObject<ServiceResponse<Mirelor.Mobile.Models.StringResponse>>(response.ToJson());
             }
             catch (Exception e)
             {
                 return ErrorHelper.GetServiceErrorObject<Mirelor.Mobile.Models.StringResponse>(e);
             }
-            return createDeleteResponse;
+            return deleteResponse;
         }
     }
 }

@@ -214,7 +214,7 @@ namespace Mirelor.Mobile.Services
                 PerspectiveParams modelDetails = JsonConvert.DeserializeObject<PerspectiveParams>(item.PerspectiveData);
                 var itemIsoffline = item.IsOffline;
 
-                foreach (var items in modelDetails.CustomPerspective.PerspectiveData)
+                foreach (var customerData in modelDetails.CustomPerspective.PerspectiveData)
                 {
                     // Each pass adds its own Perspective to the list.
                     perspectiveOffline = new Perspective();
@@ -222,16 +222,16 @@ namespace Mirelor.Mobile.Services
                     perspectiveOffline.Name_Perspective = item.PerspectiveName;
                     perspectiveOffline.Type_Perspective = GlobalConstants.Customer;
                     perspectiveOffline.UID_Perspective = item.P_Id.ToString();
-                    perspectiveOffline.UID_User = items.Id;
+                    perspectiveOffline.UID_User = customerData.Id;
                     perspectiveOffline.Updated_Date = DateTime.Now;
 
                     perspectiveOffline.PerspectiveFilters = new List<PerspectiveFilter>();
 
-                    foreach (var instances in items.InstanceId)
+                    foreach (var instanceId in customerData.InstanceId)
                     {
                         PerspectiveFilter perspectiveFilter = new PerspectiveFilter();
-                        perspectiveFilter.UID_Customer = items.Id;
-                        perspectiveFilter.UID_Instance = instances;
+                        perspectiveFilter.UID_Customer = customerData.Id;
+                        perspectiveFilter.UID_Instance = instanceId;
                         perspectiveFilter.UID_Perspective = item.P_Id.ToString();
                         // The filter id is a random six-digit number from 100000 to 999998, since
                         // the upper bound of Next is excluded; ids are not checked for clashes.

@@ -191,17 +191,17 @@ namespace Mirelor.Mobile.ViewModels.Screens
                         assignAlertType = AssignAlertType.UnAssigned,
                         UID_User = userId
                     });
-                    foreach (UserList i in userList)
+                    foreach (UserList user in userList)
                     {
                         // Only the current user is kept, so the list holds at most the release
                         // entry plus oneself.
-                        if (userId.Equals(i.UID_User))
+                        if (userId.Equals(user.UID_User))
                         {
-                            if (string.IsNullOrEmpty(i.Profile_Image))
+                            if (string.IsNullOrEmpty(user.Profile_Image))
                             {
-                                i.Profile_Image = "UserIcon";
+                                user.Profile_Image = "UserIcon";
                             }
-                            UsersList.Add(i);
+                            UsersList.Add(user);
                         }
                     }
                 }
@@ -230,15 +230,15 @@ namespace Mirelor.Mobile.ViewModels.Screens
                 Profile_Image = "UserIcon",
                 assignAlertType = AssignAlertType.UnAssigned,
             });
-            foreach (UserList i in userServiceResponse.data.userList)
+            foreach (UserList user in userServiceResponse.data.userList)
             {
-                if (userId.Equals(i.UID_User))
+                if (userId.Equals(user.UID_User))
                 {
-                    if (string.IsNullOrEmpty(i.Profile_Image))
+                    if (string.IsNullOrEmpty(user.Profile_Image))
                     {
-                        i.Profile_Image = "UserIcon";
+                        user.Profile_Image = "UserIcon";
                     }
-                    UsersList.Add(i);
+                    UsersList.Add(user);
                 }
             }
         }

@@ -274,12 +274,12 @@ namespace Mirelor.Mobile.ViewModels.Screens
             {
                 CustomerPerspectiveGroups = new ObservableCollection<CustomerPerspectiveGroup>();
 
-                CustomerPerspectiveGroup PerspectiveCustomerPerspectiveGroup = new CustomerPerspectiveGroup(Translations.Translations.Label_Perspective, string.Empty);
+                CustomerPerspectiveGroup customerPerspectiveGroup = new CustomerPerspectiveGroup(Translations.Translations.Label_Perspective, string.Empty);
                 if (Perspectives != null && Perspectives.Any())
                 {
                     foreach (Perspective objPerspective in Perspectives)
                     {
-                        PerspectiveCustomerPerspectiveGroup.Add(new CustomerPerspective()
+                        customerPerspectiveGroup.Add(new CustomerPerspective()
                         {
                             Name = objPerspective.Name_Perspective,
                             UID_Perspective = objPerspective.UID_Perspective,
@@ -287,31 +287,31 @@ namespace Mirelor.Mobile.ViewModels.Screens
 
                         });
                     }
-                    CustomerPerspectiveGroups.Add(PerspectiveCustomerPerspectiveGroup);
+                    CustomerPerspectiveGroups.Add(customerPerspectiveGroup);
                 }
                 else
                 {
                     // The group was never added, so these Remove calls change nothing.
-                    CustomerPerspectiveGroups.Remove(PerspectiveCustomerPerspectiveGroup);
+                    CustomerPerspectiveGroups.Remove(customerPerspectiveGroup);
                 }
 
-                PerspectiveCustomerPerspectiveGroup = new CustomerPerspectiveGroup(Translations.Translations.Label_Customers, string.Empty);
+                customerPerspectiveGroup = new CustomerPerspectiveGroup(Translations.Translations.Label_Customers, string.Empty);
                 if (Customers != null && Customers.Any())
                 {
                     foreach (CustomersList customer in Customers)
                     {
-                        PerspectiveCustomerPerspectiveGroup.Add(new CustomerPerspective()
+                        customerPerspectiveGroup.Add(new CustomerPerspective()
                         {
                             Name = customer.Name_Customer,
                             UID_Customer = customer.UID_Customer,
                             IsPerspective = false
                         });
                     }
-                    CustomerPerspectiveGroups.Add(PerspectiveCustomerPerspectiveGroup);
+                    CustomerPerspectiveGroups.Add(customerPerspectiveGroup);
                 }
                 else
                 {
-                    CustomerPerspectiveGroups.Remove(PerspectiveCustomerPerspectiveGroup);
+                    CustomerPerspectiveGroups.Remove(customerPerspectiveGroup);
                 }
 
                 // The empty state is decided only after both lists have been loaded at least once;

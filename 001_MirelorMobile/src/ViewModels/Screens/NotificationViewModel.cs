@@ -131,12 +131,12 @@ namespace Mirelor.Mobile.ViewModels.Screens
             await GetNotificationList(userId);
         }
 
-        public async void DeleteNotification(NotificationList notificationList)
+        public async void DeleteNotification(NotificationList notification)
         {
             try
             {
                 IsLoading = true;
-                var response = await _notificationService.DeleteNotification(notificationList.UID_Notification);
+                var response = await _notificationService.DeleteNotification(notification.UID_Notification);
                 IsLoading = false;
                 if (response.isSuccess)
                 {

@@ -356,9 +356,9 @@ namespace Mirelor.Mobile.ViewModels.Screens
         public async Task<ServiceResponse<CustomerWithInstancesDataResponse>> GetInstances(string perspectiveId)
         {
             IsLoading = true;
-            var temp = await _instanceServices.GetInstancesByPerspective(perspectiveId);
+            var response = await _instanceServices.GetInstancesByPerspective(perspectiveId);
             IsLoading = false;
-            return temp;
+            return response;
         }
 
         public ICommand GetCustomersWithInstancesCommand

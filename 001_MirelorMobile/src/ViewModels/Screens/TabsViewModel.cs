@@ -839,24 +839,24 @@ namespace Mirelor.Mobile.ViewModels.Screens
         /// </summary>
         async Task UploadPic(byte[] imageArray)
         {
-            var file64base = $"{GlobalConstants.Base64Prefix}{Convert.ToBase64String(imageArray)}";
-            var imageResponse = await _authenticationService.UploadUserImage(file64base);
+            var base64Image = $"{GlobalConstants.Base64Prefix}{Convert.ToBase64String(imageArray)}";
+            var imageResponse = await _authenticationService.UploadUserImage(base64Image);
             if (imageResponse.isSuccess)
             {
                 var user = await _userDbService.GetAsync(userId);
                 await ShowToastMessage.Invoke(imageResponse.data.Message);
                 if (user != null)
                 {
-                    var path = await _authenticationService.GetUserImage();
-                    if (path.isSuccess)
+                    var pathResponse = await _authenticationService.GetUserImage();
+                    if (pathResponse.isSuccess)
                     {
-                        GlobalConstants.UserImageUrl = path.data.Path;
-                        user.Profile_Image = path.data.Path;
+                        GlobalConstants.UserImageUrl = pathResponse.data.Path;
+                        user.Profile_Image = pathResponse.data.Path;
                         await _userDbService.UpdateAsync(user);
                     }
                     else
                     {
-                        await ShowToastMessage.Invoke(path.error?.errorDescription);
+                        await ShowToastMessage.Invoke(pathResponse.error?.errorDescription);
                     }
                 }
                     
@@ -906,9 +906,9 @@ namespace Mirelor.Mobile.ViewModels.Screens
                         return new MemoryStream(imageArray);
                     });
 
-                    var file64base = $"{GlobalConstants.Base64Prefix}{Convert.ToBase64String(imageArray)}";
+                    var base64Image = $"{GlobalConstants.Base64Prefix}{Convert.ToBase64String(imageArray)}";
                     IsLoading = true;
-                    var imageResponse = await _authenticationService.UploadUserImage(file64base);
+                    var imageResponse = await _authenticationService.UploadUserImage(base64Image);
                     IsLoading = false;
                     if (imageResponse.isSuccess)
                     {
@@ -916,17 +916,17 @@ namespace Mirelor.Mobile.ViewModels.Screens
                         await ShowToastMessage.Invoke(imageResponse.data.Message);
                         if (user != null)
                         {
-                            var path = await _authenticationService.GetUserImage();
-                            if (path.isSuccess)
+                            var pathResponse = await _authenticationService.GetUserImage();
+                            if (pathResponse.isSuccess)
                             {
-                                GlobalConstants.UserImageUrl = path.data.Path;
-                                user.Profile_Image = path.data.Path;
+                                GlobalConstants.UserImageUrl = pathResponse.data.Path;
+                                user.Profile_Image = pathResponse.data.Path;
                                 await _userDbService.UpdateAsync(user);
                                 return;
                             }
                             else
                             {
-                                await ShowToastMessage.Invoke(path.error?.errorDescription);
+                                await ShowToastMessage.Invoke(pathResponse.error?.errorDescription);
                                 return;
                             }
                         }

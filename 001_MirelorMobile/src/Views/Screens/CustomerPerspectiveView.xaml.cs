@@ -53,12 +53,12 @@ namespace Mirelor.Mobile.Views.Screens
                 // with no actions.
                 if (customerPerspectiveItem != null && customerPerspectiveItem.IsPerspective)
                 {
-                    MenuItem menuItem = new MenuItem()
+                    MenuItem editAction = new MenuItem()
                     {
                         Text = Translations.Translations.EditTxt,
                         IsDestructive = false,
                     };
-                    viewCell.ContextActions.Add(menuItem);
+                    viewCell.ContextActions.Add(editAction);
                     MenuItem deleteAction = new MenuItem()
                     {
                         Text = Translations.Translations.DeleteLbl,
@@ -69,11 +69,11 @@ namespace Mirelor.Mobile.Views.Screens
                     // Binding the parameter to "." makes each handler read the row the cell shows
                     // at click time, not the one it showed when the handler was attached.
                     deleteAction.SetBinding(MenuItem.CommandParameterProperty, new Binding("."));
-                    menuItem.SetBinding(MenuItem.CommandParameterProperty, new Binding("."));
+                    editAction.SetBinding(MenuItem.CommandParameterProperty, new Binding("."));
 
                     // Both actions check the connection on each click, and show an alert when
                     // offline instead of acting.
-                    menuItem.Clicked += async (s, args) =>
+                    editAction.Clicked += async (s, args) =>
                     {
                         if (CheckConnectivity.IsConnected())
                         {

@@ -32,12 +32,12 @@ namespace Mirelor.Mobile.Views.Screens
             try
             {
                 var viewCell = (ViewCell)sender;
-                Models.NotificationList bottomTabItemModel = ((BindableObject)viewCell).BindingContext as Models.NotificationList;
+                Models.NotificationList notification = ((BindableObject)viewCell).BindingContext as Models.NotificationList;
                 // This handler runs every time the cell gets a new item, so earlier actions are
                 // removed first; otherwise each rebinding would add another Delete entry.
                 viewCell.ContextActions.Clear();
 
-                if (bottomTabItemModel != null)
+                if (notification != null)
                 {
                     // Delete action
                     var deleteAction = new MenuItem { Text = Translations.Translations.DeleteLbl, IsDestructive = true };
@@ -51,8 +51,8 @@ namespace Mirelor.Mobile.Views.Screens
                         // built.
                         if (Helpers.CheckConnectivity.IsConnected())
                         {
-                            var delete = (Models.NotificationList)((MenuItem)s).CommandParameter;
-                            vm.DeleteNotification(delete);
+                            var notificationToDelete = (Models.NotificationList)((MenuItem)s).CommandParameter;
+                            vm.DeleteNotification(notificationToDelete);
                         }
                         else
                             await Application.Current.MainPage.DisplayAlert(Translations.Translations.MirelorLbl, Translations.Translations.NoConnectionTxt, Translations.Translations.OKLbl);

@@ -73,12 +73,12 @@ namespace Mirelor.Mobile.Views.Screens
 
         void Header_Tapped(object sender, EventArgs e)
         {
-            var view = (TappedEventArgs)e;
+            var tappedArgs = (TappedEventArgs)e;
 
             // _expandedGroups holds fresh CustomersList wrappers, so the tapped header is looked
             // up by position here and the Expanded flag is flipped on the matching vm.CustomerList
             // entry, which the next rebuild reads.
-            int index = _expandedGroups.IndexOf((CustomersList)view.Parameter);
+            int index = _expandedGroups.IndexOf((CustomersList)tappedArgs.Parameter);
             vm.CustomerList[index].Expanded = !vm.CustomerList[index].Expanded;
             UpdateListContent();
         }
@@ -90,11 +90,11 @@ namespace Mirelor.Mobile.Views.Screens
             _expandedGroups = new ObservableCollection<CustomersList>();
             ServiceResponse<CustomerWithInstancesDataResponse> res = new ServiceResponse<CustomerWithInstancesDataResponse>();
             
-            foreach (var grp in vm.CustomerList)
+            foreach (var customer in vm.CustomerList)
             {
-                CustomersList groupId = new CustomersList(grp, true);
+                CustomersList group = new CustomersList(customer, true);
 
-                _expandedGroups.Add(groupId);
+                _expandedGroups.Add(group);
             }
 
             // Only an existing view has an id; without one no instances are ticked and the screen
@@ -107,22 +107,22 @@ namespace Mirelor.Mobile.Views.Screens
                 {
                     if (item.Instances.Any())
                     { 
-                        var instancesCust = _expandedGroups.FirstOrDefault(x => x.UID_Customer.Equals(item.UID_Customer));
+                        var customerGroup = _expandedGroups.FirstOrDefault(x => x.UID_Customer.Equals(item.UID_Customer));
                         
-                        if (instancesCust != null && instancesCust.Any())
+                        if (customerGroup != null && customerGroup.Any())
                         {
-                            foreach (var items in instancesCust)
+                            foreach (var groupInstance in customerGroup)
                             {
-                                var instance = item.Instances.FirstOrDefault(x => x.UID_Instance.Equals(items.UID_Instance));
+                                var instance = item.Instances.FirstOrDefault(x => x.UID_Instance.Equals(groupInstance.UID_Instance));
                                 if (instance != null)
                                 {
-                                    items.IsSelected = true;
+                                    groupInstance.IsSelected = true;
                                     // A customer group is added to SelectedCustomerWithInstances
                                     // at most once, even when several of its instances were saved
                                     // in the view.
                                     if (!vm.SelectedCustomerWithInstances.Any(x => x.UID_Customer.Equals(instance.UID_Customer)))
                                     {
-                                        vm.SelectedCustomerWithInstances.Add(instancesCust);
+                                        vm.SelectedCustomerWithInstances.Add(customerGroup);
                                     }
                                 }
                             }
