@@ -37,7 +37,7 @@ namespace Mirelor.Mobile
                 .WithRedirectUri("msal" + ClientID + "://MirelorAuth")
                 .WithIosKeychainSecurityGroup("com.microsoft.adalcache")
                 .Build();
-            _connection = new SQLiteAsyncConnection(DependencyService.Get<IDBFilePath>().GetDBFilePath("Mirelor.db3"),
+            _connection = new SQLiteAsyncConnection(DependencyService.Get<IDBFilePath>().GetDBFilePath(GlobalConstants.DbName),
                                                     SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.SharedCache, true);
 
             // Fire-and-forget: the constructor does not wait for table creation, so code that
@@ -45,7 +45,7 @@ namespace Mirelor.Mobile
             // caught and logged inside CreateTablesAsync.
             CreateTablesAsync();
 
-            Translations.Translations.Culture = new CultureInfo("en-US");
+            Translations.Translations.Culture = new CultureInfo(GlobalConstants.DefaultEnglishcode);
 
             GlobalConstants.LoadingMessage = Translations.Translations.LoaderMsg;
 

@@ -1,3 +1,4 @@
+using Mirelor.Mobile.Helpers;
 using SQLite;
 using System;
 
@@ -45,6 +46,6 @@ namespace Mirelor.Mobile.Models
         /// The format depends on the current culture; for example, 5 March 14:07 shows as "March 05
         /// 2:07 PM" in English.
         /// </summary>
-        public string CommentDateTime { get { return Created_Date.ToString("MMMM dd h:mm tt"); } }
+        public string CommentDateTime { get { return Created_Date.ToString(GlobalConstants.CreatedDateTimeFormat); } }
     }
 }

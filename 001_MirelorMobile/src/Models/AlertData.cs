@@ -38,8 +38,8 @@ namespace Mirelor.Mobile.Models
         {
             get
             {
-                DateTimeWithZone currentZone = new DateTimeWithZone(Convert.ToDateTime(Created_Date), TimeZoneInfo.Local);
-                return currentZone.CurrentDateTime.ToString("dd/MM/yyyy HH:mm:ss");
+                DateTimeWithZone currentZone = new DateTimeWithZone(Created_Date, TimeZoneInfo.Local);
+                return currentZone.CurrentDateTime.ToString(GlobalConstants.GeneralDateTimeFormat);
             }
         }
 
@@ -48,8 +48,8 @@ namespace Mirelor.Mobile.Models
         {
             get
             {
-                DateTimeWithZone currentZone = new DateTimeWithZone(Convert.ToDateTime(Updated_Date), TimeZoneInfo.Local);
-                return currentZone.CurrentDateTime.ToString("dd/MM/yyyy HH:mm:ss");
+                DateTimeWithZone currentZone = new DateTimeWithZone(Updated_Date, TimeZoneInfo.Local);
+                return currentZone.CurrentDateTime.ToString(GlobalConstants.GeneralDateTimeFormat);
             }
         }
 

@@ -724,15 +724,13 @@ namespace Mirelor.Mobile.ViewModels.Screens
                     });
                 }
 
-                // Convert.ToDateTime parses with the current culture. A null value gives
-                // DateTime.MinValue, and text the culture cannot parse throws.
-                DateTimeWithZone createdDateTime = new DateTimeWithZone(Convert.ToDateTime(model.Created_Date), TimeZoneInfo.Local);
-                DateTimeWithZone updateDateTime = new DateTimeWithZone(Convert.ToDateTime(model.Updated_Date), TimeZoneInfo.Local);
+                DateTimeWithZone createdDateTime = new DateTimeWithZone(model.Created_Date, TimeZoneInfo.Local);
+                DateTimeWithZone updateDateTime = new DateTimeWithZone(model.Updated_Date, TimeZoneInfo.Local);
 
                 // Example output: "05/03/2024 14:07:09", meaning day, month, year and then a
                 // 24-hour time.
-                string createdDate = createdDateTime.CurrentDateTime.ToString("dd/MM/yyyy HH:mm:ss");
-                string updateDate = updateDateTime.CurrentDateTime.ToString("dd/MM/yyyy HH:mm:ss");
+                string createdDate = createdDateTime.CurrentDateTime.ToString(GlobalConstants.GeneralDateTimeFormat);
+                string updateDate = updateDateTime.CurrentDateTime.ToString(GlobalConstants.GeneralDateTimeFormat);
 
 
                 AlertDetails.Add(new AlertDetails
@@ -771,7 +769,7 @@ namespace Mirelor.Mobile.ViewModels.Screens
                 // Status 2 is handled as closed: IsClosed is false, the arrow is hidden and the
                 // colour is grey. Any other status leaves the controls enabled. The closed label
                 // replaces the assigned or not assigned text set above.
-                if (model.Status == 2)
+                if (model.Status == (int)AlertStatusType.Closed)
                 {
                     IsClosed = false;
                     AssignedStatus = Translations.Translations.ClosedLbl;
@@ -813,7 +811,7 @@ namespace Mirelor.Mobile.ViewModels.Screens
                         }
 
 
-                        DateTimeWithZone commentUpdateTime = new DateTimeWithZone(Convert.ToDateTime(comment.Updated_Date), TimeZoneInfo.Local);
+                        DateTimeWithZone commentUpdateTime = new DateTimeWithZone(comment.Updated_Date, TimeZoneInfo.Local);
                         string EditText = comment.isEdited ? Translations.Translations.editedLbl : null;
 
                         AlertDetails.Add(new AlertDetails
@@ -828,7 +826,7 @@ namespace Mirelor.Mobile.ViewModels.Screens
                             ImgSource = userImage,
                             Desc = comment.Comment_Data,
                             EditText = EditText,
-                            CommentDateTime = commentUpdateTime.CurrentDateTime.ToString("MMMM dd h:mm tt"),
+                            CommentDateTime = commentUpdateTime.CurrentDateTime.ToString(GlobalConstants.CreatedDateTimeFormat),
                             IsLine = false,
                             UserId = comment.UID_User,
                             IsUserName = true,
@@ -957,11 +955,11 @@ namespace Mirelor.Mobile.ViewModels.Screens
                     });
                 }
 
-                DateTimeWithZone createdDateTime = new DateTimeWithZone(Convert.ToDateTime(alertDetailsData.Created_Date), TimeZoneInfo.Local);
-                DateTimeWithZone updateDateTime = new DateTimeWithZone(Convert.ToDateTime(alertDetailsData.Updated_Date), TimeZoneInfo.Local);
+                DateTimeWithZone createdDateTime = new DateTimeWithZone(alertDetailsData.Created_Date, TimeZoneInfo.Local);
+                DateTimeWithZone updateDateTime = new DateTimeWithZone(alertDetailsData.Updated_Date, TimeZoneInfo.Local);
 
-                string createdDate = createdDateTime.CurrentDateTime.ToString("dd/MM/yyyy HH:mm:ss");
-                string updateDate = updateDateTime.CurrentDateTime.ToString("dd/MM/yyyy HH:mm:ss");
+                string createdDate = createdDateTime.CurrentDateTime.ToString(GlobalConstants.GeneralDateTimeFormat);
+                string updateDate = updateDateTime.CurrentDateTime.ToString(GlobalConstants.GeneralDateTimeFormat);
 
                 AlertDetails.Add(new AlertDetails
                 {
@@ -997,7 +995,7 @@ namespace Mirelor.Mobile.ViewModels.Screens
                 });
 
 
-                if (alertDetailsData.Status == 2)
+                if (alertDetailsData.Status == (int)AlertStatusType.Closed)
                 {
                     IsClosed = false;
                     AssignedStatus = Translations.Translations.ClosedLbl;
@@ -1051,7 +1049,7 @@ namespace Mirelor.Mobile.ViewModels.Screens
                             }
                         }
 
-                        DateTimeWithZone commentUpdateTime = new DateTimeWithZone(Convert.ToDateTime(comment.Updated_Date), TimeZoneInfo.Local);
+                        DateTimeWithZone commentUpdateTime = new DateTimeWithZone(comment.Updated_Date, TimeZoneInfo.Local);
 
                         AlertDetails.Add(new AlertDetails
                         {
@@ -1063,7 +1061,7 @@ namespace Mirelor.Mobile.ViewModels.Screens
                             IsImage = true,
                             ImgSource = userImage,
                             Desc = comment.Comment_Data,
-                            CommentDateTime = commentUpdateTime.CurrentDateTime.ToString("MMMM dd h:mm tt"),
+                            CommentDateTime = commentUpdateTime.CurrentDateTime.ToString(GlobalConstants.CreatedDateTimeFormat),
                             UserId = comment.UID_User,
                             IsLine = false,
                             IsUserName = true,

@@ -386,9 +386,9 @@ namespace Mirelor.Mobile.ViewModels.Screens
                 // Status 0, 1 and 2 map to tab indexes 0, 1 and 2. This is the same order
                 // SetAlertTypeAndText uses for positions 0 (not assigned), 1 (assigned) and 2
                 // (solved).
-                openIssues = new ObservableCollection<AlertData>(IssuesList.Where(x => x.Status.Equals(0)));
-                assignedIssues = new ObservableCollection<AlertData>(IssuesList.Where(x => x.Status.Equals(1)));
-                closedIssues = new ObservableCollection<AlertData>(IssuesList.Where(x => x.Status.Equals(2)));
+                openIssues = new ObservableCollection<AlertData>(IssuesList.Where(x => x.Status.Equals((int)AlertStatusType.Open)));
+                assignedIssues = new ObservableCollection<AlertData>(IssuesList.Where(x => x.Status.Equals((int)AlertStatusType.Assigned)));
+                closedIssues = new ObservableCollection<AlertData>(IssuesList.Where(x => x.Status.Equals((int)AlertStatusType.Closed)));
 
                 // The three tab entries are created once, through the property so the bound view
                 // gets them, and then reused. Later loads update the same objects the view is

@@ -171,9 +171,9 @@ namespace Mirelor.Mobile.ViewModels.Screens
                 await GetOfflineNotifications();
                 // The window is seven days back from local time, formatted for example as
                 // "2024-05-01 14:30:00" with a 24-hour clock.
-                var tempDate = DateTime.Now.Subtract(TimeSpan.FromDays(7));
+                var tempDate = DateTime.Now.Subtract(TimeSpan.FromDays(GlobalConstants.NotificationDaysCount));
 
-                var dateString = tempDate.ToString("yyyy-MM-dd HH:mm:ss");
+                var dateString = tempDate.ToString(GlobalConstants.NotificationDateTimeFormat);
                 // The loading indicator shows only on the first load after the flag is set, then
                 // the flag is cleared so later refreshes run without it.
                 if (GlobalConstants.IsNotificationsLoad)
