@@ -44,8 +44,7 @@ namespace Mirelor.Mobile.Services
 
         public async Task<ObservableCollection<AlertData>> GetIssuesList(string id, LoadIssueDataType loadIssueDataType, Action<ServiceResponse<AlertDataList>> action, bool haveInstance = false)
         {
-            ObservableCollection<AlertData> alertsList = new ObservableCollection<AlertData>();
-            alertsList = new ObservableCollection<AlertData>(await GetOfflineAlerts(id, loadIssueDataType));
+            ObservableCollection<AlertData> alertsList = new ObservableCollection<AlertData>(await GetOfflineAlerts(id, loadIssueDataType));
             // The network is tried first only when the cache is empty or
             // GlobalConstants.IsAlertsClear is set. A non-empty cache otherwise always wins.
             if (alertsList.Any() && !GlobalConstants.IsAlertsClear)
@@ -149,9 +148,7 @@ namespace Mirelor.Mobile.Services
             try
             {
                 var response = await _alertApi.GetAlertsAsync(GlobalConstants.Customer, customerId).ConfigureAwait(false);
-                var alerts = JsonConvert.DeserializeObject<ServiceResponse<AlertDataList>>(response.ToJson());
-
-                return alerts;
+                return JsonConvert.DeserializeObject<ServiceResponse<AlertDataList>>(response.ToJson());
 
             }
             catch (Exception ex)
@@ -167,9 +164,7 @@ namespace Mirelor.Mobile.Services
             try
             {
                 var response = await _alertApi.GetAlertsAsync(GlobalConstants.Perspective, perspectiveId);
-                var alerts = JsonConvert.DeserializeObject<ServiceResponse<AlertDataList>>(response.ToJson());
-
-                return alerts;
+                return JsonConvert.DeserializeObject<ServiceResponse<AlertDataList>>(response.ToJson());
             }
             catch (Exception ex)
             {
@@ -187,7 +182,6 @@ namespace Mirelor.Mobile.Services
             try
             {
                 var response = await _alertApi.GetAlertDetailsAsync(alertId).ConfigureAwait(false);
-                var dataString = response.ToJson();
                 // The response is deserialized through SerializeObject, not through ToJson as in
                 // the alert list calls, so it relies on the default Newtonsoft field names
                 // matching ServiceResponse.

@@ -55,9 +55,7 @@ namespace Mirelor.Mobile.Services
                 // With an empty cache the API call is awaited, so the returned list reflects what
                 // was just stored; if the call failed, the list is still empty.
                 await GetAPINotificationsListAndInsertOffline(date, userId, action);
-                var result = await GetOfflineNotifications();
-                ObservableCollection<Mirelor.Mobile.Models.NotificationList> offlineList = new ObservableCollection<Models.NotificationList>(result);
-                return offlineList;
+                return new ObservableCollection<Models.NotificationList>(await GetOfflineNotifications());
             }
         }
 

@@ -69,8 +69,7 @@ namespace Mirelor.Mobile.Services
             else
             {
                 await GetAPIPerspectiveAndInsertOffline(action);
-                var offlinedatanew = await GetOfflinePerspectives();
-                return offlinedatanew;
+                return await GetOfflinePerspectives();
             }
         }
 
@@ -186,10 +185,9 @@ namespace Mirelor.Mobile.Services
             {
 
             
-            var PerspectivesInsertJson = JsonConvert.SerializeObject(perspectiveModel);
             _perspectiveOffline.IsOffline = true;
             _perspectiveOffline.PerspectiveName = perspectiveModel.CustomPerspective.Name;
-            _perspectiveOffline.PerspectiveData = PerspectivesInsertJson;
+            _perspectiveOffline.PerspectiveData = JsonConvert.SerializeObject(perspectiveModel);
 
             // Offline records are looked up by the perspective name, so a second save under the
             // same name updates the record instead of adding a new one.
@@ -212,7 +210,6 @@ namespace Mirelor.Mobile.Services
             {
                 perspectiveName = item.PerspectiveName;
                 PerspectiveParams modelDetails = JsonConvert.DeserializeObject<PerspectiveParams>(item.PerspectiveData);
-                var itemIsoffline = item.IsOffline;
 
                 foreach (var customerData in modelDetails.CustomPerspective.PerspectiveData)
                 {

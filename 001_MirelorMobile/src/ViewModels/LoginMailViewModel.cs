@@ -67,7 +67,6 @@ namespace Mirelor.Mobile.ViewModels
         public ICommand MSLoginCommand => new Command(async () => { await DoMSLogin(); });
         private async Task DoMSLogin()
         {
-            MSUserModel content = new MSUserModel();
             AuthenticationResult authResult = null;
             // Any cached accounts are read before the connectivity check, so this runs even when
             // offline.

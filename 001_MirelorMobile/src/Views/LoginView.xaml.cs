@@ -10,10 +10,9 @@ namespace Mirelor.Mobile.Views
         public LoginView()
         {
             InitializeComponent();
-            var statusBar = DependencyService.Get<DependencyServices.IStatusBar>();
             // Uses the same GrayColor resource as the page background so the status bar matches
             // it.
-            statusBar.SetStatusBarColor((Color)Application.Current.Resources["GrayColor"]);
+            DependencyService.Get<DependencyServices.IStatusBar>().SetStatusBarColor((Color)Application.Current.Resources["GrayColor"]);
         }
     }
 }

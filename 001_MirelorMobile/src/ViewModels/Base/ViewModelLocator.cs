@@ -127,7 +127,7 @@ namespace Mirelor.Mobile.ViewModels.Base
                 // dependencies. Resolve failures are logged, and the binding context is left
                 // unset.
                 var viewModel = _container.Resolve(viewModelType);
-                (bindable as BindableObject).BindingContext = viewModel;
+                bindable.BindingContext = viewModel;
             }
             catch (Exception e)
             {

@@ -605,8 +605,6 @@ namespace Mirelor.Mobile.ViewModels.Screens
         {
             try
             {
-                TaskDetail model = new TaskDetail();
-
                 var response = await _issuesService.GetAlertDetails(alertId);
 
                 // These globals are set before the rows are built. The assign, post, edit and
@@ -615,7 +613,7 @@ namespace Mirelor.Mobile.ViewModels.Screens
 
                 GlobalConstants.InstanceId = response.data.task.UID_Instance;
 
-                model = response.data.task;
+                TaskDetail model = response.data.task;
 
                 AlertComments = new ObservableCollection<AlertComment>(response.data.task.AlertComments);
 
@@ -812,7 +810,6 @@ namespace Mirelor.Mobile.ViewModels.Screens
 
 
                         DateTimeWithZone commentUpdateTime = new DateTimeWithZone(comment.Updated_Date, TimeZoneInfo.Local);
-                        string EditText = comment.isEdited ? Translations.Translations.editedLbl : null;
 
                         AlertDetails.Add(new AlertDetails
                         {
@@ -825,7 +822,7 @@ namespace Mirelor.Mobile.ViewModels.Screens
                             IsImage = true,
                             ImgSource = userImage,
                             Desc = comment.Comment_Data,
-                            EditText = EditText,
+                            EditText = comment.isEdited ? Translations.Translations.editedLbl : null,
                             CommentDateTime = commentUpdateTime.CurrentDateTime.ToString(GlobalConstants.CreatedDateTimeFormat),
                             IsLine = false,
                             UserId = comment.UID_User,

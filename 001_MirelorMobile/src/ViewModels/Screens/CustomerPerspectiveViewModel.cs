@@ -235,8 +235,7 @@ namespace Mirelor.Mobile.ViewModels.Screens
             Customers = new List<CustomersList>();
             foreach (CustomerDataResponse objCustomer in customerResponse)
             {
-                CustomersList objCustomerList = new CustomersList(objCustomer);
-                Customers.Add(objCustomerList);
+                Customers.Add(new CustomersList(objCustomer));
             }
 
         }

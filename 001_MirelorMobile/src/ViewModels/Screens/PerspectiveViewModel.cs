@@ -222,8 +222,7 @@ namespace Mirelor.Mobile.ViewModels.Screens
 
             if (!string.IsNullOrEmpty(PerspectiveName))
             {
-                var message = Translations.Translations.OfflineMsg;
-                await DisplayToastMessage(PerspectiveName + " " + message);
+                await DisplayToastMessage(PerspectiveName + " " + Translations.Translations.OfflineMsg);
                 // Assumes MainPage is a NavigationPage; otherwise the cast gives null and this
                 // throws.
                 await ((Application.Current.MainPage as NavigationPage)).Navigation.PopAsync();
@@ -382,8 +381,7 @@ namespace Mirelor.Mobile.ViewModels.Screens
             IsLoading = false;
             if (customers != null)
             {
-                var customerList = customers;
-                CreateCustomerInstancesGroupModel(customerList);
+                CreateCustomerInstancesGroupModel(customers);
             }
         }
 
@@ -393,8 +391,7 @@ namespace Mirelor.Mobile.ViewModels.Screens
             // the callback.
             if (customerWithInstancesResponse.data.Customer != null)
             {
-                var customerList = customerWithInstancesResponse.data.Customer;
-                CreateCustomerInstancesGroupModel(customerList);
+                CreateCustomerInstancesGroupModel(customerWithInstancesResponse.data.Customer);
             }
         }
 
@@ -406,8 +403,7 @@ namespace Mirelor.Mobile.ViewModels.Screens
             CustomerList = new ObservableCollection<CustomersList>();
             foreach (CustomerDataResponse customer in customers)
             {
-                CustomersList cus = new CustomersList(customer);
-                CustomerList.Add(cus);
+                CustomerList.Add(new CustomersList(customer));
             }
 
 

@@ -32,7 +32,7 @@ namespace Mirelor.Mobile.Views.Screens
             try
             {
                 var viewCell = (ViewCell)sender;
-                Models.NotificationList notification = ((BindableObject)viewCell).BindingContext as Models.NotificationList;
+                Models.NotificationList notification = viewCell.BindingContext as Models.NotificationList;
                 // This handler runs every time the cell gets a new item, so earlier actions are
                 // removed first; otherwise each rebinding would add another Delete entry.
                 viewCell.ContextActions.Clear();

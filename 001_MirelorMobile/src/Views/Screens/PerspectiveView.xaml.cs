@@ -88,7 +88,6 @@ namespace Mirelor.Mobile.Views.Screens
             // Rebuilds the whole group list from vm.CustomerList on every call, so each expand
             // toggle or refresh replaces ItemsSource rather than patching it.
             _expandedGroups = new ObservableCollection<CustomersList>();
-            ServiceResponse<CustomerWithInstancesDataResponse> res = new ServiceResponse<CustomerWithInstancesDataResponse>();
             
             foreach (var customer in vm.CustomerList)
             {
@@ -101,7 +100,7 @@ namespace Mirelor.Mobile.Views.Screens
             // starts as a new, empty selection.
             if (!string.IsNullOrEmpty(_perspectiveId))
             {
-                res = await GetInstancesbyPerspectiveId(_perspectiveId);
+                var res = await GetInstancesbyPerspectiveId(_perspectiveId);
 
                 foreach (var item in res.data.Customer)
                 {
