@@ -10,7 +10,6 @@ namespace Mirelor.Mobile.Helpers
     /// </summary>
     public class GlobalConstants
     {
-        #region MyRegion
         public static string FCMToken = string.Empty;
         public static string EmailRegex = "^([\\w\\.\\-]+)@([\\w\\-]+)((\\.(\\w){2,})+)$";
         public static string UserAccessToken = string.Empty;
@@ -100,6 +99,5 @@ namespace Mirelor.Mobile.Helpers
 
         public static bool IsFromMainPage= false;
         public static ReleaseMode Mode = ReleaseMode.Production;
-        #endregion
     }
 }

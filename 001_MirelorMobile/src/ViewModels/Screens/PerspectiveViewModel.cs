@@ -305,7 +305,7 @@ namespace Mirelor.Mobile.ViewModels.Screens
             }
         }
 
-        #region Testinf iCommand
+        #region Instance Selection
         public ICommand checkCommand
         {
             get
