@@ -41,8 +41,8 @@ namespace Mirelor.Mobile.Android2.CustomControls
                     Control.SetBackground(gradientDrawable);
                 }
                 // 12 dp of horizontal padding is always applied. The vertical padding is kept.
-                Control.SetPadding((int)DpToPixels(this.Context, Convert.ToSingle(12)), Control.PaddingTop,
-                         (int)DpToPixels(this.Context, Convert.ToSingle(12)), Control.PaddingBottom);
+                Control.SetPadding((int)DpToPixels(this.Context, 12), Control.PaddingTop,
+                         (int)DpToPixels(this.Context, 12), Control.PaddingBottom);
             }
         }
 

@@ -38,7 +38,7 @@ namespace Mirelor.Mobile.Android2.CustomControls
             if (e.OldElement == null && e.NewElement != null)
             {
                 view = (CustomSwitch)Element;
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 16 && Control != null)
+                if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.JellyBean && Control != null)
                 {
                     if (Control.Checked)
                     {

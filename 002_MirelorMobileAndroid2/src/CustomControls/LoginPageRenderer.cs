@@ -20,7 +20,6 @@ namespace Mirelor.Mobile.Android2.CustomControls
             // Null when the new element is not a LoginMailView or when the page is being removed.
             page = e.NewElement as Mirelor.Mobile.Views.LoginMailView;
 
-            var activity = this.Context as Android.App.Activity;
 
         }
     }

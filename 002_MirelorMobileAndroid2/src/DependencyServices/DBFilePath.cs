@@ -30,8 +30,7 @@ namespace Mirelor.Mobile.Android2.DependencyServices
         public string GetDBFilePath(string dbName)
         {
             string docsFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments);
-            var pathToDatabase = Path.Combine(docsFolder, dbName);
-            return pathToDatabase;
+            return Path.Combine(docsFolder, dbName);
         }
 
         /// <summary>
@@ -45,8 +44,6 @@ namespace Mirelor.Mobile.Android2.DependencyServices
             string tempPath = System.IO.Path.GetTempPath();
 
 
-            int length = tempPath.Length;
-
             if (System.IO.Directory.Exists(tempPath))
             {
                 System.IO.Directory.Delete(tempPath, true);
@@ -57,7 +54,6 @@ namespace Mirelor.Mobile.Android2.DependencyServices
                 System.IO.Directory.CreateDirectory(tempPath);
             }
 
-            int length1 = tempPath.Length;
             return docLength;
         }
     }

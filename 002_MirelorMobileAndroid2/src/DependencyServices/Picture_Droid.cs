@@ -19,9 +19,9 @@ namespace Mirelor.Mobile.Android2.DependencyServices
         public void DeletePath()
         {
             string docsFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments);
-            var pathToDatabase = Path.Combine(docsFolder, GlobalConstants.FolderName);
-            if (Directory.Exists(pathToDatabase))
-                Directory.Delete(pathToDatabase, true);
+            var pictureFolder = Path.Combine(docsFolder, GlobalConstants.FolderName);
+            if (Directory.Exists(pictureFolder))
+                Directory.Delete(pictureFolder, true);
 
         }
 
@@ -33,12 +33,11 @@ namespace Mirelor.Mobile.Android2.DependencyServices
         {
 
             string docsFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments);
-            var pathToDatabase = Path.Combine(docsFolder, GlobalConstants.FolderName);
+            var pictureFolder = Path.Combine(docsFolder, GlobalConstants.FolderName);
 
-            if (Directory.Exists(pathToDatabase))
+            if (Directory.Exists(pictureFolder))
             {
-                string path = Path.Combine(pathToDatabase, GlobalConstants.FileName);
-                return path;
+                return Path.Combine(pictureFolder, GlobalConstants.FileName);
             }
 
 
@@ -52,12 +51,12 @@ namespace Mirelor.Mobile.Android2.DependencyServices
         public void SavePictureToDisk(string filename, byte[] imageData)
         {
             string docsFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments);
-            var pathToDatabase = Path.Combine(docsFolder, GlobalConstants.FolderName);
+            var pictureFolder = Path.Combine(docsFolder, GlobalConstants.FolderName);
 
             // create folder if it doesn't exist
-            Directory.CreateDirectory(pathToDatabase);
-            var dbPath = Path.Combine(pathToDatabase, filename);
-            File.WriteAllBytes(dbPath, imageData);
+            Directory.CreateDirectory(pictureFolder);
+            var picturePath = Path.Combine(pictureFolder, filename);
+            File.WriteAllBytes(picturePath, imageData);
 
         }
     }

@@ -1,6 +1,7 @@
 using System;
 using SQLite;
 using Mirelor.Mobile.DependencyServices;
+using Mirelor.Mobile.Helpers;
 
 namespace Mirelor.Mobile.Android2.DependencyServices
 {
@@ -19,9 +20,9 @@ namespace Mirelor.Mobile.Android2.DependencyServices
 
             // Each call opens a new connection. Any failure returns null, so callers must check
             // for it.
-            SQLiteAsyncConnection connection; try { var sqliteFilename = "Mirelor.db3"; string documentsPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments); // Documents folder 
+            SQLiteAsyncConnection connection; try { string documentsPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments); // Documents folder 
 
-            var path = System.IO.Path.Combine(documentsPath, sqliteFilename);
+            var path = System.IO.Path.Combine(documentsPath, GlobalConstants.DbName);
 
             // Create the connection 
 
@@ -44,9 +45,9 @@ namespace Mirelor.Mobile.Android2.DependencyServices
         public SQLiteConnection GetConnection()
         {
 
-            var sqliteFilename = "Mirelor.db3"; string documentsPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments); // Documents folder 
+            string documentsPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments); // Documents folder 
 
-            var path = System.IO.Path.Combine(documentsPath, sqliteFilename);
+            var path = System.IO.Path.Combine(documentsPath, GlobalConstants.DbName);
 
             // Create the connection 
 

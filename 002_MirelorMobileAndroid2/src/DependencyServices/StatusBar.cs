@@ -25,7 +25,7 @@ namespace Mirelor.Mobile.Android2.DependencyServices
         {
             var activity = (Activity)Forms.Context;
 
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Lollipop)
             {
                 activity.Window.AddFlags(WindowManagerFlags.DrawsSystemBarBackgrounds);
                 activity.Window.SetStatusBarColor(color.ToAndroid());

@@ -30,8 +30,8 @@ namespace Mirelor.Mobile.Android2.Helpers
 
                 var refreshedToken = Firebase.Iid.FirebaseInstanceId.Instance.Token;
                 GlobalConstants.FCMToken = refreshedToken;
-                var _pushservice = ViewModelLocator._container.Resolve<PushNotificationTokenService>();
-                await _pushservice.StoreFCMToken(refreshedToken);
+                var pushService = ViewModelLocator._container.Resolve<PushNotificationTokenService>();
+                await pushService.StoreFCMToken(refreshedToken);
                 MainActivity.context.CreateNotificationChannel();
 
             }
@@ -57,61 +57,60 @@ namespace Mirelor.Mobile.Android2.Helpers
 
                     var notificationManager = (NotificationManager)GetSystemService(NotificationService);
                     Notification notification = null;
-                    NotificationMessage messages = new NotificationMessage();
+                    NotificationMessage notificationMessage = new NotificationMessage();
 
                     if (message.Data.TryGetValue("id", out var id))
                     {
-                        messages.UniqueID = id;
+                        notificationMessage.UniqueID = id;
                     }
 
                     if (message.Data.TryGetValue("title", out var title))
                     {
-                        messages.Title = title;
+                        notificationMessage.Title = title;
                     }
 
                     if (message.Data.TryGetValue("body", out var body))
                     {
-                        messages.Message = body;
+                        notificationMessage.Message = body;
                     }
 
                     if (message.Data.TryGetValue("alertId", out string alertId))
                     {
-                        messages.AlertID = alertId;
+                        notificationMessage.AlertID = alertId;
                     }
 
                     // Tapping opens MainActivity with "isFromNotification" set and the message
                     // serialized as JSON under "data", which the activity reads to route the user.
-                    Intent i = new Intent(this, typeof(MainActivity));
+                    Intent intent = new Intent(this, typeof(MainActivity));
                     TaskStackBuilder taskStackBuilder = TaskStackBuilder.Create(this);
-                    taskStackBuilder.AddNextIntentWithParentStack(i);
+                    taskStackBuilder.AddNextIntentWithParentStack(intent);
                     // The MAIN action and LAUNCHER category make this intent match the app's
                     // launcher entry.
-                    i.SetAction("android.intent.action.MAIN");
+                    intent.SetAction("android.intent.action.MAIN");
 
-                    i.AddCategory("android.intent.category.LAUNCHER");
-                    i.PutExtra("isFromNotification", true);
-                    i.PutExtra("data", Newtonsoft.Json.JsonConvert.SerializeObject(messages));
+                    intent.AddCategory("android.intent.category.LAUNCHER");
+                    intent.PutExtra("isFromNotification", true);
+                    intent.PutExtra("data", Newtonsoft.Json.JsonConvert.SerializeObject(notificationMessage));
 
 
                     // A random ID gives each message its own notification instead of replacing the
                     // previous one, and its own pending intent, which keeps this message's data.
-                    var r = new Random();
-                    var notificationId = r.Next();
+                    var notificationId = new Random().Next();
 
                     PendingIntent pendingIntent;
                     // From Android 12 a PendingIntent must state its mutability, so Immutable is
                     // used there. Each notification uses its ID as the request code.
                     if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.S)
                     {
-                        pendingIntent = PendingIntent.GetActivity(this, notificationId, i, PendingIntentFlags.Immutable);
+                        pendingIntent = PendingIntent.GetActivity(this, notificationId, intent, PendingIntentFlags.Immutable);
                     }
                     else
                     {
-                        pendingIntent = PendingIntent.GetActivity(this, notificationId, i, PendingIntentFlags.UpdateCurrent);
+                        pendingIntent = PendingIntent.GetActivity(this, notificationId, intent, PendingIntentFlags.UpdateCurrent);
 
                     }
-                    Notification.BigTextStyle bigtextstyle = new Notification.BigTextStyle();
-                    bigtextstyle.BigText(messages.Message);
+                    Notification.BigTextStyle bigTextStyle = new Notification.BigTextStyle();
+                    bigTextStyle.BigText(notificationMessage.Message);
                     // From Android 8 a notification needs a channel. Re-creating "general_id" with
                     // the same values does nothing, so it is safe on every message.
                     if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.O)
@@ -122,19 +121,19 @@ namespace Mirelor.Mobile.Android2.Helpers
                         // Big text style shows the whole body when expanded. The body is set only
                         // through the style on this path.
                         notification = new Notification.Builder(this)
-                                      .SetContentTitle(messages.Title)
+                                      .SetContentTitle(notificationMessage.Title)
                                       .SetSmallIcon(Resource.Drawable.icon)
                                       .SetContentIntent(pendingIntent)
                                       .SetChannelId("general_id")
-                                      .SetStyle(bigtextstyle)
+                                      .SetStyle(bigTextStyle)
                                       .SetAutoCancel(true)
                                       .Build();
                     }
                     else
                     {
                         notification = new AndroidX.Core.App.NotificationCompat.Builder(this)
-                                              .SetContentTitle(messages.Title)
-                                              .SetContentText(messages.Message)
+                                              .SetContentTitle(notificationMessage.Title)
+                                              .SetContentText(notificationMessage.Message)
                                               .SetSmallIcon(Resource.Drawable.icon)
                                               .SetContentIntent(pendingIntent)
                                               .SetAutoCancel(true)
