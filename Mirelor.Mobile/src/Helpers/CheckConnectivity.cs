@@ -21,7 +21,7 @@ namespace Mirelor.Mobile.Helpers
         /// Returns the raw state so callers can tell Unknown, None, Local and ConstrainedInternet
         /// apart.
         /// </summary>
-        public static NetworkAccess Test()
+        public static NetworkAccess GetNetworkAccess()
         {
             var current = Connectivity.NetworkAccess;
             switch (current)

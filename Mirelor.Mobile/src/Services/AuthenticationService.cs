@@ -162,10 +162,10 @@ namespace Mirelor.Mobile.Services
             // error object.
             ServiceResponse<ForgotAndUpdatePasswordData> response = new ServiceResponse<ForgotAndUpdatePasswordData>();
 
-            ForgotParams fgModel = new ForgotParams(email);
+            ForgotParams forgotModel = new ForgotParams(email);
             try
             {
-                response = JsonConvert.DeserializeObject<ServiceResponse<ForgotAndUpdatePasswordData>>((await _userApi.ForgotPasswordAsync(fgModel)).ToJson());
+                response = JsonConvert.DeserializeObject<ServiceResponse<ForgotAndUpdatePasswordData>>((await _userApi.ForgotPasswordAsync(forgotModel)).ToJson());
 
             }
             catch (Exception e)
@@ -180,10 +180,10 @@ namespace Mirelor.Mobile.Services
         {
             ServiceResponse<ForgotAndUpdatePasswordData> response = new ServiceResponse<ForgotAndUpdatePasswordData>();
 
-            UpdatePasswordParams upModel = new UpdatePasswordParams(currentPassword, newPassword);
+            UpdatePasswordParams updatePasswordModel = new UpdatePasswordParams(currentPassword, newPassword);
             try
             {
-                response = JsonConvert.DeserializeObject<ServiceResponse<ForgotAndUpdatePasswordData>>((await _userApi.UpdatePasswordAsync(upModel)).ToJson());
+                response = JsonConvert.DeserializeObject<ServiceResponse<ForgotAndUpdatePasswordData>>((await _userApi.UpdatePasswordAsync(updatePasswordModel)).ToJson());
 
             }
             catch (Exception e)
@@ -251,10 +251,10 @@ namespace Mirelor.Mobile.Services
         {
             ServiceResponse<StringResponse> response = new ServiceResponse<StringResponse>();
 
-            PostProfilePicture proPicModel = new PostProfilePicture(image);
+            PostProfilePicture profilePictureModel = new PostProfilePicture(image);
             try
             {
-                response = JsonConvert.DeserializeObject<ServiceResponse<StringResponse>>((await _userApi.PostProfilePictureAsync(proPicModel)).ToJson());
+                response = JsonConvert.DeserializeObject<ServiceResponse<StringResponse>>((await _userApi.PostProfilePictureAsync(profilePictureModel)).ToJson());
             }
             catch (Exception e)
             {
